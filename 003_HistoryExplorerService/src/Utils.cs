@@ -1,0 +1,215 @@
+using System;
+using System.IO;
+using System.Diagnostics;
+using System.Security.AccessControl;
+using System.Security.Principal;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using System.Threading;
+
+namespace HistoryExplorer.Service {
+    
+        internal class QuedFile {
+            public string fileName;
+            public string newFileName;
+            public WatcherChangeTypes changeType;
+            public bool isFolder;
+            public int tryCount;
+            public QuedFile(string fileName, string newFileName, WatcherChangeTypes changeType, bool isFolder,int tryCount){
+                this.fileName = fileName;
+                this.newFileName = newFileName;
+                this.changeType = changeType;
+                this.isFolder = isFolder;
+                this.tryCount = tryCount;
+            }
+        }
+        
+        internal class Utils {
+
+            public Utils() {
+            }
+
+            public static string IncludeTrailingSlash(string folder) {
+                if(folder.EndsWith("\\") == false)
+                    return folder + "\\";
+                return folder;
+            }
+            
+            public static string ExcludeTrailingSlash(string folder) {
+                if(folder.EndsWith("\\") == false)
+                    return folder;
+                return folder.Substring(0,folder.Length - 1);
+            }
+
+            public static string GetParentFolder(string path) {
+                path = ExcludeTrailingSlash(path);
+                return Path.GetDirectoryName(path);
+            }
+
+            public static string SQLCleanString(string input) {
+                return input.Replace("'", "''");
+            }
+
+            static System.Random rnd = new System.Random();
+            static Dictionary<string, long> times;
+
+            public static void Log(string functionName, string text){
+              Log(functionName, text, false);
+            }
+
+            public static bool intenceLogging = false;
+            
+            public static void Log(string functionName, string text, bool forDebug){
+                try{
+                    
+                    if(intenceLogging){
+                        long debugStart = DateTime.Now.Ticks;
+
+                        if (times == null) {
+                            times = new Dictionary<string, long>();
+                        }
+
+                        if (!times.ContainsKey(functionName)) {
+                            times.Add(functionName, debugStart);
+                        }
+
+                        long debugTime = debugStart - times[functionName];
+                        debugTime /= 10000;
+                        times[functionName] = debugStart;
+                    }
+                    
+                    if (forDebug == false || intenceLogging) {                    
+                        string fileName = GetLogFileName();
+                        File.AppendAllText(fileName, (DateTime.Now).ToString() + "\t   [SERVICE] " + 
+                            functionName + "\t    " + text + "\n");
+                        }
+                    }
+                catch{
+                }
+            }
+
+            public static List<KeyValuePair<string,QuedFile>> quedFiles = new List<KeyValuePair<string, QuedFile>>();
+            public static void AddFailedInfo(string fileName, string newFileName, WatcherChangeTypes changeType, bool isFolder,int tryCount) {
+                try{
+                    lock (((System.Collections.ICollection)quedFiles).SyncRoot) {
+                        foreach (KeyValuePair<string, QuedFile> kvp in quedFiles) {
+                            if(kvp.Key == fileName){
+                                kvp.Value.changeType = changeType;
+                                return;
+                            }
+                        }
+                        quedFiles.Add(new KeyValuePair<string, QuedFile>(fileName, new QuedFile(fileName, newFileName, changeType,isFolder, tryCount)));
+                    }
+
+                }
+                catch{
+                }
+            }
+
+            public static void RemoveFilesFromQueueInFolder(string folder) {
+                try{
+                    lock (((System.Collections.ICollection)quedFiles).SyncRoot) {
+                        for (int i = 0; i < quedFiles.Count; i++) {
+                            string directory = Path.GetDirectoryName(quedFiles[i].Key);
+                            if (directory == folder) {
+                                quedFiles.RemoveAt(i);
+                                i--;
+                            }
+                        }
+                    }
+                }
+                catch{
+                }
+            }
+
+            public static void RemoveFoldersFromQueue(string folder) {
+            }
+
+            public static QuedFile GetFirstQuedFile() {
+                try{
+                    lock (((System.Collections.ICollection)quedFiles).SyncRoot) {
+                        if (quedFiles.Count == 0)
+                            return null;
+                        QuedFile first = quedFiles[0].Value;
+                        quedFiles.RemoveAt(0);
+                        return first;
+                    }
+                }
+                catch{
+                }
+                return null;
+            }
+
+            public static string GetDataFolder() {
+                try {
+                    string s = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\History Explorer\\";
+                    if (Directory.Exists(s) == false) {
+                        Directory.CreateDirectory(s);
+                        GiveEveryoneAccess(s);
+                    }
+
+                    return s;
+                }
+                catch (Exception ex) {
+                    Log("GetAppDataFolder", ex.Message);
+                    throw ex;
+                }
+            }
+
+            public static string GetDBFilesFolder() {
+                string s = Path.Combine(DataHandler.UserSettings.DBFolder,"Files\\");
+                if (Directory.Exists(s) == false) {
+                    Directory.CreateDirectory(s);
+                    GiveEveryoneAccess(s);
+                }
+                return s;
+            }
+
+            public static string GetDBFileName() {
+                string s = Path.Combine(DataHandler.UserSettings.DBFolder,"HistoryExplorer.db");
+                if (File.Exists(s) == false) {
+                    Directory.CreateDirectory(Path.GetDirectoryName(s));
+                    GiveEveryoneAccess(Path.GetDirectoryName(s));
+                    string from = Path.GetDirectoryName(Application.ExecutablePath) + "\\HistoryExplorer (Empty).db";
+                    File.Copy(from, s);
+                    GiveEveryoneAccess(s);
+                }
+                return s;
+            }
+
+            public static void GiveEveryoneAccess(string path) {
+                SecurityIdentifier everyoneIdentity = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
+                NTAccount everyoneIdentityAccount = everyoneIdentity.Translate(typeof(NTAccount)) as NTAccount;
+                string everyoneName = everyoneIdentityAccount.ToString();
+                FileSecurity fileSecurity = new FileSecurity();
+                fileSecurity.AddAccessRule(
+                    new FileSystemAccessRule(everyoneName, FileSystemRights.FullControl, AccessControlType.Allow));
+                File.SetAccessControl(path, fileSecurity);
+            }
+
+            public static string GetLogFileName() {
+                return Path.Combine(GetDataFolder(), "log.txt");
+            }
+
+            public static bool IsLogFile(string fileName) {
+                return fileName == GetLogFileName();
+            }
+
+            public static void WindowsEventLog(string message, EventLogEntryType type) {
+                try{
+                    string cs1 = "History Explorer Service";
+                    if (!EventLog.SourceExists(cs1, Environment.MachineName)) {
+                        try{
+                            EventSourceCreationData sourceData = new EventSourceCreationData(cs1, "Program");
+                            EventLog.CreateEventSource(sourceData);
+                        }
+                        catch{
+                        }
+                    }
+                    EventLog.WriteEntry(cs1, message, type);
+                }
+                catch{
+                }
+            }
+        }
+}
