@@ -2161,8 +2161,9 @@ namespace HistoryExplorer.DataHandler
             try
             {
                 isWorking++;
-                // Throws NullReferenceException if no callback was ever set.
-                Data.CallBackFunctionWhenWorking();
+                // The callback is optional: it is called only when one was set.
+                if (Data.CallBackFunctionWhenWorking != null)
+                    Data.CallBackFunctionWhenWorking();
 
                 if (!Directory.Exists(folder))
                     return;

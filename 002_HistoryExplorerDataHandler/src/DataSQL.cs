@@ -432,7 +432,7 @@ namespace HistoryExplorer.DataHandler {
             // Each file gets its own folder under the storage root, built from its source path
             // with ':' turned into '_'. Example: "C:\Docs\" and "a.txt" give "C_\Docs\Versions of
             // a.txt\".
-            string folder = Utils.IncludeTrailingSlash(fileInfo.folder.Replace(':', '_') + "Versions of " + fileInfo.name);
+            string folder = Utils.IncludeTrailingSlash(fileInfo.folder.Replace(':', '_').TrimStart('/', '\\') + "Versions of " + fileInfo.name);
             // Version 3 of "a.txt" becomes "3 a.txt", so copies of one file sort by version inside
             // their folder.
             string fileName = version + " " + fileInfo.name;
@@ -594,10 +594,10 @@ namespace HistoryExplorer.DataHandler {
 
             // The path is built the same way as the per-file folders in CopyFileIntoDB. Stored
             // copies under LongFilePaths are removed only through their events.
-            string folder = Utils.GetDBFilesFolder() + Utils.IncludeTrailingSlash(folderInfo.name.Replace(':', '_'));
+            string folder = Utils.GetDBFilesFolder() + Utils.IncludeTrailingSlash(folderInfo.name.Replace(':', '_').TrimStart('/', '\\'));
             try {
                 if (Directory.Exists(folder))
-                    Directory.Delete(Utils.GetDBFilesFolder() + Utils.IncludeTrailingSlash(folderInfo.name.Replace(':', '_')), true);
+                    Directory.Delete(Utils.GetDBFilesFolder() + Utils.IncludeTrailingSlash(folderInfo.name.Replace(':', '_').TrimStart('/', '\\')), true);
             } catch {
             }
 
@@ -835,9 +835,8 @@ namespace HistoryExplorer.DataHandler {
         }
 
         internal List<FileEventInfoInternal> GetFileEventsOutDated(DateTime minDate) {
-            // minDate is put into the SQL as DateTime.ToString text. This only compares right when
-            // that text is in a form SQLite's datetime() can read.
-            string cmd = "SELECT EventTime, EventType, FileId, Id, Version, FileInDB, FileSize, FileName, Comment, ID as Z From FileEvents Where FileInDB <> '' AND datetime(EventTime) < datetime('" + minDate + "')";
+            // minDate is put into the SQL in the form EventTime is written in, which datetime() reads.
+            string cmd = "SELECT EventTime, EventType, FileId, Id, Version, FileInDB, FileSize, FileName, Comment, ID as Z From FileEvents Where FileInDB <> '' AND datetime(EventTime) < datetime('" + minDate.ToString("yyyy-MM-dd HH:mm:ss") + "')";
             return ResultFromFileEventQuery(sql.ExecuteQuery(cmd));
         }
 

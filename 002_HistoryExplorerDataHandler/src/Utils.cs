@@ -118,7 +118,7 @@ namespace HistoryExplorer.DataHandler
                 {
                     System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(fileName));
                     GiveEveryoneAccess(System.IO.Path.GetDirectoryName(fileName));
-                    string emptyDB = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath) + "\\HistoryExplorer (Empty).db";
+                    string emptyDB = System.IO.Path.GetDirectoryName(typeof(Utils).Assembly.Location) + "\\HistoryExplorer (Empty).db";
                     System.IO.File.Copy(emptyDB, fileName);
                     GiveEveryoneAccess(fileName);
                 }
@@ -137,7 +137,8 @@ namespace HistoryExplorer.DataHandler
             string userAccountEveryone = account.ToString(); //Everyone for English systems
             System.Security.AccessControl.FileSecurity fileSecurity = new System.Security.AccessControl.FileSecurity();
             fileSecurity.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(userAccountEveryone, System.Security.AccessControl.FileSystemRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
-            System.IO.File.SetAccessControl(path, fileSecurity);
+            try { System.IO.File.SetAccessControl(path, fileSecurity); }
+            catch (PlatformNotSupportedException) { } // no such ACLs on Unix
         }
 
         public static string GetLogFileName()

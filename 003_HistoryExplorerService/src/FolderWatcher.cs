@@ -1,8 +1,6 @@
 using System;
-using HistoryExplorer.VersionHandler;
 using HistoryExplorer.DataHandler;
 using System.Collections.Generic;
-using HistoryExplorer.DataHandler.Database;
 using System.IO;
 
 namespace HistoryExplorer.Service

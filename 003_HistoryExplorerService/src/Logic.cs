@@ -1,8 +1,6 @@
 using System;
-using HistoryExplorer.VersionHandler;
 using HistoryExplorer.DataHandler;
 using System.Collections.Generic;
-using HistoryExplorer.DataHandler.Database;
 using System.IO;
 
 namespace HistoryExplorer.Service
@@ -142,7 +140,7 @@ namespace HistoryExplorer.Service
                             throw new Exception("Service is busy.");
                         // Begin and End wrap the subfolder refresh so it is applied as one unit;
                         // an exception skips EndTransaction and the item is re-queued.
-                        datahandler.BeginTransaction();
+                        datahandler.BeginTransaction(1);
                         datahandler.UpdateSubFolders(Utils.GetParentFolder(file.fileName), true, true);
                         datahandler.EndTransaction();
                     }

@@ -184,7 +184,8 @@ namespace HistoryExplorer.Service {
                 FileSecurity fileSecurity = new FileSecurity();
                 fileSecurity.AddAccessRule(
                     new FileSystemAccessRule(everyoneName, FileSystemRights.FullControl, AccessControlType.Allow));
-                File.SetAccessControl(path, fileSecurity);
+                try { File.SetAccessControl(path, fileSecurity); }
+                catch (PlatformNotSupportedException) { } // no such ACLs on Unix
             }
 
             public static string GetLogFileName() {

@@ -380,7 +380,8 @@ namespace HistoryExplorer.Client.Logic {
 
             FileSecurity fileSecurity = new FileSecurity();
             fileSecurity.AddAccessRule(new FileSystemAccessRule(s, FileSystemRights.FullControl, AccessControlType.Allow));
-            System.IO.File.SetAccessControl(path, fileSecurity);
+            try { System.IO.File.SetAccessControl(path, fileSecurity); }
+            catch (PlatformNotSupportedException) { } // no such ACLs on Unix
         }
 
         /// <summary>

@@ -1,0 +1,33 @@
+using System;
+using System.IO;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace HistoryExplorer.Tests
+{
+    /// <summary>
+    /// One private data folder for the whole run (the data layer keeps its paths in statics), and a
+    /// fresh folder of files for each test.
+    /// </summary>
+    public static class TestEnv
+    {
+        public static readonly string Root = Path.Combine(Path.GetTempPath(), "he-tests-" + Guid.NewGuid().ToString("N"));
+
+        static TestEnv()
+        {
+            Directory.CreateDirectory(Root);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
+        }
+
+        /// <summary>A new empty folder, named the way the code names folders (trailing backslash).</summary>
+        public static string NewFolder(params string[] files)
+        {
+            string folder = Path.Combine(Root, Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(folder);
+            foreach (string f in files)
+                File.WriteAllText(Path.Combine(folder, f), f);
+            return folder + "\\";
+        }
+    }
+}
