@@ -15,6 +15,9 @@ namespace HistoryExplorer.DataHandler
         }
         public static string IncludeTrailingSlash(string folder)
         {
+            // On Unix every stored name takes one form, '/' inside and the trailing '\'
+            if (System.IO.Path.DirectorySeparatorChar == '/')
+                folder = folder.Replace("\\/", "/").Replace('\\', '/').TrimEnd('/');
             if (!folder.EndsWith("\\"))
             {
                 return folder + "\\";

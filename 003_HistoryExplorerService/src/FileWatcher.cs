@@ -14,7 +14,7 @@ namespace HistoryExplorer.Service
             includeSubFolders = includeSubFolders_;
 
             watch = new System.IO.FileSystemWatcher();
-            watch.Path = path_;
+            watch.Path = Utils.ExcludeTrailingSlash(path_);
             watch.Filter = filter;
             watch.IncludeSubdirectories = includeSubFolders;
             watch.EnableRaisingEvents = true;

@@ -23,7 +23,7 @@ namespace HistoryExplorer.Tests
         /// <summary>A new empty folder, named the way the code names folders (trailing backslash).</summary>
         public static string NewFolder(params string[] files)
         {
-            string folder = Path.Combine(Root, Guid.NewGuid().ToString("N").Substring(0, 8));
+            string folder = Path.Combine(Root, "files", Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(folder);
             foreach (string f in files)
                 File.WriteAllText(Path.Combine(folder, f), f);

@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using HistoryExplorer.DataHandler;
+using HistoryExplorer.Service;
+using Xunit;
+
+namespace HistoryExplorer.Tests
+{
+    public class ServiceTests
+    {
+        /// <summary>Waits up to 15 s for the service to record what the check looks for.</summary>
+        static void WaitFor(Func<Data, bool> check)
+        {
+            for (int i = 0; i < 150; i++)
+            {
+                using (Data data = new Data(false))
+                    if (check(data))
+                        return;
+                Thread.Sleep(100);
+            }
+            using (Data data = new Data(false))
+                Assert.True(check(data));
+        }
+
+        static string[] Events(Data data, string file)
+        {
+            return data.GetFileEvents(file).Select(e => e.eventType).ToArray();
+        }
+
+        [Fact]
+        public void TheServiceRecordsFilesAndFoldersOfTheIncludedFolders()
+        {
+            string x = TestEnv.NewFolder();
+            Directory.CreateDirectory(x + "sub");
+            using (Data data = new Data(false))
+                data.AddNewFolder(x, true, true);
+            UserSettings.MinFileDiffTime = 0; // a change a second later is a new version
+            HistoryExplorerService service = new HistoryExplorerService();
+            service.SimulateService_OnStart();
+            try
+            {
+                string file = x + "a.txt";
+                File.WriteAllText(file, "one");
+                WaitFor(d => Events(d, file).SequenceEqual(new[] { "Created" }));
+
+                Thread.Sleep(1100); // a new write time
+                File.WriteAllText(file, "two");
+                WaitFor(d => Events(d, file).Last() == "Updated");
+                using (Data data = new Data(false))
+                {
+                    string copy = data.CopyFileVersionToPath(data.GetFileEvents(file).Last(), TestEnv.NewFolder(), "out.txt");
+                    Assert.Equal("two", File.ReadAllText(copy));
+                }
+
+                File.Delete(file);
+                WaitFor(d => Events(d, file).Last() == "Deleted");
+
+                Directory.CreateDirectory(x + "new");
+                WaitFor(d => d.GetAllFolderNames(false).Contains(x.TrimEnd('\\') + "/new\\"));
+                Directory.Move(x + "new", x + "renamed");
+                WaitFor(d => d.GetAllFolderNames(false).Contains(x.TrimEnd('\\') + "/renamed\\"));
+
+                string y = TestEnv.NewFolder();
+                using (Data data = new Data(false))
+                    data.AddNewFolder(y, false, true);
+                Thread.Sleep(1500); // the next poll reloads the watchers
+                File.WriteAllText(y + "b.txt", "b");
+                WaitFor(d => Events(d, y + "b.txt").Length == 1);
+            }
+            finally
+            {
+                service.SimulateService_OnStop();
+            }
+        }
+    }
+}
