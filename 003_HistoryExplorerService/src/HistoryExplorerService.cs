@@ -35,6 +35,7 @@ namespace HistoryExplorer.Service
 			watchers = new List<FileWatcher>();
 			folderWatchers = new List<FolderWatcher>();
 			this.ServiceName = MyServiceName;
+			this.CanPauseAndContinue = true;
 			string updateInterval = ConfigurationSettings.AppSettings["updateInterval"];
 			string dequeueInterval = ConfigurationSettings.AppSettings["dequeueInterval"];
 			string pollInterval = ConfigurationSettings.AppSettings["pollInterval"];

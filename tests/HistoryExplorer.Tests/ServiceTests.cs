@@ -73,6 +73,10 @@ namespace HistoryExplorer.Tests
             {
                 service.SimulateService_OnStop();
             }
+            File.WriteAllText(x + "after.txt", "stopped");
+            Thread.Sleep(1000);
+            using (Data data = new Data(false))
+                Assert.Empty(data.GetFileEvents(x + "after.txt"));
         }
     }
 }
