@@ -128,7 +128,8 @@ namespace HistoryExplorer.Service
             QuedFile file = (QuedFile)quedFile;
             try
             {
-                if (Directory.Exists(file.fileName) == false)
+                // A deleted folder is recorded through its parent, whose subfolders are refreshed.
+                if (Directory.Exists(Utils.GetParentFolder(file.fileName)) == false)
                 {
                     return;
                 }

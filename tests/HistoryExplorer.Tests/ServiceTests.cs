@@ -61,6 +61,9 @@ namespace HistoryExplorer.Tests
                 WaitFor(d => d.GetAllFolderNames(false).Contains(x.TrimEnd('\\') + "/new\\"));
                 Directory.Move(x + "new", x + "renamed");
                 WaitFor(d => d.GetAllFolderNames(false).Contains(x.TrimEnd('\\') + "/renamed\\"));
+                Thread.Sleep(1000); // the watchers reload with the new name
+                Directory.Delete(x + "renamed");
+                WaitFor(d => d.GetAllFolders(false).Single(f => f.name == x.TrimEnd('\\') + "/renamed\\").deleted);
 
                 string y = TestEnv.NewFolder();
                 using (Data data = new Data(false))
