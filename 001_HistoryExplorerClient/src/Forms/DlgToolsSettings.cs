@@ -339,7 +339,7 @@ namespace HistoryExplorer.Client.Forms
             if (comboBoxDiff.SelectedItem.ToString() != "None" &&
                 comboBoxDiff.SelectedItem.ToString() != "Other...")
             {
-                if (!File.Exists(Utils.GetCompareToolExe(comboBoxDiff.SelectedItem.ToString())))
+                if (!System.IO.File.Exists(Utils.GetCompareToolExe(comboBoxDiff.SelectedItem.ToString())))
                 {
                 	MessageBox.Show("The software couldn't be found. Please install it and try again.");
                     // This re-enters the handler with "None", which disables the command fields,

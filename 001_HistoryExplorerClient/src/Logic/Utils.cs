@@ -7,7 +7,6 @@ using HistoryExplorer.DataHandler;
 using HistoryExplorer.Client.Controls;
 using HistoryExplorer.Client.Forms;
 using HistoryExplorer.Client.Model;
-using HistoryExplorer.DataHandler.Model;
 using IWshRuntimeLibrary;
 using System.Threading;
 using System.Security.AccessControl;
@@ -469,8 +468,8 @@ namespace HistoryExplorer.Client.Logic {
                 MessageBox.Show("Please select 2 files.");
                 return;
             }
-            string compareTool = DataHandler.Database.GetSetting("CompareTool");
-            string compareToolCommand = DataHandler.Database.GetSetting("CompareToolCommand");
+            string compareTool = Database.GetSetting("CompareTool");
+            string compareToolCommand = Database.GetSetting("CompareToolCommand");
             if (String.IsNullOrEmpty(compareTool) || compareTool == "None") {
                 MessageBox.Show("Please select a compare files tool from the Setting dialog.");
                 return;
@@ -507,7 +506,7 @@ namespace HistoryExplorer.Client.Logic {
         }
 
         internal static string GetCompareToolExe() {
-            return GetCompareToolExe(DataHandler.Database.GetSetting("CompareTool"));
+            return GetCompareToolExe(Database.GetSetting("CompareTool"));
         }
 
         internal static string GetBuyNowAddress() {
