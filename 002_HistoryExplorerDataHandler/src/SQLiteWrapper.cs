@@ -146,8 +146,8 @@ namespace HistoryExplorer.DataHandler
         public void EndTransaction()
         {
             mInTransaction = false;
-            // Nothing to commit when no transaction was started; a transaction whose Connection is
-            // null has already been finished.
+            // Nothing to commit when no transaction was started or it was already finished (a
+            // finished transaction is dropped, as its Connection throws once it is disposed).
             if (mTransaction == null || mTransaction.Connection == null)
             {
                 return;
@@ -159,6 +159,7 @@ namespace HistoryExplorer.DataHandler
                 // commit failed.
                 mTransaction.Commit();
                 mTransaction.Dispose();
+                mTransaction = null;
             }
             catch
             {
