@@ -1187,10 +1187,8 @@ namespace HistoryExplorer.DataHandler
                 isWorking++;
                 foreach (string file in files)
                 {
+                    string folder = Path.GetDirectoryName(file);
                     string fileName = Path.GetFileName(file);
-                    // Cut off as written: Mono's GetDirectoryName turns every \ into /, and the
-                    // folder would then miss its row, whose name kept the separators it was given.
-                    string folder = file.Substring(0, file.Length - fileName.Length).TrimEnd('\\', '/');
 
                     FileInfoInternal fi = this.db.GetFile("", folder, fileName);
                     if (fi != null)

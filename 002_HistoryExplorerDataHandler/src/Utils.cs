@@ -15,19 +15,19 @@ namespace HistoryExplorer.DataHandler
         }
         public static string IncludeTrailingSlash(string folder)
         {
-            // On Unix every stored name takes one form, '/' inside and the trailing '\'
+            // On Unix every stored name takes one form: '/' throughout, the trailing one included
             if (System.IO.Path.DirectorySeparatorChar == '/')
-                folder = folder.Replace("\\/", "/").Replace('\\', '/').TrimEnd('/');
-            if (!folder.EndsWith("\\"))
+                folder = folder.Replace("\\/", "/").Replace('\\', '/');
+            if (!folder.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
             {
-                return folder + "\\";
+                return folder + System.IO.Path.DirectorySeparatorChar;
             }
             return folder;
         }
 
         public static string ExcludeTrailingSlash(string folder)
         {
-            if (!folder.EndsWith("\\"))
+            if (!folder.EndsWith("\\") && !folder.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
             {
                 return folder;
             }

@@ -30,13 +30,13 @@ namespace HistoryExplorer.Service {
             }
 
             public static string IncludeTrailingSlash(string folder) {
-                if(folder.EndsWith("\\") == false)
-                    return folder + "\\";
+                if(folder.EndsWith(Path.DirectorySeparatorChar.ToString()) == false)
+                    return folder + Path.DirectorySeparatorChar;
                 return folder;
             }
             
             public static string ExcludeTrailingSlash(string folder) {
-                if(folder.EndsWith("\\") == false)
+                if(folder.EndsWith("\\") == false && folder.EndsWith(Path.DirectorySeparatorChar.ToString()) == false)
                     return folder;
                 return folder.Substring(0,folder.Length - 1);
             }

@@ -27,13 +27,13 @@ namespace HistoryExplorer.Tests
             string folder = TestEnv.NewFolder("a.txt", "b.xyz", "~c.txt");
             using (Data data = new Data(false))
             {
-                data.AddNewFolder(folder, false, true);
+                data.AddNewFolder(folder.TrimEnd('/') + "\\", false, true); // named as the client names it
                 var names = data.GetFileNames(folder);
                 Assert.Equal(new[] { folder + "a.txt" }, names);
                 var events = data.GetFileEvents(folder + "a.txt");
                 Assert.Equal("Created", Assert.Single(events).eventType);
                 Assert.Equal("a.txt", Stored(data, events[0]));
-                Assert.Single(Directory.GetFiles(Path.Combine(UserSettings.DBFolder, "Files"), "0 a.txt", SearchOption.AllDirectories), f => f.Contains(Path.GetFileName(folder.TrimEnd((char)92))));
+                Assert.Single(Directory.GetFiles(Path.Combine(UserSettings.DBFolder, "Files"), "0 a.txt", SearchOption.AllDirectories), f => f.Contains(Path.GetFileName(folder.TrimEnd('/'))));
             }
         }
 
@@ -100,8 +100,8 @@ namespace HistoryExplorer.Tests
                 Assert.Equal(new[] { "Created", "Renamed" }, events.Select(e => e.eventType));
                 Assert.Equal("a.txt", Stored(data, events[0]));
 
-                string renamed = other.TrimEnd('\\') + "-renamed\\";
-                Directory.Move(other.TrimEnd('\\'), renamed.TrimEnd('\\'));
+                string renamed = other.TrimEnd('/') + "-renamed/";
+                Directory.Move(other, renamed);
                 data.MoveFolder(other, renamed, false);
                 Assert.Equal(2, data.GetFileEvents(renamed + "b.txt").Count);
                 Assert.Contains(renamed, data.GetAllFolderNames(false));

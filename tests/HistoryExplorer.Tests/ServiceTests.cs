@@ -58,12 +58,12 @@ namespace HistoryExplorer.Tests
                 WaitFor(d => Events(d, file).Last() == "Deleted");
 
                 Directory.CreateDirectory(x + "new");
-                WaitFor(d => d.GetAllFolderNames(false).Contains(x.TrimEnd('\\') + "/new\\"));
+                WaitFor(d => d.GetAllFolderNames(false).Contains(x + "new/"));
                 Directory.Move(x + "new", x + "renamed");
-                WaitFor(d => d.GetAllFolderNames(false).Contains(x.TrimEnd('\\') + "/renamed\\"));
+                WaitFor(d => d.GetAllFolderNames(false).Contains(x + "renamed/"));
                 Thread.Sleep(1000); // the watchers reload with the new name
                 Directory.Delete(x + "renamed");
-                WaitFor(d => d.GetAllFolders(false).Single(f => f.name == x.TrimEnd('\\') + "/renamed\\").deleted);
+                WaitFor(d => d.GetAllFolders(false).Single(f => f.name == x + "renamed/").deleted);
 
                 string y = TestEnv.NewFolder();
                 using (Data data = new Data(false))

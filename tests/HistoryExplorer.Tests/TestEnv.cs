@@ -20,14 +20,14 @@ namespace HistoryExplorer.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
         }
 
-        /// <summary>A new empty folder, named the way the code names folders (trailing backslash).</summary>
+        /// <summary>A new folder with the given files, named the way the data layer stores folders.</summary>
         public static string NewFolder(params string[] files)
         {
             string folder = Path.Combine(Root, "files", Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(folder);
             foreach (string f in files)
                 File.WriteAllText(Path.Combine(folder, f), f);
-            return folder + "\\";
+            return folder + Path.DirectorySeparatorChar;
         }
     }
 }

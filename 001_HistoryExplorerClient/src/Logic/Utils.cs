@@ -201,8 +201,8 @@ namespace HistoryExplorer.Client.Logic {
         public static string IncludeTrailingSlash(string folder) {
             // Null or empty gives "", never a lone backslash.
             if (String.IsNullOrEmpty(folder)) return "";
-            if (!folder.EndsWith(@"\")) {
-                return folder + @"\";
+            if (!folder.EndsWith(Path.DirectorySeparatorChar.ToString())) {
+                return folder + Path.DirectorySeparatorChar;
             }
             return folder;
         }
@@ -211,7 +211,7 @@ namespace HistoryExplorer.Client.Logic {
         /// Removes one trailing backslash only. A null folder throws.
         /// </summary>
         public static string ExcludeTrailingSlash(string folder) {
-            if (!folder.EndsWith(@"\")) {
+            if (!folder.EndsWith(@"\") && !folder.EndsWith(Path.DirectorySeparatorChar.ToString())) {
                 return folder;
             }
             return folder.Substring(0, folder.Length - 1);
