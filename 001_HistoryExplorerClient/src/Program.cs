@@ -36,6 +36,13 @@ namespace HistoryExplorer.Client
                     Application.EnableVisualStyles();
                     Application.SetCompatibleTextRenderingDefault(false);
 
+                    // The licence decides whether the program may start at all.
+                    if (!new DlgLicense().CheckLicense())
+                    {
+                        System.IO.File.Delete(lockFile);
+                        return;
+                    }
+
                     MainForm form = new MainForm();
 
                     Application.AddMessageFilter(new MyMessageFilter(form));
