@@ -114,10 +114,18 @@ namespace HistoryExplorer.Client
             toolStrip.Items.Add(new ToolStripLabel("Folder:"));
             pathBox = new ToolStripCombo();
             pathBox.AutoSize = false;
-            pathBox.Width = 500;
             pathBox.KeyDown += PathBoxKeyDown;
             pathBox.ComboBox.SelectionChangeCommitted += delegate { if (pathBox.SelectedItem != null) SetCurrentPath(pathBox.SelectedItem.ToString(), true); };
             toolStrip.Items.Add(pathBox);
+            // The path box takes the width the other tool items leave.
+            toolStrip.Resize += delegate
+            {
+                int width = toolStrip.DisplayRectangle.Width - 30;
+                foreach (ToolStripItem item in toolStrip.Items)
+                    if (item != pathBox)
+                        width -= item.Width + item.Margin.Horizontal;
+                pathBox.Width = Math.Max(100, width);
+            };
 
             StatusStrip statusStrip = new StatusStrip();
             timeLabel = new ToolStripStatusLabel();
