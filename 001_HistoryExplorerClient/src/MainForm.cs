@@ -62,7 +62,7 @@ namespace HistoryExplorer.Client
             string path = UserSettings.Folder;
             if (String.IsNullOrEmpty(path))
                 path = Folder.GetRecentFolder();
-            if (path == "")
+            if (String.IsNullOrEmpty(path))
                 path = Utils.MyComputerString;
             SetCurrentPath(path, false);
 
