@@ -80,7 +80,8 @@ namespace Shell32
                 Array.Sort(entries, (a, b) => string.Compare(a.Name, b.Name, StringComparison.CurrentCultureIgnoreCase));
                 foreach (FileSystemInfo e in entries)
                 {
-                    if ((e.Attributes & FileAttributes.Hidden) == 0)
+                    // The shell's "show hidden files" is the program's option here.
+                    if (HistoryExplorer.DataHandler.UserSettings.IncludeHiddenFolders || (e.Attributes & FileAttributes.Hidden) == 0)
                         items.Add(new FolderItem(e.FullName, e is DirectoryInfo));
                 }
             }

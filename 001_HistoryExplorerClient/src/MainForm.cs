@@ -437,7 +437,8 @@ namespace HistoryExplorer.Client
         {
             using (DlgToolsSettings dlg = new DlgToolsSettings())
                 dlg.ShowDialog(this);
-            // The include options change what the list shows.
+            // The include options change what the tree and the list show.
+            RefreshFolderTree();
             RefreshData();
         }
 
