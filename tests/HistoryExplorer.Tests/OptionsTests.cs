@@ -25,11 +25,15 @@ namespace HistoryExplorer.Tests
         {
             Timer timer = new Timer();
             timer.Interval = 200;
+            Form seen = null; // acted on a tick after it was first seen, once it has loaded
             timer.Tick += delegate
             {
                 Form dlg = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == type);
-                if (dlg == null)
+                if (dlg == null || dlg != seen)
+                {
+                    seen = dlg;
                     return;
+                }
                 timer.Stop();
                 act(dlg);
             };
@@ -86,6 +90,61 @@ namespace HistoryExplorer.Tests
             finally
             {
                 form.Close();
+            }
+        }
+
+        /// <summary>Saves a file of the open window's folder and waits for the one-file notification.</summary>
+        static DlgTrayNotificationOneFile SaveAndWait(string file, string text)
+        {
+            File.WriteAllText(file, text);
+            for (int i = 0; i < 40; i++)
+            {
+                ClientTests.Pump(200);
+                DlgTrayNotificationOneFile n = Application.OpenForms.OfType<DlgTrayNotificationOneFile>().FirstOrDefault(f => f.Visible);
+                if (n != null)
+                    return n;
+            }
+            File.WriteAllText("/tmp/i8/dbg.txt", DateTime.Now + " log: " + File.ReadAllText(Path.Combine(TestEnv.Root, "config", "History Explorer", "log.txt")));
+            return null;
+        }
+
+        [Fact]
+        public void SavingATrackedFileShowsItsNotificationWhoseButtonsCommentAndDelete()
+        {
+            string folder = ClientTests.IncludedFolder("a.txt");
+            UserSettings.MinFileDiffTime = 0;
+            MainForm form = ClientTests.Open(folder);
+            ClientTests.Pump(1000); // the service's first poll reloads its watchers with the new folder
+            try
+            {
+                DlgTrayNotificationOneFile n = SaveAndWait(folder + "a.txt", "third");
+                ClientTests.Pump(1000);
+                Shot("onefile");
+                Assert.Equal("a.txt", ClientTests.Field<Label>(n, "labelFileName").Text);
+                OnDialog<DlgEditComment>(dlg =>
+                {
+                    ClientTests.Field<TextBox>(dlg, "textBoxComment").Text = "from the tray";
+                    Shot("comment");
+                    ClientTests.Field<Button>(dlg, "buttonOk").PerformClick();
+                    File.WriteAllText("/tmp/i8/dbg4.txt", "c=" + dlg.comment + " vis=" + dlg.Visible);
+                });
+                File.WriteAllText("/tmp/i8/dbg3.txt", ClientTests.Field<List<string>>(n, "fileNames").Count + " " + string.Join(",", ClientTests.Field<List<string>>(n, "fileNames")) + " v=" + HistoryExplorer.Client.Logic.File.GetLastFileEvent(folder + "a.txt").version);
+                ClientTests.Field<Button>(n, "buttonComment").PerformClick();
+                File.WriteAllText("/tmp/i8/dbg2.txt", ClientTests.Field<List<string>>(n, "fileNames").Count + " " + n.IsDisposed + " " + HistoryExplorer.Client.Logic.File.GetLastFileEvent(folder + "a.txt").version);
+                Assert.Equal("from the tray", HistoryExplorer.Client.Logic.File.GetLastFileEvent(folder + "a.txt").comment);
+
+                n = SaveAndWait(folder + "a.txt", "fourth");
+                Assert.Equal("Don't save (version 4)", ClientTests.Field<Button>(n, "buttonDelete").Text);
+                ClientTests.Field<Button>(n, "buttonDelete").PerformClick();
+                Assert.Equal(3, ClientTests.Blobs(form));
+                Assert.Equal("from the tray", HistoryExplorer.Client.Logic.File.GetLastFileEvent(folder + "a.txt").comment);
+                ClientTests.Pump(3500); // the list shown is not shown again
+                Assert.Empty(Application.OpenForms.OfType<DlgTrayNotificationOneFile>());
+            }
+            finally
+            {
+                form.Close();
+                File.Copy(Path.Combine(TestEnv.Root, "config", "History Explorer", "log.txt"), "/tmp/i8/log.txt", true);
             }
         }
     }
