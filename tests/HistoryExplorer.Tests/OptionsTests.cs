@@ -7,6 +7,7 @@ using HistoryExplorer.Client;
 using HistoryExplorer.Client.Controls;
 using HistoryExplorer.Client.Forms;
 using HistoryExplorer.DataHandler;
+using Microsoft.Win32;
 using Xunit;
 
 namespace HistoryExplorer.Tests
@@ -14,40 +15,41 @@ namespace HistoryExplorer.Tests
     /// <summary>Options, tray notifications, database upkeep and the licence dialogs.</summary>
     public class OptionsTests
     {
-        /// <summary>When a dialog of type T opens, act on it as a user would.</summary>
+        /// <summary>When a dialog of type T has opened, act on it as a user would.</summary>
         static void OnDialog<T>(Action<T> act) where T : Form
-        {
-            OnDialog(typeof(T).Name, f => act((T)f));
-        }
-
-        /// <summary>MessageBoxForm is Mono's message box.</summary>
-        static void OnDialog(string type, Action<Form> act)
         {
             Timer timer = new Timer();
             timer.Interval = 200;
             Form seen = null; // acted on a tick after it was first seen, once it has loaded
             timer.Tick += delegate
             {
-                Form dlg = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == type);
+                Form dlg = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
                 if (dlg == null || dlg != seen)
                 {
                     seen = dlg;
                     return;
                 }
                 timer.Stop();
-                act(dlg);
+                act((T)dlg);
             };
             timer.Start();
         }
 
-        static void Shot(string name)
+        /// <summary>Closes every message box (Mono's MessageBoxForm) and keeps its text, until stopped.</summary>
+        static Timer AnswerMessageBoxes(List<string> texts)
         {
-            System.Diagnostics.Process.Start("import", "-window root /tmp/i8/" + name + ".png").WaitForExit();
-        }
-
-        static void Dump(TreeNodeCollection nodes, string ind)
-        {
-            foreach (TreeNode n in nodes) { File.AppendAllText("/tmp/i8/tree.txt", ind + n.Text + " | " + ShellOperations.GetFilePath(n) + "\n"); Dump(n.Nodes, ind + "  "); }
+            Timer timer = new Timer();
+            timer.Interval = 200;
+            timer.Tick += delegate
+            {
+                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.GetType().Name == "MessageBoxForm").ToList())
+                {
+                    texts.Add(ClientTests.Field<string>(box, "msgbox_text"));
+                    box.Close();
+                }
+            };
+            timer.Start();
+            return timer;
         }
 
         static void Click(MainForm form, string menu, string item)
@@ -58,93 +60,114 @@ namespace HistoryExplorer.Tests
 
         static List<string> TreeChildren(MainForm form)
         {
-            FolderTreeView t = ClientTests.Field<FolderTreeView>(form, "folderTree");
-            Dump(t.Nodes, "");
-            TreeNode node = t.SelectedNode;
+            TreeNode node = ClientTests.Field<FolderTreeView>(form, "folderTree").SelectedNode;
             node.Expand();
             return node.Nodes.Cast<TreeNode>().Select(n => n.Text).ToList();
         }
 
+        /// <summary>Pumps until a visible form of type T is open, up to 8 s.</summary>
+        static T WaitFor<T>() where T : Form
+        {
+            for (int i = 0; i < 40; i++)
+            {
+                ClientTests.Pump(200);
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                if (form != null)
+                    return form;
+            }
+            return null;
+        }
+
+        /// <summary>Opens the folder and waits for the service's first poll, which reloads its watchers.</summary>
+        static MainForm OpenWatched(string folder)
+        {
+            UserSettings.MinFileDiffTime = 0;
+            MainForm form = ClientTests.Open(folder);
+            ClientTests.Pump(1000);
+            return form;
+        }
+
+        static int StoredCopies(string file)
+        {
+            using (Data data = new Data(false))
+                return data.GetFileEvents(file).Count(e => data.CopyFileVersionToPath(e, TestEnv.NewFolder(), "v") != "");
+        }
+
         [Fact]
-        public void OptionsAreSavedOnCloseAndShowHiddenFolders()
+        public void OptionsAreSavedOnCloseAndAppliedToTheTree()
         {
             string folder = ClientTests.IncludedFolder("a.txt");
             Directory.CreateDirectory(folder + ".hid");
             UserSettings.IncludeHiddenFolders = false;
+            List<string> messages = new List<string>();
+            Timer boxes = AnswerMessageBoxes(messages);
             MainForm form = ClientTests.Open(folder);
             try
             {
                 Assert.DoesNotContain(".hid", TreeChildren(form));
+                string fallback = null;
                 OnDialog<DlgToolsSettings>(dlg =>
                 {
-                    Shot("options");
-                    OnDialog("MessageBoxForm", box => { Shot("notfound"); box.Close(); });
-                    ClientTests.Field<ComboBox>(dlg, "comboBoxDiff").SelectedItem = "WinMerge";
+                    ComboBox tool = ClientTests.Field<ComboBox>(dlg, "comboBoxDiff");
+                    tool.SelectedItem = "WinMerge"; // not installed here
+                    fallback = (string)tool.SelectedItem;
+                    tool.SelectedItem = "Other...";
+                    ClientTests.Field<TextBox>(dlg, "textBoxOther").Text = "meld %1 %2";
+                    ClientTests.Field<CheckBox>(dlg, "checkBoxFileSavedNotifiers").Checked = false;
                     ClientTests.Field<CheckBox>(dlg, "checkShowHidden").Checked = true;
                     ClientTests.Field<Button>(dlg, "btnClose").PerformClick();
                 });
                 Click(form, "&Tools", "&Options...");
+                Assert.Equal("None", fallback);
+                Assert.Contains("The software couldn't be found. Please install it and try again.", messages);
                 Assert.Contains(".hid", TreeChildren(form));
-                Shot("after");
             }
             finally
             {
                 form.Close();
+                boxes.Stop();
             }
-        }
-
-        /// <summary>Saves a file of the open window's folder and waits for the one-file notification.</summary>
-        static DlgTrayNotificationOneFile SaveAndWait(string file, string text)
-        {
-            File.WriteAllText(file, text);
-            for (int i = 0; i < 40; i++)
-            {
-                ClientTests.Pump(200);
-                DlgTrayNotificationOneFile n = Application.OpenForms.OfType<DlgTrayNotificationOneFile>().FirstOrDefault(f => f.Visible);
-                if (n != null)
-                    return n;
-            }
-            File.WriteAllText("/tmp/i8/dbg.txt", DateTime.Now + " log: " + File.ReadAllText(Path.Combine(TestEnv.Root, "config", "History Explorer", "log.txt")));
-            return null;
+            // a restart reads them back
+            typeof(UserSettings).GetField("includeHiddenFolders", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            UserSettings.Initiate();
+            Assert.True(UserSettings.IncludeHiddenFolders);
+            Assert.False(UserSettings.ShowNotificationsUpdatedFiles);
+            Assert.Equal("Other...", HistoryExplorer.Client.Logic.Database.GetSetting("CompareTool"));
+            Assert.Equal("meld %1 %2", HistoryExplorer.Client.Logic.Database.GetSetting("CompareToolCommand"));
+            UserSettings.IncludeHiddenFolders = false;
+            UserSettings.ShowNotificationsUpdatedFiles = true;
         }
 
         [Fact]
         public void SavingATrackedFileShowsItsNotificationWhoseButtonsCommentAndDelete()
         {
             string folder = ClientTests.IncludedFolder("a.txt");
-            UserSettings.MinFileDiffTime = 0;
-            MainForm form = ClientTests.Open(folder);
-            ClientTests.Pump(1000); // the service's first poll reloads its watchers with the new folder
+            string file = folder + "a.txt";
+            MainForm form = OpenWatched(folder);
             try
             {
-                DlgTrayNotificationOneFile n = SaveAndWait(folder + "a.txt", "third");
-                ClientTests.Pump(1000);
-                Shot("onefile");
+                File.WriteAllText(file, "third");
+                DlgTrayNotificationOneFile n = WaitFor<DlgTrayNotificationOneFile>();
                 Assert.Equal("a.txt", ClientTests.Field<Label>(n, "labelFileName").Text);
                 OnDialog<DlgEditComment>(dlg =>
                 {
                     ClientTests.Field<TextBox>(dlg, "textBoxComment").Text = "from the tray";
-                    Shot("comment");
                     ClientTests.Field<Button>(dlg, "buttonOk").PerformClick();
-                    File.WriteAllText("/tmp/i8/dbg4.txt", "c=" + dlg.comment + " vis=" + dlg.Visible);
                 });
-                File.WriteAllText("/tmp/i8/dbg3.txt", ClientTests.Field<List<string>>(n, "fileNames").Count + " " + string.Join(",", ClientTests.Field<List<string>>(n, "fileNames")) + " v=" + HistoryExplorer.Client.Logic.File.GetLastFileEvent(folder + "a.txt").version);
                 ClientTests.Field<Button>(n, "buttonComment").PerformClick();
-                File.WriteAllText("/tmp/i8/dbg2.txt", ClientTests.Field<List<string>>(n, "fileNames").Count + " " + n.IsDisposed + " " + HistoryExplorer.Client.Logic.File.GetLastFileEvent(folder + "a.txt").version);
-                Assert.Equal("from the tray", HistoryExplorer.Client.Logic.File.GetLastFileEvent(folder + "a.txt").comment);
+                Assert.Equal("from the tray", HistoryExplorer.Client.Logic.File.GetLastFileEvent(file).comment);
 
-                n = SaveAndWait(folder + "a.txt", "fourth");
-                Assert.Equal("Don't save (version 4)", ClientTests.Field<Button>(n, "buttonDelete").Text);
+                File.WriteAllText(file, "fourth");
+                n = WaitFor<DlgTrayNotificationOneFile>();
+                Assert.Equal(4, StoredCopies(file));
                 ClientTests.Field<Button>(n, "buttonDelete").PerformClick();
-                Assert.Equal(3, ClientTests.Blobs(form));
-                Assert.Equal("from the tray", HistoryExplorer.Client.Logic.File.GetLastFileEvent(folder + "a.txt").comment);
-                ClientTests.Pump(3500); // the list shown is not shown again
+                Assert.Equal(3, StoredCopies(file));
+                ClientTests.Pump(3500); // the next refresh does not show the same list again
                 Assert.Empty(Application.OpenForms.OfType<DlgTrayNotificationOneFile>());
             }
             finally
             {
                 form.Close();
-                File.Copy(Path.Combine(TestEnv.Root, "config", "History Explorer", "log.txt"), "/tmp/i8/log.txt", true);
             }
         }
     }

@@ -256,8 +256,6 @@ namespace HistoryExplorer.Client.Forms
 		{
 			try
 			{
-				// A copy: the pop-up may close, and its list be emptied, while the comment is typed.
-				List<string> files = new List<string>(fileNames);
 				FadeOut(false);
 
 				DlgEditComment dlg = new DlgEditComment();
@@ -266,7 +264,7 @@ namespace HistoryExplorer.Client.Forms
 				dlg.ShowDialog();
 
 				fileNamesLocked = true;
-				foreach (string fileName in files)
+				foreach (string fileName in fileNames)
 				{
 					HistoryExplorer.Client.Logic.File.CommentLastFileEvent(fileName, dlg.comment);
 				}
