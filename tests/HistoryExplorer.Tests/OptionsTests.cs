@@ -68,10 +68,15 @@ namespace HistoryExplorer.Tests
         /// <summary>Pumps until a visible form of type T is open, up to 8 s.</summary>
         static T WaitFor<T>() where T : Form
         {
-            for (int i = 0; i < 40; i++)
+            return (T)WaitFor<Form>(f => f is T, 8000);
+        }
+
+        static Form WaitFor<T>(Func<Form, bool> match, int milliseconds)
+        {
+            for (int waited = 0; waited < milliseconds; waited += 200)
             {
                 ClientTests.Pump(200);
-                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && match(f));
                 if (form != null)
                     return form;
             }
@@ -169,6 +174,132 @@ namespace HistoryExplorer.Tests
             {
                 form.Close();
             }
+        }
+
+        /// <summary>A file of 1 MB moved in whole, so the service never sees it half written.</summary>
+        static void BigFile(string path)
+        {
+            string whole = TestEnv.NewFolder() + "whole";
+            File.WriteAllBytes(whole, new byte[1100000]);
+            File.Move(whole, path);
+        }
+
+        [Fact]
+        public void AFileOverTheSizeLimitShowsTheBigFileNotificationUnlessNotificationsAreOff()
+        {
+            string folder = ClientTests.IncludedFolder("a.txt");
+            UserSettings.UseMaxFileSize = true;
+            UserSettings.MaxFileSize = 0; // megabytes: a file of 1 MB is too big
+            MainForm form = OpenWatched(folder);
+            try
+            {
+                UserSettings.ShowNotificationsBigFiles = false;
+                UserSettings.ShowNotificationsUpdatedFiles = false;
+                BigFile(folder + "off.txt");
+                File.WriteAllText(folder + "a.txt", "third");
+                Assert.Null(WaitFor<Form>(f => f is DlgTrayNotificationBigFile || f is DlgTrayNotificationOneFile, 5000));
+
+                UserSettings.ShowNotificationsBigFiles = true;
+                UserSettings.ShowNotificationsUpdatedFiles = true;
+                BigFile(folder + "big.txt");
+                DlgTrayNotificationBigFile n = (DlgTrayNotificationBigFile)WaitFor<Form>(f => f is DlgTrayNotificationBigFile, 8000);
+                Assert.Equal(new[] { "big.txt" }, ClientTests.Field<ListBox>(n, "listBox1").Items.Cast<string>());
+            }
+            finally
+            {
+                form.Close();
+                UserSettings.UseMaxFileSize = false;
+            }
+        }
+
+        [Fact]
+        public void UpkeepAtTheStartKeepsTheMaximumNumberOfVersions()
+        {
+            string folder = ClientTests.IncludedFolder("a.txt");
+            string file = folder + "a.txt";
+            using (Data data = new Data(false))
+                for (int day = 1; day <= 2; day++)
+                {
+                    File.WriteAllText(file, "version " + (day + 2));
+                    File.SetLastWriteTime(file, DateTime.Now.AddHours(-24 + day));
+                    data.UpdateFolder(folder, true, false);
+                }
+            Assert.Equal(4, StoredCopies(file));
+            UserSettings.UseMaxVersions = true;
+            UserSettings.MaxVersions = 2;
+            MainForm form = ClientTests.Open(folder);
+            try
+            {
+                Assert.Equal(2, StoredCopies(file));
+            }
+            finally
+            {
+                form.Close();
+                UserSettings.UseMaxVersions = false;
+            }
+        }
+
+        [Fact]
+        public void UpdateDatabaseRecordsAFileAddedWhileNothingWatched()
+        {
+            string folder = ClientTests.IncludedFolder("a.txt");
+            File.WriteAllText(folder + "new.txt", "added while nothing watched");
+            MainForm form = ClientTests.Open(folder);
+            try
+            {
+                Click(form, "&File", "&Update database"); // the wait dialog closes by itself
+                Assert.Contains("new.txt", ClientTests.Listed(form));
+                Assert.Equal(1, StoredCopies(folder + "new.txt"));
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void AMadeUpLicenceIsAnsweredWithItsMessageAndTheStartStillRefuses()
+        {
+            RegistryKey[] hives = { Registry.LocalMachine, Registry.CurrentUser };
+            string[] names = { "userName", "licenseKey" };
+            object[] stored = new object[4];
+            for (int i = 0; i < 4; i++)
+                using (RegistryKey key = hives[i / 2].CreateSubKey(@"Software\History Explorer"))
+                    stored[i] = key.GetValue(names[i % 2]);
+            List<string> messages = new List<string>();
+            Timer boxes = AnswerMessageBoxes(messages);
+            bool started = false;
+            try
+            {
+                OnDialog<DlgLicense>(dlg =>
+                {
+                    ClientTests.Field<TextBox>(dlg, "txtName").Text = "Jane Doe";
+                    ClientTests.Field<TextBox>(dlg, "txtLicense").Text = "ABCD-1234-EFGH";
+                    ClientTests.Field<Button>(dlg, "btnOK").PerformClick();
+                });
+                using (DlgLicense dlg = new DlgLicense())
+                    dlg.ShowDialog();
+                Assert.Contains("The name and license don't match. \nPlease check that everything is exactly correct and try again.", messages);
+                try
+                {
+                    started = new DlgLicense().CheckLicense();
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
+                    // Mono 6.8 cannot open the shop page (Process.Start of a URL); the start is refused all the same
+                }
+            }
+            finally
+            {
+                boxes.Stop();
+                for (int i = 0; i < 4; i++)
+                    using (RegistryKey key = hives[i / 2].CreateSubKey(@"Software\History Explorer"))
+                        if (stored[i] == null)
+                            key.DeleteValue(names[i % 2], false);
+                        else
+                            key.SetValue(names[i % 2], stored[i]);
+            }
+            Assert.False(started);
         }
     }
 }
