@@ -228,9 +228,12 @@ namespace HistoryExplorer.Client.Logic {
                 ProcessStartInfo startInfo = new ProcessStartInfo(filename);
                 Process.Start(startInfo);
             } catch (System.ComponentModel.Win32Exception ex) {
-                // For this error code, the fallback opens the Windows Open With dialog through
-                // rundll32 so the user can pick a program. Any other Win32Exception is swallowed.
-                if (ex.ErrorCode == -2147467259) {
+                // Mono opens no file with its handler, so on Unix xdg-open does. For this error
+                // code on Windows, the fallback opens the Open With dialog through rundll32 so the
+                // user can pick a program. Any other Win32Exception is swallowed.
+                if (Environment.OSVersion.Platform == PlatformID.Unix) {
+                    Process.Start(new ProcessStartInfo("xdg-open", "\"" + filename + "\"") { UseShellExecute = false });
+                } else if (ex.ErrorCode == -2147467259) {
                     String p = Environment.GetFolderPath(Environment.SpecialFolder.System);
                     p = Utils.IncludeTrailingSlash(p);
 
@@ -243,7 +246,11 @@ namespace HistoryExplorer.Client.Logic {
 
         public static void OpenFolder(String foldername) {
             if (Directory.Exists(foldername)) {
-                Process.Start(foldername);
+                try {
+                    Process.Start(foldername);
+                } catch (System.ComponentModel.Win32Exception) when (Environment.OSVersion.Platform == PlatformID.Unix) {
+                    Process.Start(new ProcessStartInfo("xdg-open", "\"" + foldername + "\"") { UseShellExecute = false });
+                }
             }
         }
 
@@ -488,7 +495,9 @@ namespace HistoryExplorer.Client.Logic {
             // The paths are quoted because temp paths can contain spaces.
             compareToolCommand = compareToolCommand.Replace("%1", "\"" + tempFile1 + "\"");
             compareToolCommand = compareToolCommand.Replace("%2", "\"" + tempFile2 + "\"");
-            ProcessStartInfo startInfo = new ProcessStartInfo(compareToolCommand);
+            // The first word, quoted or not, is the program; the rest are its arguments.
+            var command = System.Text.RegularExpressions.Regex.Match(compareToolCommand.Trim(), "^(\"[^\"]*\"|\\S+)(.*)$");
+            ProcessStartInfo startInfo = new ProcessStartInfo(command.Groups[1].Value.Trim('"'), command.Groups[2].Value);
             startInfo.UseShellExecute = false;
             Process.Start(startInfo);
         }
