@@ -117,7 +117,6 @@ namespace HistoryExplorer.Tests
             Menu(2, "Edit Comment");
             form.Close();
             form = ClientTests.Open(folder); // a restart
-
             Assert.Equal("my note", Version(2).fileState.mComment);
             string shown = null;
             answer = f => { shown = Find<TextBox>(f, t => true).Text; Find<TextBox>(f, t => true).Text = "other"; ((DlgEditComment)f).CancelButton.PerformClick(); return true; };
@@ -169,7 +168,7 @@ namespace HistoryExplorer.Tests
             Assert.Equal("Please select 2 files.", Message(dialogs.Single()));
             ClientTests.Field<ListView>(detailed, "listView1").Items[2].Selected = true;
             compare.PerformClick();
-            for (int i = 0; i < 50 && !File.Exists(output); i++) ClientTests.Pump(100);
+            for (int i = 0; i < 50 && !(File.Exists(output) && File.ReadAllText(output).Length == 10); i++) ClientTests.Pump(100);
             Assert.Equal("a.txtthird", File.ReadAllText(output));
         }
 
@@ -178,9 +177,9 @@ namespace HistoryExplorer.Tests
         {
             Menu(1, "Open copy of folder from this time");
             string name = Path.GetFileName(folder.TrimEnd('/'));
-            string copy = Directory.GetDirectories(Path.GetTempPath(), name + " (From*")
-                .SelectMany(d => Directory.GetFiles(d, "a.txt", SearchOption.AllDirectories)).Single();
-            Assert.Equal("a.txt", File.ReadAllText(copy));
+            string[] copies = Directory.GetDirectories(Path.GetTempPath(), name + " (From*");
+            Assert.Equal("a.txt", File.ReadAllText(copies.SelectMany(d => Directory.GetFiles(d, "a.txt", SearchOption.AllDirectories)).Single()));
+            Directory.Delete(copies.Single(), true);
         }
     }
 }
