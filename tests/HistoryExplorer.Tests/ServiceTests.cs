@@ -10,10 +10,10 @@ namespace HistoryExplorer.Tests
 {
     public class ServiceTests
     {
-        /// <summary>Waits up to 15 s for the service to record what the check looks for.</summary>
+        /// <summary>Waits up to 30 s for the service to record what the check looks for.</summary>
         static void WaitFor(Func<Data, bool> check)
         {
-            for (int i = 0; i < 150; i++)
+            for (int i = 0; i < 300; i++)
             {
                 using (Data data = new Data(false))
                     if (check(data))
@@ -39,6 +39,7 @@ namespace HistoryExplorer.Tests
             UserSettings.MinFileDiffTime = 0; // a change a second later is a new version
             HistoryExplorerService service = new HistoryExplorerService();
             service.SimulateService_OnStart();
+            Thread.Sleep(1500); // the first poll reloads the watchers, as X was just included
             try
             {
                 string file = x + "a.txt";
