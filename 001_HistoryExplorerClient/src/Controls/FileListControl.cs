@@ -219,9 +219,9 @@ namespace HistoryExplorer.Client.Controls
                     parentFolder += listView1.SelectedItems[0].Text + "\\";
 
                 string dest_file = parentFolder + Path.GetFileName(sfile);
-                // File.Copy without overwrite throws when the destination exists, and the files
-                // after it are not copied.
-                System.IO.File.Copy(sfile, dest_file);
+                // The move takes the history along. It throws when the destination exists, and the
+                // files after it are not moved.
+                File.MoveFile(sfile, dest_file);
             }
 
             Utils.mainForm.RefreshData();
@@ -360,6 +360,8 @@ namespace HistoryExplorer.Client.Controls
 
                 SetupListViewItem(listView1.Items[listView1.Items.Count - 1], files[i], path);
             }
+            // Mono lays the items out (their Bounds, which UpdateSizes reads) only after EndUpdate.
+            listView1.EndUpdate();
 
             // UpdateSizes below resets the scroll value to 0 through UpdateScrollBar, so the value
             // is saved around it and restored, capped at the new Maximum. A refresh of the same
@@ -374,8 +376,6 @@ namespace HistoryExplorer.Client.Controls
 
             //Restore the scroll position 
             vScrollBar1.Value = Math.Min(saveScroll, vScrollBar1.Maximum);
-
-            listView1.EndUpdate();
         }
 
         /// <summary>
