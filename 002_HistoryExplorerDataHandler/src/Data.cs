@@ -1101,7 +1101,9 @@ namespace HistoryExplorer.DataHandler
                 folder = Utils.IncludeTrailingSlash(folder);
 
                 this.db.RemoveFileExclude(folder, fileName);
-                this.db.AddFolder(folder, false, false);
+                // A known folder keeps its flags; AddFolder would turn an included one off.
+                if (this.db.GetFolder(folder) == null)
+                    this.db.AddFolder(folder, false, false);
                 this.db.AddFileInclude(folder, fileName);
             }
             catch (Exception ex)
