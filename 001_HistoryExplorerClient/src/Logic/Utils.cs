@@ -228,6 +228,11 @@ namespace HistoryExplorer.Client.Logic {
                 ProcessStartInfo startInfo = new ProcessStartInfo(filename);
                 Process.Start(startInfo);
             } catch (System.ComponentModel.Win32Exception ex) {
+                // Mono on Unix opens no file through the shell; xdg-open (xdg-utils) does.
+                if (Environment.OSVersion.Platform == PlatformID.Unix) {
+                    Process.Start(new ProcessStartInfo("xdg-open", "\"" + filename + "\"") { UseShellExecute = false });
+                    return;
+                }
                 // For this error code, the fallback opens the Windows Open With dialog through
                 // rundll32 so the user can pick a program. Any other Win32Exception is swallowed.
                 if (ex.ErrorCode == -2147467259) {
