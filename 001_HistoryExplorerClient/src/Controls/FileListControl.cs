@@ -1087,7 +1087,7 @@ namespace HistoryExplorer.Client.Controls
 
             foreach (ListViewItem item in listView1.SelectedItems)
             {
-                string ext = Path.GetExtension(mFiles[item.Index].RealName());
+                string ext = Path.GetExtension(mFiles[item.Index].RealName()).ToLower(); // filters are matched in lower case
                 Utils.mainForm.Refresh();
                 Filter.RemoveFilter(ext, true);
             }
@@ -1126,7 +1126,7 @@ namespace HistoryExplorer.Client.Controls
             {
                 foreach (ListViewItem item in listView1.SelectedItems)
                 {
-                    string ext = Path.GetExtension(mFiles[item.Index].RealName());
+                    string ext = Path.GetExtension(mFiles[item.Index].RealName()).ToLower(); // filters are matched in lower case
                     Utils.mainForm.Refresh();
                     // New types are added under the "Other" category.
                     Filter.AddFilter(ext, "Other", true);
