@@ -1,0 +1,310 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using HistoryExplorer.Client;
+using HistoryExplorer.Client.Controls;
+using HistoryExplorer.DataHandler;
+using Xunit;
+
+namespace HistoryExplorer.Tests
+{
+    /// <summary>
+    /// Including and excluding folders and the file list's own actions, through its menu, keys and
+    /// list events, behind the licence check.
+    /// </summary>
+    public class FileListTests
+    {
+        static ListView List(MainForm form)
+        {
+            return ClientTests.Field<ListView>(ClientTests.Field<FileListControl>(form, "fileList"), "listView1");
+        }
+
+        static ListViewItem Item(MainForm form, string name)
+        {
+            return List(form).Items.Cast<ListViewItem>().First(i => i.Text == name);
+        }
+
+        static void Select(MainForm form, string name)
+        {
+            foreach (ListViewItem item in List(form).Items)
+                item.Selected = item.Text == name;
+        }
+
+        /// <summary>Clicks an item of the file list's menu with name selected.</summary>
+        static void Menu(MainForm form, string name, string menuItem)
+        {
+            Select(form, name);
+            ClientTests.Field<ToolStripMenuItem>(ClientTests.Field<FileListControl>(form, "fileList"), menuItem).PerformClick();
+            ClientTests.Pump();
+        }
+
+        /// <summary>Raises one of the list's own events (protected On... method).</summary>
+        static void Raise(MainForm form, string method, EventArgs e)
+        {
+            List(form).GetType().GetMethod(method, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(List(form), new object[] { e });
+        }
+
+        /// <summary>When the dialog named (or titled) name opens, ticks checks whose text starts with check, then clicks button.</summary>
+        static void Answer(string name, string button, string check = null, bool tick = true)
+        {
+            Timer timer = new Timer();
+            timer.Interval = 50;
+            timer.Tick += delegate
+            {
+                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => (f.Name == name || f.Text == name) && f.Visible);
+                if (form == null)
+                    return;
+                timer.Stop();
+                foreach (Control c in form.Controls)
+                {
+                    if (check != null && c.Text.StartsWith(check))
+                    {
+                        if (c is CheckBox) ((CheckBox)c).Checked = tick;
+                        if (c is RadioButton) ((RadioButton)c).Checked = tick;
+                    }
+                }
+                Button b = form.Controls.OfType<Button>().FirstOrDefault(c => c.Text == button);
+                if (b != null)
+                    b.PerformClick();
+                else
+                    form.DialogResult = button == "Yes" ? DialogResult.Yes : DialogResult.OK;
+            };
+            timer.Start();
+        }
+
+        static int Versions(string file)
+        {
+            using (Data data = new Data(false))
+                return data.GetFileEvents(file).Count;
+        }
+
+        static void WaitFor(Func<bool> check)
+        {
+            DateTime end = DateTime.Now.AddSeconds(20);
+            while (!check() && DateTime.Now < end)
+                ClientTests.Pump(100);
+            Assert.True(check());
+        }
+
+        static bool TreeLists(MainForm form, string folder)
+        {
+            Func<TreeNodeCollection, bool> find = null;
+            find = nodes => nodes.Cast<TreeNode>().Any(n => ShellOperations.GetFilePath(n) == folder.TrimEnd('/') || find(n.Nodes));
+            return find(ClientTests.Field<TreeView>(form, "folderTree").Nodes);
+        }
+
+        [Fact]
+        public void IncludingAFolderWithSubfoldersRecordsItsFilesAndTheServiceWatchesIt()
+        {
+            string parent = TestEnv.NewFolder();
+            string x = parent + "inc/";
+            Directory.CreateDirectory(x + "sub");
+            foreach (string f in new[] { "a.txt", "b.txt", "sub/c.txt" })
+                File.WriteAllText(x + f, f);
+            UserSettings.MinFileDiffTime = 0;
+            UserSettings.ShowHETreeView = true;
+            MainForm form = ClientTests.Open(parent);
+            try
+            {
+                Answer("DlgIncludeFolder", "OK", "Include subfolders");
+                Menu(form, "inc", "includeFolderToHistoryExplorerToolStripMenuItem");
+                Assert.Equal(new[] { 1, 1, 1 }, new[] { "a.txt", "b.txt", "sub/c.txt" }.Select(f => Versions(x + f)));
+                Assert.True(TreeLists(form, x));
+
+                System.Threading.Thread.Sleep(1100);
+                File.WriteAllText(x + "a.txt", "changed");
+                WaitFor(() => Versions(x + "a.txt") == 2);
+
+                form.SetCurrentPath(x, true);
+                Answer("DlgExcludeFolder", "OK", "Exclude subfolders");
+                Menu(form, "sub", "excludeFolderFromHistoryExplorerToolStripMenuItem");
+                Assert.Equal(0, Versions(x + "sub/c.txt"));
+                File.WriteAllText(x + "sub/c.txt", "changed");
+                ClientTests.Pump(1500);
+                Assert.Equal(0, Versions(x + "sub/c.txt"));
+                Assert.Equal(2, Versions(x + "a.txt"));
+            }
+            finally
+            {
+                UserSettings.ShowHETreeView = false;
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void WithoutSubfoldersOnlyTheFolderIsAddedAndAFolderThatCannotBeReadAddsNothing()
+        {
+            string parent = TestEnv.NewFolder();
+            Directory.CreateDirectory(parent + "one/sub");
+            File.WriteAllText(parent + "one/a.txt", "a");
+            File.WriteAllText(parent + "one/sub/c.txt", "c");
+            Directory.CreateDirectory(parent + "gone");
+            MainForm form = ClientTests.Open(parent);
+            try
+            {
+                Answer("DlgIncludeFolder", "OK", "Include subfolders", false);
+                Menu(form, "one", "includeFolderToHistoryExplorerToolStripMenuItem");
+                Assert.Equal(1, Versions(parent + "one/a.txt"));
+                Assert.Equal(0, Versions(parent + "one/sub/c.txt"));
+
+                Directory.Delete(parent + "gone"); // listed, then gone before the user includes it
+                bool told = false;
+                Answer("DlgIncludeFolder", "OK");
+                Timer message = new Timer { Interval = 50 };
+                message.Tick += delegate
+                {
+                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Information");
+                    if (box != null) { told = true; message.Stop(); box.DialogResult = DialogResult.OK; }
+                };
+                message.Start();
+                Menu(form, "gone", "includeFolderToHistoryExplorerToolStripMenuItem");
+                Assert.True(told);
+                using (Data data = new Data(false))
+                    Assert.DoesNotContain(parent + "gone/", data.GetAllFolderNames(false));
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void RenamingAndDraggingOntoAFolderKeepTheVersions()
+        {
+            string x = TestEnv.NewFolder("a.txt", "b.txt");
+            Directory.CreateDirectory(x + "dest");
+            using (Data data = new Data(false))
+            {
+                data.AddNewFolder(x, true, true);
+                data.UpdateFolder(x, true, false); // adds the subfolder
+            }
+            MainForm form = ClientTests.Open(x);
+            try
+            {
+                Select(form, "a.txt");
+                int index = Item(form, "a.txt").Index;
+                Raise(form, "OnBeforeLabelEdit", new LabelEditEventArgs(index, "a.txt"));
+                Raise(form, "OnAfterLabelEdit", new LabelEditEventArgs(index, "r.txt"));
+                Assert.True(File.Exists(x + "r.txt"));
+                Assert.Equal(0, Versions(x + "a.txt"));
+                Assert.True(Versions(x + "r.txt") >= 1);
+
+                ListViewItem dest = Item(form, "dest");
+                System.Drawing.Point p = List(form).PointToScreen(new System.Drawing.Point(dest.Bounds.X + 20, dest.Bounds.Y + dest.Bounds.Height / 2));
+                DragEventArgs drag = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { x + "b.txt" }), 0, p.X, p.Y, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.None);
+                Raise(form, "OnDragOver", drag);
+                Assert.NotEqual(DragDropEffects.None, drag.Effect);
+                Raise(form, "OnDragDrop", drag);
+                Assert.False(File.Exists(x + "b.txt"));
+                Assert.Equal("b.txt", File.ReadAllText(x + "dest/b.txt"));
+                Assert.True(Versions(x + "dest/b.txt") >= 1);
+                Assert.Equal(0, Versions(x + "b.txt"));
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void DeletingTheHistoryOrTheFileAndUndeleting()
+        {
+            string x = ClientTests.IncludedFolder("a.txt", "c.txt", "d.txt");
+            UserSettings.ShowDeletedFiles = true;
+            MainForm form = ClientTests.Open(x);
+            try
+            {
+                Answer("DlgDeleteFile", "Delete", "The history only");
+                Menu(form, "a.txt", "deleteToolStripMenuItem");
+                Assert.Equal("second", File.ReadAllText(x + "a.txt"));
+                Assert.True(Versions(x + "a.txt") < 2); // the folder is still included: at most a fresh first version
+
+                Answer("DlgDeleteFile", "Delete", "The items on disk only");
+                Menu(form, "c.txt", "deleteToolStripMenuItem");
+                Assert.False(File.Exists(x + "c.txt"));
+                Assert.Equal(5, Item(form, "c.txt").StateImageIndex); // shown deleted
+
+                Menu(form, "c.txt", "undeleteToolStripMenuItem");
+                Assert.Equal("c.txt", File.ReadAllText(x + "c.txt"));
+
+                File.Delete(x + "d.txt");
+                form.RefreshData();
+                Answer("Delete", "Yes");
+                Menu(form, "d.txt", "deletePermenantlyToolStripMenuItem");
+                Assert.Equal(0, Versions(x + "d.txt"));
+                Assert.DoesNotContain("d.txt", ClientTests.Listed(form));
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void ExcludingAndIncludingAFileOrItsType()
+        {
+            string x = ClientTests.IncludedFolder("a.txt", "B.TXT", "d.txt");
+            MainForm form = ClientTests.Open(x);
+            try
+            {
+                Answer("Exclude file", "OK");
+                Menu(form, "d.txt", "excludeFileFromBackupToolStripMenuItem");
+                Assert.Equal(0, Versions(x + "d.txt"));
+                Menu(form, "d.txt", "includeFileInBackupToolStripMenuItem");
+                Assert.Equal(1, Versions(x + "d.txt"));
+
+                // through an upper-case name: filters are matched in lower case
+                Answer("Exclude file", "OK");
+                Menu(form, "B.TXT", "excludeAllFilesOfThisTypeToolStripMenuItem");
+                Assert.Equal(new[] { 0, 0 }, new[] { "a.txt", "B.TXT" }.Select(f => Versions(x + f)));
+                File.WriteAllText(x + "a.txt", "third");
+                ClientTests.Pump(1500);
+                Assert.Equal(0, Versions(x + "a.txt"));
+
+                Menu(form, "B.TXT", "includeFilesOfThisTypeToolStripMenuItem");
+                Assert.Equal(new[] { 1, 1 }, new[] { "a.txt", "B.TXT" }.Select(f => Versions(x + f)));
+            }
+            finally
+            {
+                using (Data data = new Data(false)) // the database is shared with the other tests
+                    if (!data.GetFileEndingFilters("").Contains(".txt"))
+                        data.AddFilter(".txt", "Other");
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void OpenExploreAndNewFolder()
+        {
+            // A stand-in xdg-open records what the program asks to open.
+            string bin = TestEnv.NewFolder();
+            File.WriteAllText(bin + "xdg-open", "#!/bin/sh\necho \"$@\" > " + bin + "opened\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + bin + "xdg-open").WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+            string x = ClientTests.IncludedFolder("a.txt");
+            Directory.CreateDirectory(x + "sub");
+            MainForm form = ClientTests.Open(x);
+            try
+            {
+                Select(form, "a.txt");
+                Raise(form, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)); // the selection reaches the main form
+                Raise(form, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 5, 5, 0));
+                WaitFor(() => File.Exists(bin + "opened") && File.ReadAllText(bin + "opened").Trim() == x + "a.txt");
+
+                Menu(form, "sub", "exploreToolStripMenuItem");
+                Assert.Equal(x + "sub/", form.GetCurrentPath());
+
+                Menu(form, null, "newFolderToolStripMenuItem");
+                Assert.True(Directory.Exists(x + "sub/New Folder"));
+                Assert.Contains("New Folder", ClientTests.Listed(form));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                form.Close();
+            }
+        }
+    }
+}
