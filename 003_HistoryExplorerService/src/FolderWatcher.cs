@@ -42,6 +42,9 @@ namespace HistoryExplorer.Service
 
         public void Stop()
         {
+            // Disposing closes the watch: on Linux each watcher holds one of the few inotify instances.
+            watch.EnableRaisingEvents = false;
+            watch.Dispose();
             watch = null;
         }
 
