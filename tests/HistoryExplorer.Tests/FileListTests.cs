@@ -117,6 +117,7 @@ namespace HistoryExplorer.Tests
                 WaitFor(() => Versions(x + "a.txt") == 2);
 
                 form.SetCurrentPath(x, true);
+                Assert.True(List(form).Height >= List(form).Items.Cast<ListViewItem>().Max(i => i.Bounds.Bottom)); // every row shows
                 Answer("DlgExcludeFolder", "OK", "Exclude subfolders");
                 Menu(form, "sub", "excludeFolderFromHistoryExplorerToolStripMenuItem");
                 Assert.Equal(0, Versions(x + "sub/c.txt"));
