@@ -10,8 +10,8 @@ using Xunit;
 namespace HistoryExplorer.Tests
 {
     /// <summary>
-    /// Including and excluding folders and the file list's own actions, through its menu, keys and
-    /// list events, behind the licence check.
+    /// Including and excluding folders and the file list's own actions, through its menu and its
+    /// list's events, behind the licence check.
     /// </summary>
     public class FileListTests
     {
@@ -45,8 +45,11 @@ namespace HistoryExplorer.Tests
             List(form).GetType().GetMethod(method, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(List(form), new object[] { e });
         }
 
-        /// <summary>When the dialog named (or titled) name opens, ticks checks whose text starts with check, then clicks button.</summary>
-        static void Answer(string name, string button, string check = null, bool tick = true)
+        /// <summary>
+        /// When the dialog named (or titled) name opens, sets the check boxes or radio buttons whose
+        /// text starts with check, then clicks button. The timer stops once it has answered.
+        /// </summary>
+        static Timer Answer(string name, string button, string check = null, bool tick = true)
         {
             Timer timer = new Timer();
             timer.Interval = 50;
@@ -57,13 +60,8 @@ namespace HistoryExplorer.Tests
                     return;
                 timer.Stop();
                 foreach (Control c in form.Controls)
-                {
                     if (check != null && c.Text.StartsWith(check))
-                    {
-                        if (c is CheckBox) ((CheckBox)c).Checked = tick;
-                        if (c is RadioButton) ((RadioButton)c).Checked = tick;
-                    }
-                }
+                        c.GetType().GetProperty("Checked").SetValue(c, tick);
                 Button b = form.Controls.OfType<Button>().FirstOrDefault(c => c.Text == button);
                 if (b != null)
                     b.PerformClick();
@@ -71,6 +69,7 @@ namespace HistoryExplorer.Tests
                     form.DialogResult = button == "Yes" ? DialogResult.Yes : DialogResult.OK;
             };
             timer.Start();
+            return timer;
         }
 
         static int Versions(string file)
@@ -150,17 +149,10 @@ namespace HistoryExplorer.Tests
                 Assert.Equal(0, Versions(parent + "one/sub/c.txt"));
 
                 Directory.Delete(parent + "gone"); // listed, then gone before the user includes it
-                bool told = false;
                 Answer("DlgIncludeFolder", "OK");
-                Timer message = new Timer { Interval = 50 };
-                message.Tick += delegate
-                {
-                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Information");
-                    if (box != null) { told = true; message.Stop(); box.DialogResult = DialogResult.OK; }
-                };
-                message.Start();
+                Timer message = Answer("Information", "OK");
                 Menu(form, "gone", "includeFolderToHistoryExplorerToolStripMenuItem");
-                Assert.True(told);
+                Assert.False(message.Enabled); // the message was shown and answered
                 using (Data data = new Data(false))
                     Assert.DoesNotContain(parent + "gone/", data.GetAllFolderNames(false));
             }
