@@ -144,7 +144,7 @@ namespace HistoryExplorer.Tests
         }
 
         [Fact]
-        public void SavingATrackedFileShowsItsNotificationWhoseButtonsCommentAndDelete()
+        public void SavingATrackedFileShowsItsNotificationWhoseButtonsCommentDeleteAndOpenTheFolder()
         {
             string folder = ClientTests.IncludedFolder("a.txt");
             string file = folder + "a.txt";
@@ -169,6 +169,15 @@ namespace HistoryExplorer.Tests
                 Assert.Equal(3, StoredCopies(file));
                 ClientTests.Pump(3500); // the next refresh does not show the same list again
                 Assert.Empty(Application.OpenForms.OfType<DlgTrayNotificationOneFile>());
+                form.SetCurrentPath(HistoryExplorer.Client.Logic.Utils.MyComputerString, true);
+                form.WindowState = FormWindowState.Minimized;
+                File.WriteAllText(file, "fifth");
+                n = WaitFor<DlgTrayNotificationOneFile>();
+                ClientTests.Field<Button>(n, "buttonOpenFolder").PerformClick();
+                ClientTests.Pump(1500);
+                Assert.Equal(folder, form.GetCurrentPath());
+                Assert.Equal(FormWindowState.Normal, form.WindowState);
+                Assert.Contains("a.txt", ClientTests.Listed(form));
             }
             finally
             {
