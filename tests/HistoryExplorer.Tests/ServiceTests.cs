@@ -35,7 +35,10 @@ namespace HistoryExplorer.Tests
             string x = TestEnv.NewFolder();
             Directory.CreateDirectory(x + "sub");
             using (Data data = new Data(false))
+            {
+                data.EmptyDatabase(); // X alone is watched: each watcher holds one of Linux's few inotify instances
                 data.AddNewFolder(x, true, true);
+            }
             UserSettings.MinFileDiffTime = 0; // a change a second later is a new version
             HistoryExplorerService service = new HistoryExplorerService();
             service.SimulateService_OnStart();
