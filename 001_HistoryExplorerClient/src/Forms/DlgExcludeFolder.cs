@@ -1,73 +1,14 @@
-using System;
-using System.Drawing;
-using System.Windows.Forms;
-
 namespace HistoryExplorer.Client.Forms
 {
     /// <summary>
     /// Asks whether the subfolders of the folders being excluded go too. After OK the caller
     /// reads includeSubfolders.
     /// </summary>
-    public class DlgExcludeFolder : Form
+    public class DlgExcludeFolder : DlgIncludeFolder
     {
-        public bool includeSubfolders;
-        private Label labelText;
-        private CheckBox checkBoxSubfolders;
-        private Button buttonOk;
-        private Button buttonCancel;
-
         public DlgExcludeFolder()
+            : base("DlgExcludeFolder", "Exclude Folder", "The selected folders will be excluded from History Explorer, and the history of their files will be deleted.", "Exclude subfolders too")
         {
-            InitializeComponent();
-        }
-
-        private void ButtonOkClick(object sender, EventArgs e)
-        {
-            includeSubfolders = checkBoxSubfolders.Checked;
-        }
-
-        private void InitializeComponent()
-        {
-            this.labelText = new Label();
-            this.checkBoxSubfolders = new CheckBox();
-            this.buttonOk = new Button();
-            this.buttonCancel = new Button();
-            this.SuspendLayout();
-            this.labelText.Location = new Point(12, 12);
-            this.labelText.Size = new Size(296, 32);
-            this.labelText.Text = "The selected folders will be excluded from History Explorer, and the history of their files will be deleted.";
-            this.checkBoxSubfolders.Checked = true;
-            this.checkBoxSubfolders.Location = new Point(12, 52);
-            this.checkBoxSubfolders.Size = new Size(296, 20);
-            this.checkBoxSubfolders.TabIndex = 0;
-            this.checkBoxSubfolders.Text = "Exclude subfolders too";
-            this.buttonOk.DialogResult = DialogResult.OK;
-            this.buttonOk.Location = new Point(152, 84);
-            this.buttonOk.Size = new Size(75, 23);
-            this.buttonOk.TabIndex = 1;
-            this.buttonOk.Text = "OK";
-            this.buttonOk.Click += new EventHandler(this.ButtonOkClick);
-            this.buttonCancel.DialogResult = DialogResult.Cancel;
-            this.buttonCancel.Location = new Point(233, 84);
-            this.buttonCancel.Size = new Size(75, 23);
-            this.buttonCancel.TabIndex = 2;
-            this.buttonCancel.Text = "Cancel";
-            this.AcceptButton = this.buttonOk;
-            this.CancelButton = this.buttonCancel;
-            this.ClientSize = new Size(320, 119);
-            this.Controls.Add(this.labelText);
-            this.Controls.Add(this.checkBoxSubfolders);
-            this.Controls.Add(this.buttonOk);
-            this.Controls.Add(this.buttonCancel);
-            this.FormBorderStyle = FormBorderStyle.FixedDialog;
-            this.MaximizeBox = false;
-            this.MinimizeBox = false;
-            this.Name = "DlgExcludeFolder";
-            this.ShowIcon = false;
-            this.ShowInTaskbar = false;
-            this.StartPosition = FormStartPosition.CenterParent;
-            this.Text = "Exclude Folder";
-            this.ResumeLayout(false);
         }
     }
 }

@@ -17,8 +17,17 @@ namespace HistoryExplorer.Client.Forms
         private Button buttonCancel;
 
         public DlgIncludeFolder()
+            : this("DlgIncludeFolder", "Include Folder", "The selected folders will be included in History Explorer, which will keep the history of their files.", "Include subfolders")
+        {
+        }
+
+        protected DlgIncludeFolder(string name, string title, string text, string subfoldersText)
         {
             InitializeComponent();
+            this.Name = name;
+            this.Text = title;
+            this.labelText.Text = text;
+            this.checkBoxSubfolders.Text = subfoldersText;
         }
 
         private void ButtonOkClick(object sender, EventArgs e)
@@ -35,12 +44,10 @@ namespace HistoryExplorer.Client.Forms
             this.SuspendLayout();
             this.labelText.Location = new Point(12, 12);
             this.labelText.Size = new Size(296, 32);
-            this.labelText.Text = "The selected folders will be included in History Explorer, which will keep the history of their files.";
             this.checkBoxSubfolders.Checked = true;
             this.checkBoxSubfolders.Location = new Point(12, 52);
             this.checkBoxSubfolders.Size = new Size(296, 20);
             this.checkBoxSubfolders.TabIndex = 0;
-            this.checkBoxSubfolders.Text = "Include subfolders";
             this.buttonOk.DialogResult = DialogResult.OK;
             this.buttonOk.Location = new Point(152, 84);
             this.buttonOk.Size = new Size(75, 23);
@@ -62,11 +69,9 @@ namespace HistoryExplorer.Client.Forms
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
-            this.Name = "DlgIncludeFolder";
             this.ShowIcon = false;
             this.ShowInTaskbar = false;
             this.StartPosition = FormStartPosition.CenterParent;
-            this.Text = "Include Folder";
             this.ResumeLayout(false);
         }
     }
