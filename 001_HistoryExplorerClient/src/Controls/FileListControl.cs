@@ -365,6 +365,8 @@ namespace HistoryExplorer.Client.Controls
             // is saved around it and restored, capped at the new Maximum. A refresh of the same
             // folder keeps its position; a new folder was already reset to 0 above.
             UpdateSelectedFiles();
+            // Mono lays out the new items only at EndUpdate; UpdateSizes reads their Bounds.
+            listView1.EndUpdate();
 
             //Save the scroll position 
             int saveScroll = vScrollBar1.Value;
@@ -374,8 +376,6 @@ namespace HistoryExplorer.Client.Controls
 
             //Restore the scroll position 
             vScrollBar1.Value = Math.Min(saveScroll, vScrollBar1.Maximum);
-
-            listView1.EndUpdate();
         }
 
         /// <summary>
@@ -743,6 +743,8 @@ namespace HistoryExplorer.Client.Controls
                 listView1.Height = visibleHeight;
             // This leaves room for the 16-pixel scroll bar at the right edge.
             columnHeader1.Width = this.ClientSize.Width - 20;
+            // Mono does not move an anchored control while it is hidden, so the bar is placed here.
+            vScrollBar1.SetBounds(ClientSize.Width - vScrollBar1.Width, mListTop, vScrollBar1.Width, visibleHeight);
 
             //Update the scroll bar to be the correct size
             UpdateScrollBar();

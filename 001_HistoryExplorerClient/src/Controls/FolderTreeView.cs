@@ -81,7 +81,7 @@ namespace HistoryExplorer.Client.Controls
 
         private static string Key(string path)
         {
-            return Utils.IncludeTrailingSlash(path.Replace('/', '\\')).ToLowerInvariant();
+            return Utils.IncludeTrailingSlash(path.Replace('\\', '/').Replace('/', System.IO.Path.DirectorySeparatorChar)).ToLowerInvariant();
         }
 
         /// <summary>
