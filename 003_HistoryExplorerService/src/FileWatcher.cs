@@ -28,6 +28,7 @@ namespace HistoryExplorer.Service
 
         public void Stop() {
             watch.EnableRaisingEvents = false;
+            watch.Dispose();
             watch = null;
         }
 

@@ -42,6 +42,7 @@ namespace HistoryExplorer.Service
 
         public void Stop()
         {
+            watch.Dispose();
             watch = null;
         }
 

@@ -248,8 +248,9 @@ namespace HistoryExplorer.Service
 				Utils.WindowsEventLog(ex.Message, System.Diagnostics.EventLogEntryType.Error);
 			}
 			finally {
-				//Restart Timer
-				this.timer_DequeueFiles.Start();
+				//Restart Timer, unless OnStop came meanwhile (it clears AutoReset)
+				if (this.timer_DequeueFiles.AutoReset)
+					this.timer_DequeueFiles.Start();
 			}
 		}
 		//Poll folders and check if they have changed
@@ -271,7 +272,8 @@ namespace HistoryExplorer.Service
 			catch(Exception ex) {
 				Utils.WindowsEventLog(ex.Message, System.Diagnostics.EventLogEntryType.Error);
 			}
-			timer_Poll.Start();
+			if (timer_Poll.AutoReset)
+				timer_Poll.Start();
 		}
 
 		//Check if folders has changed and in such case reload watchers

@@ -238,6 +238,7 @@ namespace HistoryExplorer.Tests
             try
             {
                 int blobs = Blobs(form);
+                Pump(1000); // the service's first poll reloads its watchers for the folder just included
                 File.WriteAllText(a + "b.txt", "changed");
                 for (int i = 0; i < 100 && Blobs(form) == blobs; i++)
                     Pump(100);
