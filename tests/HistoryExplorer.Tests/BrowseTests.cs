@@ -238,7 +238,15 @@ namespace HistoryExplorer.Tests
             try
             {
                 int blobs = Blobs(form);
-                Pump(1000); // the service's first poll reloads its watchers for the folder just included
+                // The service's first poll reloads its watchers for the folder just included.
+                for (int i = 0; i < 50; i++)
+                {
+                    using (Data data = new Data(false))
+                        if (!data.HasIncludedFoldersChanged())
+                            break;
+                    Pump(100);
+                }
+                Pump(500);
                 File.WriteAllText(a + "b.txt", "changed");
                 for (int i = 0; i < 100 && Blobs(form) == blobs; i++)
                     Pump(100);
