@@ -175,6 +175,7 @@ namespace HistoryExplorer.Tests
             finally
             {
                 form.Close();
+                UserSettings.ZoomLevel = 4; // the week the other tests expect
             }
         }
 
