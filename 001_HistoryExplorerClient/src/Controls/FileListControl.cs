@@ -743,6 +743,8 @@ namespace HistoryExplorer.Client.Controls
                 listView1.Height = visibleHeight;
             // This leaves room for the 16-pixel scroll bar at the right edge.
             columnHeader1.Width = this.ClientSize.Width - 20;
+            // Mono does not move an anchored control while it is hidden, so the bar is placed here.
+            vScrollBar1.SetBounds(ClientSize.Width - vScrollBar1.Width, mListTop, vScrollBar1.Width, visibleHeight);
 
             //Update the scroll bar to be the correct size
             UpdateScrollBar();
