@@ -33,13 +33,6 @@ namespace HistoryExplorer.Tests
             return a;
         }
 
-        /// <summary>Raises a control's protected event method, as Windows does for a user's input.</summary>
-        static void Raise(object control, string method, EventArgs e)
-        {
-            control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { e.GetType() }, null).Invoke(control, new object[] { e });
-            Pump(100);
-        }
-
         static T Find<T>(IEnumerable items, string text) where T : class
         {
             foreach (object item in items)
@@ -55,11 +48,6 @@ namespace HistoryExplorer.Tests
         static Control Panel(MainForm form)
         {
             return Field<Control>(Field<TimeLineControl>(form, "timeLine"), "innerPanel2");
-        }
-
-        static ListView List(MainForm form)
-        {
-            return Field<ListView>(Field<FileListControl>(form, "fileList"), "listView1");
         }
 
         [Fact]

@@ -58,10 +58,21 @@ namespace HistoryExplorer.Tests
             return form;
         }
 
+        internal static ListView List(MainForm form)
+        {
+            return Field<ListView>(Field<FileListControl>(form, "fileList"), "listView1");
+        }
+
         internal static List<string> Listed(MainForm form)
         {
-            ListView list = Field<ListView>(Field<FileListControl>(form, "fileList"), "listView1");
-            return list.Items.Cast<ListViewItem>().Select(i => i.Text).ToList();
+            return List(form).Items.Cast<ListViewItem>().Select(i => i.Text).ToList();
+        }
+
+        /// <summary>Raises a control's protected event method, as Windows does for a user's input.</summary>
+        internal static void Raise(object control, string method, EventArgs e)
+        {
+            control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { e.GetType() }, null).Invoke(control, new object[] { e });
+            Pump(100);
         }
 
         internal static int Blobs(MainForm form)

@@ -15,19 +15,14 @@ namespace HistoryExplorer.Tests
     /// </summary>
     public class FileListTests
     {
-        static ListView List(MainForm form)
-        {
-            return ClientTests.Field<ListView>(ClientTests.Field<FileListControl>(form, "fileList"), "listView1");
-        }
-
         static ListViewItem Item(MainForm form, string name)
         {
-            return List(form).Items.Cast<ListViewItem>().First(i => i.Text == name);
+            return ClientTests.List(form).Items.Cast<ListViewItem>().First(i => i.Text == name);
         }
 
         static void Select(MainForm form, string name)
         {
-            foreach (ListViewItem item in List(form).Items)
+            foreach (ListViewItem item in ClientTests.List(form).Items)
                 item.Selected = item.Text == name;
         }
 
@@ -37,12 +32,6 @@ namespace HistoryExplorer.Tests
             Select(form, name);
             ClientTests.Field<ToolStripMenuItem>(ClientTests.Field<FileListControl>(form, "fileList"), menuItem).PerformClick();
             ClientTests.Pump();
-        }
-
-        /// <summary>Raises one of the list's own events (protected On... method).</summary>
-        static void Raise(MainForm form, string method, EventArgs e)
-        {
-            List(form).GetType().GetMethod(method, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(List(form), new object[] { e });
         }
 
         /// <summary>
@@ -116,7 +105,7 @@ namespace HistoryExplorer.Tests
                 WaitFor(() => Versions(x + "a.txt") == 2);
 
                 form.SetCurrentPath(x, true);
-                Assert.True(List(form).Height >= List(form).Items.Cast<ListViewItem>().Max(i => i.Bounds.Bottom)); // every row shows
+                Assert.True(ClientTests.List(form).Height >= ClientTests.List(form).Items.Cast<ListViewItem>().Max(i => i.Bounds.Bottom)); // every row shows
                 Answer("DlgExcludeFolder", "OK", "Exclude subfolders");
                 Menu(form, "sub", "excludeFolderFromHistoryExplorerToolStripMenuItem");
                 Assert.Equal(0, Versions(x + "sub/c.txt"));
@@ -177,18 +166,18 @@ namespace HistoryExplorer.Tests
             {
                 Select(form, "a.txt");
                 int index = Item(form, "a.txt").Index;
-                Raise(form, "OnBeforeLabelEdit", new LabelEditEventArgs(index, "a.txt"));
-                Raise(form, "OnAfterLabelEdit", new LabelEditEventArgs(index, "r.txt"));
+                ClientTests.Raise(ClientTests.List(form), "OnBeforeLabelEdit", new LabelEditEventArgs(index, "a.txt"));
+                ClientTests.Raise(ClientTests.List(form), "OnAfterLabelEdit", new LabelEditEventArgs(index, "r.txt"));
                 Assert.True(File.Exists(x + "r.txt"));
                 Assert.Equal(0, Versions(x + "a.txt"));
                 Assert.True(Versions(x + "r.txt") >= 1);
 
                 ListViewItem dest = Item(form, "dest");
-                System.Drawing.Point p = List(form).PointToScreen(new System.Drawing.Point(dest.Bounds.X + 20, dest.Bounds.Y + dest.Bounds.Height / 2));
+                System.Drawing.Point p = ClientTests.List(form).PointToScreen(new System.Drawing.Point(dest.Bounds.X + 20, dest.Bounds.Y + dest.Bounds.Height / 2));
                 DragEventArgs drag = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { x + "b.txt" }), 0, p.X, p.Y, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.None);
-                Raise(form, "OnDragOver", drag);
+                ClientTests.Raise(ClientTests.List(form), "OnDragOver", drag);
                 Assert.NotEqual(DragDropEffects.None, drag.Effect);
-                Raise(form, "OnDragDrop", drag);
+                ClientTests.Raise(ClientTests.List(form), "OnDragDrop", drag);
                 Assert.False(File.Exists(x + "b.txt"));
                 Assert.Equal("b.txt", File.ReadAllText(x + "dest/b.txt"));
                 Assert.True(Versions(x + "dest/b.txt") >= 1);
@@ -282,8 +271,8 @@ namespace HistoryExplorer.Tests
             try
             {
                 Select(form, "a.txt");
-                Raise(form, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)); // the selection reaches the main form
-                Raise(form, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 5, 5, 0));
+                ClientTests.Raise(ClientTests.List(form), "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)); // the selection reaches the main form
+                ClientTests.Raise(ClientTests.List(form), "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 5, 5, 0));
                 WaitFor(() => File.Exists(bin + "opened") && File.ReadAllText(bin + "opened").Trim() == x + "a.txt");
 
                 Menu(form, "sub", "exploreToolStripMenuItem");
