@@ -127,7 +127,7 @@ namespace HistoryExplorer.Client.Forms
                         {
                             Utils.Log( "CheckLicense", "CheckTrialValid returned false" );
                             MessageBox.Show("Your evaluation period has expired. \nPlease purchase a valid license.", "Trial version");
-                            System.Diagnostics.Process.Start(Utils.GetBuyNowAddress());
+                            Utils.OpenWithShell(Utils.GetBuyNowAddress());
                             return false;
                         }
                         else
@@ -147,7 +147,7 @@ namespace HistoryExplorer.Client.Forms
                     {
                         Utils.Log( "CheckLicense", "CheckCurrentLicenseValid returned false" );
                         MessageBox.Show("Your license is not valid. \nPlease purchase a valid license.", "License");
-                        System.Diagnostics.Process.Start(Utils.GetBuyNowAddress());
+                        Utils.OpenWithShell(Utils.GetBuyNowAddress());
                         return false;
                     }
                     // else valid license
@@ -173,7 +173,7 @@ namespace HistoryExplorer.Client.Forms
                     // expired license ends here and returns false.
                     if( License.GetDaysLeftForCurrentLicense() < 0 ) //not valid
                     {
-                        System.Diagnostics.Process.Start(Utils.GetBuyNowAddress());
+                        Utils.OpenWithShell(Utils.GetBuyNowAddress());
                         return false;
                     }
                 }
@@ -187,7 +187,7 @@ namespace HistoryExplorer.Client.Forms
                 Utils.Log( "CheckLicense:", e.Message );
                 MessageBox.Show("Your license is not valid. \nPlease purchase a valid license,", "License");
 
-                System.Diagnostics.Process.Start(Utils.GetBuyNowAddress());
+                Utils.OpenWithShell(Utils.GetBuyNowAddress());
                 return false;
             }
         }

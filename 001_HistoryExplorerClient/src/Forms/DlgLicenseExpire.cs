@@ -55,17 +55,17 @@ namespace HistoryExplorer.Client.Forms
         }
         private void pictureBuyNow_Click(object sender, System.EventArgs e)
         {
-            System.Diagnostics.Process.Start(Utils.GetBuyNowAddress());
+            Utils.OpenWithShell(Utils.GetBuyNowAddress());
         }
 
         private void pictureViewDemo_Click(object sender, System.EventArgs e)
         {
-            System.Diagnostics.Process.Start(Utils.GetViewDemoAddress());
+            Utils.OpenWithShell(Utils.GetViewDemoAddress());
         }
 
         private void pictureGotoWeb_Click(object sender, System.EventArgs e)
         {
-            System.Diagnostics.Process.Start(Utils.GetVisitWebAddress());
+            Utils.OpenWithShell(Utils.GetVisitWebAddress());
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace HistoryExplorer.Client.Forms
         private void get30daysfree_Click(object sender, System.EventArgs e)
         {
             // Opens the extension request page. The dialog stays open.
-            System.Diagnostics.Process.Start(Utils.Get30DaysFree());
+            Utils.OpenWithShell(Utils.Get30DaysFree());
         }
 
 

@@ -47,17 +47,17 @@ namespace HistoryExplorer.Client.Forms
         {
             // Opens the address with the shell's default handler. Each click starts a new process,
             // and the dialog stays open.
-            System.Diagnostics.Process.Start(Utils.GetBuyNowAddress());
+            Utils.OpenWithShell(Utils.GetBuyNowAddress());
         }
 
         private void pictureViewDemo_Click(object sender, System.EventArgs e)
         {
-            System.Diagnostics.Process.Start(Utils.GetViewDemoAddress());
+            Utils.OpenWithShell(Utils.GetViewDemoAddress());
         }
 
         private void pictureGotoWeb_Click(object sender, System.EventArgs e)
         {
-            System.Diagnostics.Process.Start(Utils.GetVisitWebAddress());
+            Utils.OpenWithShell(Utils.GetVisitWebAddress());
         }
         /// <summary>
         /// Clean up any resources being used.

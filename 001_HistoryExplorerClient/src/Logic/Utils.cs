@@ -246,11 +246,19 @@ namespace HistoryExplorer.Client.Logic {
 
         public static void OpenFolder(String foldername) {
             if (Directory.Exists(foldername)) {
-                try {
-                    Process.Start(foldername);
-                } catch (System.ComponentModel.Win32Exception) when (Environment.OSVersion.Platform == PlatformID.Unix) {
-                    Process.Start(new ProcessStartInfo("xdg-open", "\"" + foldername + "\"") { UseShellExecute = false });
-                }
+                OpenWithShell(foldername);
+            }
+        }
+
+        /// <summary>
+        /// Opens a folder or a web address with the system's handler: Mono's shell start opens
+        /// none on Unix, xdg-open (xdg-utils) does.
+        /// </summary>
+        internal static void OpenWithShell(String target) {
+            try {
+                Process.Start(target);
+            } catch (System.ComponentModel.Win32Exception) when (Environment.OSVersion.Platform == PlatformID.Unix) {
+                Process.Start(new ProcessStartInfo("xdg-open", "\"" + target + "\"") { UseShellExecute = false });
             }
         }
 
