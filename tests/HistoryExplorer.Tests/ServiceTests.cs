@@ -24,6 +24,16 @@ namespace HistoryExplorer.Tests
                 Assert.True(check(data));
         }
 
+        /// <summary>
+        /// Waits for the poll that reloads the watchers once the included folders changed: an
+        /// event while they are recreated is not seen.
+        /// </summary>
+        static void Reloaded()
+        {
+            WaitFor(d => !d.HasIncludedFoldersChanged());
+            Thread.Sleep(500);
+        }
+
         static string[] Events(Data data, string file)
         {
             return data.GetFileEvents(file).Select(e => e.eventType).ToArray();
@@ -42,7 +52,7 @@ namespace HistoryExplorer.Tests
             UserSettings.MinFileDiffTime = 0; // a change a second later is a new version
             HistoryExplorerService service = new HistoryExplorerService();
             service.SimulateService_OnStart();
-            Thread.Sleep(1500); // the first poll reloads the watchers, as X was just included
+            Reloaded();
             try
             {
                 string file = x + "a.txt";
@@ -63,16 +73,17 @@ namespace HistoryExplorer.Tests
 
                 Directory.CreateDirectory(x + "new");
                 WaitFor(d => d.GetAllFolderNames(false).Contains(x + "new/"));
+                Reloaded();
                 Directory.Move(x + "new", x + "renamed");
                 WaitFor(d => d.GetAllFolderNames(false).Contains(x + "renamed/"));
-                Thread.Sleep(1000); // the watchers reload with the new name
+                Reloaded();
                 Directory.Delete(x + "renamed");
                 WaitFor(d => d.GetAllFolders(false).Single(f => f.name == x + "renamed/").deleted);
 
                 string y = TestEnv.NewFolder();
                 using (Data data = new Data(false))
                     data.AddNewFolder(y, false, true);
-                Thread.Sleep(1500); // the next poll reloads the watchers
+                Reloaded();
                 File.WriteAllText(y + "b.txt", "b");
                 WaitFor(d => Events(d, y + "b.txt").Length == 1);
             }
