@@ -92,6 +92,7 @@ namespace HistoryExplorer.Tests
                 Assert.Contains("a.txt", Listed(form));
                 Assert.Equal(2, Blobs(form));
                 form.Size = new System.Drawing.Size(1000, 700);
+                Pump();
             }
             finally
             {
