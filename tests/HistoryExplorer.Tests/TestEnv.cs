@@ -3,9 +3,20 @@ using System.IO;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: HistoryExplorer.Tests.PrivateDataFolder]
 
 namespace HistoryExplorer.Tests
 {
+    /// <summary>Every test starts on the run's private data folder, whatever it touches first.</summary>
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public class PrivateDataFolderAttribute : Xunit.Sdk.BeforeAfterTestAttribute
+    {
+        public override void Before(System.Reflection.MethodInfo methodUnderTest)
+        {
+            Directory.CreateDirectory(TestEnv.Root);
+        }
+    }
+
     /// <summary>
     /// One private data folder for the whole run (the data layer keeps its paths in statics), and a
     /// fresh folder of files for each test.
