@@ -225,15 +225,11 @@ namespace HistoryExplorer.Client.Logic {
                 return;
             }
             try {
-                ProcessStartInfo startInfo = new ProcessStartInfo(filename);
-                Process.Start(startInfo);
+                OpenWithShell(filename);
             } catch (System.ComponentModel.Win32Exception ex) {
-                // Mono opens no file with its handler, so on Unix xdg-open does. For this error
-                // code on Windows, the fallback opens the Open With dialog through rundll32 so the
-                // user can pick a program. Any other Win32Exception is swallowed.
-                if (Environment.OSVersion.Platform == PlatformID.Unix) {
-                    Process.Start(new ProcessStartInfo("xdg-open", "\"" + filename + "\"") { UseShellExecute = false });
-                } else if (ex.ErrorCode == -2147467259) {
+                // For this error code, the fallback opens the Windows Open With dialog through
+                // rundll32 so the user can pick a program. Any other Win32Exception is swallowed.
+                if (ex.ErrorCode == -2147467259) {
                     String p = Environment.GetFolderPath(Environment.SpecialFolder.System);
                     p = Utils.IncludeTrailingSlash(p);
 
@@ -251,7 +247,7 @@ namespace HistoryExplorer.Client.Logic {
         }
 
         /// <summary>
-        /// Opens a folder or a web address with the system's handler: Mono's shell start opens
+        /// Opens a file, folder or web address with the system's handler: Mono's shell start opens
         /// none on Unix, xdg-open (xdg-utils) does.
         /// </summary>
         internal static void OpenWithShell(String target) {
