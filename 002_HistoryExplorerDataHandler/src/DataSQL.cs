@@ -467,8 +467,8 @@ namespace HistoryExplorer.DataHandler {
             }
 
             // The stored FileInDB value is relative to Utils.GetDBFilesFolder(). Every reader
-            // prepends that folder again.
-            return Utils.SQLCleanString(folder + fileName);
+            // prepends that folder again; the writers escape it where it goes into SQL.
+            return folder + fileName;
         }
 
         public void CheckThatFolderFilesExistInDB(string folder) {

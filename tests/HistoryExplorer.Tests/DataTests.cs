@@ -86,6 +86,22 @@ namespace HistoryExplorer.Tests
         }
 
         [Fact]
+        public void AFileNamedWithAnApostropheKeepsItsVersions()
+        {
+            string folder = TestEnv.NewFolder("a's.txt");
+            string file = folder + "a's.txt";
+            using (Data data = new Data(false))
+            {
+                data.AddNewFolder(folder, false, true);
+                Change(data, file, "second");
+                data.UpdateFolder(folder, true, false);
+                var second = data.GetFileEvents(file).Last();
+                Assert.Equal("second", Stored(data, second));
+                Assert.Equal(6, second.fileSize);
+            }
+        }
+
+        [Fact]
         public void MovingAFileAndAFolderKeepsTheirHistory()
         {
             string folder = TestEnv.NewFolder("a.txt");
