@@ -190,6 +190,38 @@ namespace HistoryExplorer.Tests
         }
 
         [Fact]
+        public void ARenameEndedWithoutANewNameMovesNothing()
+        {
+            string x = TestEnv.NewFolder("a.txt");
+            Directory.CreateDirectory(x + "docs");
+            File.WriteAllText(x + "docs/d.txt", "d");
+            using (Data data = new Data(false))
+            {
+                data.AddNewFolder(x, true, true);
+                data.UpdateFolder(x, true, false); // adds the subfolder
+                data.UpdateFolder(x + "docs/", true, false);
+            }
+            MainForm form = ClientTests.Open(x);
+            try
+            {
+                foreach (string name in new[] { "docs", "a.txt" })
+                {
+                    Select(form, name);
+                    int index = Item(form, name).Index;
+                    ClientTests.Raise(ClientTests.List(form), "OnBeforeLabelEdit", new LabelEditEventArgs(index));
+                    ClientTests.Raise(ClientTests.List(form), "OnAfterLabelEdit", new LabelEditEventArgs(index)); // Esc, or focus taken away
+                }
+                Assert.Equal(1, Versions(x + "a.txt"));
+                Assert.Equal(1, Versions(x + "docs/d.txt"));
+                Assert.Equal(new[] { "docs", "a.txt" }, ClientTests.Listed(form));
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        [Fact]
         public void DeletingTheHistoryOrTheFileAndUndeleting()
         {
             string x = ClientTests.IncludedFolder("a.txt", "c.txt", "d.txt");

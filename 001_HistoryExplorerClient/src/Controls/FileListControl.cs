@@ -116,12 +116,17 @@ namespace HistoryExplorer.Client.Controls
         }
 
         /// <summary>
-        /// Runs after LabelEditBefore has set intenceWorkIsBeingDone. The finally block clears it
-        /// on every path, including the early returns, and the refresh rebuilds the list from the
-        /// data.
+        /// Runs after LabelEditBefore has set intenceWorkIsBeingDone, and clears it on every path.
+        /// An edit that ends with no new label (cancelled or unchanged) renames nothing and keeps
+        /// the list as it is; otherwise the finally block refreshes the list from the data.
         /// </summary>
         private void LabelEditAfter(Object sender, LabelEditEventArgs e)
         {
+            if (e.Label == null)
+            {
+                Utils.mainForm.intenceWorkIsBeingDone = false;
+                return;
+            }
             try
             {
                 ListViewItem item = listView1.Items[e.Item];
@@ -305,16 +310,17 @@ namespace HistoryExplorer.Client.Controls
 
 
                     // Auto-scroll while dragging: within one font height of the top or bottom
-                    // edge, the list moves 16 pixels, clamped to the same limits as the scroll
-                    // bar. The 200 ms sleep on the UI thread paces this to at most about five
-                    // steps (about 80 pixels) per second. DoEvents repaints the moved list first.
-                    if (p.Y <= (Font.Height))
+                    // edge of a list that can still move that way, the list moves 16 pixels,
+                    // clamped to the same limits as the scroll bar. The 200 ms sleep on the UI
+                    // thread paces this to at most about five steps (about 80 pixels) per second.
+                    // DoEvents repaints the moved list first.
+                    if (p.Y <= (Font.Height) && listView1.Top < mListTop)
                     {
                         SetNewTopPosition(Math.Min(mListTop, listView1.Top + 16));
                         Application.DoEvents();
                         Thread.Sleep(200);
                     }
-                    else if (p.Y >= (visibleHeight - Font.Height))
+                    else if (p.Y >= (visibleHeight - Font.Height) && listView1.Top > visibleHeight + mListTop - listView1.Height)
                     {
                         SetNewTopPosition(Math.Max(visibleHeight + mListTop - listView1.Height, listView1.Top - 16));
                         Application.DoEvents();
@@ -518,6 +524,7 @@ namespace HistoryExplorer.Client.Controls
         }
         private void ListView1MouseUp(object sender, MouseEventArgs e)
         {
+            listView1.LabelEdit = true; // F2 and the menu rename again (see ListView1MouseDown)
             SelectionChanged();
         }
         /// <summary>
@@ -535,11 +542,15 @@ namespace HistoryExplorer.Client.Controls
         }
         /// <summary>
         /// A press on blank space clears the selection and runs the same menu logic, so a
-        /// right-click there offers New Folder.
+        /// right-click there offers New Folder. Mono's ListView starts a rename inside a press on
+        /// a selected item and fails after LabelEditBefore refuses it there, so a press on an item
+        /// missing on disk starts none.
         /// </summary>
         private void ListView1MouseDown(object sender, MouseEventArgs e)
         {
             ListViewItem item = listView1.GetItemAt(e.X, e.Y);
+            string path = item == null ? null : mFiles[item.Index].FileNameAndPath();
+            listView1.LabelEdit = item == null || Directory.Exists(path) || System.IO.File.Exists(path);
 
             if (item == null)
             {
