@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using HistoryExplorer.Client.Controls;
 using HistoryExplorer.Client.Forms;
@@ -329,6 +330,12 @@ namespace HistoryExplorer.Client
                 if (!FolderTreeView.virtualFolders.Contains(path))
                     newFiles = Logic.File.SortFiles(newFiles);
                 files = newFiles;
+                // The selection stands for the same versions of the new list, matched as the
+                // timeline matches them (version, display name, start date).
+                List<FileState> states = files.SelectMany(f => f.GetStates()).ToList();
+                List<FileState> selected = selectedFileEvents.Select(old => states.Find(s => s.mVersion == old.mVersion && s.mFileWrapper.DisplayName() == old.mFileWrapper.DisplayName() && s.mStartDate == old.mStartDate)).Where(s => s != null).ToList();
+                selectedFileEvents.Clear();
+                selectedFileEvents.AddRange(selected);
                 fileList.ListFiles(path, files);
                 // Rows are placed from the list's first row, so this goes between the two ListFiles.
                 timeLine.SetStartPosition(fileList.GetFirstYPos(), fileList.GetLineHeight());

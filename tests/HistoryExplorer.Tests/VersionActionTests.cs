@@ -125,6 +125,43 @@ namespace HistoryExplorer.Tests
             Assert.Equal("my note", Version(2).fileState.mComment);
         }
 
+        /// <summary>Fills the version list with a.txt's versions and clicks its Edit Comment.</summary>
+        ListView EditCommentInTheVersionList(params int[] rows)
+        {
+            Menu(1, "Scroll to beginning of this version"); // the version list shows all three
+            DetailedFileListControl detailed = ClientTests.Field<DetailedFileListControl>(form, "detailedList");
+            ListView list = ClientTests.Field<ListView>(detailed, "listView1");
+            foreach (ListViewItem item in list.Items)
+                item.Selected = rows.Contains(item.Index);
+            ClientTests.Field<ToolStripMenuItem>(detailed, "editCommentToolStripMenuItem").PerformClick();
+            ClientTests.Pump(600);
+            return list;
+        }
+
+        [Fact]
+        public void TheVersionListShowsACommentOnceItIsWritten()
+        {
+            answer = f => { Find<TextBox>(f, t => true).Text = "second draft"; ((DlgEditComment)f).AcceptButton.PerformClick(); return true; };
+            ListView list = EditCommentInTheVersionList(1);
+            Assert.Equal("second draft", list.Items[1].SubItems[5].Text);
+        }
+
+        [Fact]
+        public void CancelOnTwoSelectedVersionsLeavesBothComments()
+        {
+            using (Data data = new Data(false))
+            {
+                var events = data.GetFileEvents(folder + "a.txt");
+                data.ChangeFileStateComment(events[1], "second draft");
+                data.ChangeFileStateComment(events[2], "third draft");
+            }
+            form.RefreshData();
+            answer = f => { ((DlgEditComment)f).CancelButton.PerformClick(); return true; };
+            EditCommentInTheVersionList(1, 2);
+            using (Data data = new Data(false))
+                Assert.Equal(new[] { "", "second draft", "third draft" }, data.GetFileEvents(folder + "a.txt").Select(e => e.comment));
+        }
+
         [Fact]
         public void DeletingAVersionRemovesItsStoredCopyAndItNoLongerOpens()
         {

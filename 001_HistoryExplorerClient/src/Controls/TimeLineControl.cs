@@ -229,11 +229,12 @@ namespace HistoryExplorer.Client.Controls
             // The dialog starts with the first selected version's comment.
             DlgEditComment dlgEditComment = new DlgEditComment();
             dlgEditComment.comment = Utils.mainForm.selectedFileEvents[0].mComment;
-            dlgEditComment.ShowDialog();
+            if (dlgEditComment.ShowDialog() != DialogResult.OK)
+                return;
 
 
-            // The comment the dialog holds after it closes is written to every selected version,
-            // not only the first.
+            // On OK the dialog's comment is written to every selected version, not only the
+            // first.
             foreach (FileState fs in Utils.mainForm.selectedFileEvents)
             {
                 File.ChangeFileStateComment(fs, dlgEditComment.comment);

@@ -261,14 +261,15 @@ namespace HistoryExplorer.Client.Forms
 				DlgEditComment dlg = new DlgEditComment();
 
 				dlg.comment = HistoryExplorer.Client.Logic.File.GetLastFileEvent(fileName1).comment;
-				dlg.ShowDialog();
-
-				fileNamesLocked = true;
-				foreach (string fileName in fileNames)
+				if (dlg.ShowDialog() == DialogResult.OK) // only OK writes the comment
 				{
-					HistoryExplorer.Client.Logic.File.CommentLastFileEvent(fileName, dlg.comment);
+					fileNamesLocked = true;
+					foreach (string fileName in fileNames)
+					{
+						HistoryExplorer.Client.Logic.File.CommentLastFileEvent(fileName, dlg.comment);
+					}
+					fileNamesLocked = false;
 				}
-				fileNamesLocked = false;
 				Utils.mainForm.RefreshData();
 
 				Close();
