@@ -11,10 +11,7 @@ namespace HistoryExplorer.DataHandler
 	{	
 		#region THREAD SAFE DATA MANAGEMENT
 				
-		/// <summary>
-		/// This field is replaced in the constructor, so the initializer's instance is discarded.
-		/// </summary>
-		private DataSQL db = new DataSQL();
+		private DataSQL db;
 		
 		#region lists for filters
 		/// <summary>
@@ -116,6 +113,8 @@ namespace HistoryExplorer.DataHandler
 			catch (Exception ex)
 			{
 				Utils.LogException("Data()", ex);
+				if (this.db == null)
+					throw;
 			}
 		}
 		#endregion
@@ -369,6 +368,8 @@ namespace HistoryExplorer.DataHandler
 			{
 				isWorking++;
 
+				// A new filter can match files in any folder, changed since the last update or not.
+				this.mLastUpdate = DateTime.MinValue;
 				this.AddNewFilesToAllFolders();
 			}
 			catch (Exception ex)
@@ -1558,7 +1559,7 @@ namespace HistoryExplorer.DataHandler
 
 						//file-extensions
 						show = this.ShouldWeIncludeThisFile(folder, fileName, ref endings, ref excludedFiles, ref includedFiles);
-						if (show)
+						if (show && newFileSize >= 0)
 						{
 							addableFiles.Add(file);
 							fileSizes += newFileSize;
@@ -2344,6 +2345,10 @@ namespace HistoryExplorer.DataHandler
                 if (folders != null && folders.Count > 0)
                 {
                     db.ClearUpdatedByService();
+                    // Only this folder and its subfolders are done; the other folders stay marked.
+                    foreach (string f in folders)
+                        if (!f.StartsWith(folder))
+                            db.UpdatedByService(f);
                 }
             }
             catch (Exception ex)
@@ -2581,9 +2586,9 @@ namespace HistoryExplorer.DataHandler
 
                     FileInfo file = new FileInfo(Path.Combine(Utils.GetDBFilesFolder(), fei.fileInDB));
 					// An empty stored copy from the last event has its recorded file name updated
-					// in place instead of getting a "Renamed" event. An empty fileInDB resolves to
-					// the folder itself, and FileInfo.Length then throws.
-					if (file.Length > 0)
+					// in place instead of getting a "Renamed" event. A last event without a stored
+					// copy (an empty fileInDB resolves to the folder itself) gets the "Renamed" event.
+					if (!file.Exists || file.Length > 0)
 					{
 						string s;
 						if (Utils.GetParentFolder(oldFile) == Utils.GetParentFolder(newFile))

@@ -11,14 +11,14 @@ namespace HistoryExplorer.DataHandler {
         private readonly SQLiteWrapper sql;
 
         /// <summary>
-        /// If opening the database fails, the error is only logged and sql stays null. Every later
-        /// call then throws.
+        /// If opening the database fails, the error is logged and thrown on to the caller.
         /// </summary>
         public DataSQL() {
             try {
                 sql = new SQLiteWrapper(Utils.GetDBFileName());
             } catch (Exception e) {
                 Utils.LogException("DataSQL", e);
+                throw;
             }
         }
 
@@ -36,13 +36,14 @@ namespace HistoryExplorer.DataHandler {
         }
 
         /// <summary>
-        /// A failing commit is only logged, so callers cannot tell that it did not happen.
+        /// A failing commit is logged and thrown on, so callers know that it did not happen.
         /// </summary>
         public void EndTransaction() {
             try {
                 sql.EndTransaction();
             } catch (Exception e) {
                 Utils.Log("EndTransaction", "Should not end up here!!  " + e.Message);
+                throw;
             }
         }
 
@@ -401,10 +402,9 @@ namespace HistoryExplorer.DataHandler {
                 }
             }
 
-            // Without a copy, FileSize is written as an empty string. Sum and size filters then
-            // treat it as SQLite text, not as a number.
+            // Without a copy, FileSize is written as 0.
             if (!addFile)
-                cmd = "INSERT INTO FileEvents (EventTime, EventType, FileID, Version, FileSize, Comment, FileName) VALUES ('" + time.ToString("yyyy-MM-dd HH:mm:ss") + "', '" + Utils.SQLCleanString(eventType) + "', '" + fileInfo.id + "', " + Utils.SQLCleanString(version) + ", '', '" + Utils.SQLCleanString(comment) + "','" + Utils.SQLCleanString(fileInfo.name) + "')";
+                cmd = "INSERT INTO FileEvents (EventTime, EventType, FileID, Version, FileSize, Comment, FileName) VALUES ('" + time.ToString("yyyy-MM-dd HH:mm:ss") + "', '" + Utils.SQLCleanString(eventType) + "', '" + fileInfo.id + "', " + Utils.SQLCleanString(version) + ", '0', '" + Utils.SQLCleanString(comment) + "','" + Utils.SQLCleanString(fileInfo.name) + "')";
 
             sql.ExecuteNonQuery(cmd);
         }
@@ -441,7 +441,7 @@ namespace HistoryExplorer.DataHandler {
             // form), so a copy never falls back to a too-long path only after a collision. Past
             // 240 characters, every copy goes flat into "LongFilePaths\" instead of a per-file
             // folder.
-            if ((dbFolder + fileName + (version + " (" + DateTime.Now.ToString("yy-MM-dd HH-mm-ss") + "." + DateTime.Now.Millisecond + ") " + fileInfo.name).Replace(':', '_')).Length > 240) {
+            if ((dbFolder + (version + " (" + DateTime.Now.ToString("yy-MM-dd HH-mm-ss") + "." + DateTime.Now.Millisecond + ") " + fileInfo.name).Replace(':', '_')).Length > 240) {
                 folder = Utils.IncludeTrailingSlash("LongFilePaths");
                 dbFolder = Utils.GetDBFilesFolder() + folder;
             }
@@ -688,17 +688,17 @@ namespace HistoryExplorer.DataHandler {
             if (excludedFiles == null) {
                 excludedFiles = GetFileExcludes();
             }
-            // The list holds the cleaned stored text, so the inputs are cleaned the same way
-            // before comparing. A null list is filled once and handed back through ref, letting
-            // callers reuse it across many checks.
-            return excludedFiles.Contains(Utils.IncludeTrailingSlash((Utils.SQLCleanString(folder))) + Utils.SQLCleanString(fileName));
+            // The list holds the stored text as it was written, so the inputs are compared
+            // unchanged. A null list is filled once and handed back through ref, letting callers
+            // reuse it across many checks.
+            return excludedFiles.Contains(Utils.IncludeTrailingSlash(folder) + fileName);
         }
 
         public bool InIncludedFiles(string folder, string fileName, ref List<string> includedFiles) {
             if (includedFiles == null) {
                 includedFiles = GetFileIncludes();
             }
-            return includedFiles.Contains(Utils.IncludeTrailingSlash((Utils.SQLCleanString(folder))) + Utils.SQLCleanString(fileName));
+            return includedFiles.Contains(Utils.IncludeTrailingSlash(folder) + fileName);
         }
 
         public void AddFolderExclude(string folder) {
@@ -722,7 +722,7 @@ namespace HistoryExplorer.DataHandler {
             }
             // The folder is compared as given, with no slash added. It must be written exactly as
             // it was stored.
-            return excludedFolders.Contains((Utils.SQLCleanString(folder)));
+            return excludedFolders.Contains(folder);
         }
 
         public void AddFileInclude(string folder, string fileName) {
@@ -749,7 +749,7 @@ namespace HistoryExplorer.DataHandler {
             List<string> fileIncludes = GetFileIncludes();
             // Unlike the ref overload, no trailing slash is added here, so the folder must already
             // end in one to match.
-            return fileIncludes.Contains(Utils.SQLCleanString(folder) + Utils.SQLCleanString(fileName));
+            return fileIncludes.Contains(folder + fileName);
         }
 
         public string GetSetting(string key) {

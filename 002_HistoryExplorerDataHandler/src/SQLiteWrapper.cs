@@ -49,6 +49,7 @@ namespace HistoryExplorer.DataHandler
             catch (Exception ex)
             {
                 Utils.LogException("OpenDatabase", ex);
+                throw;
             }
         }
 
@@ -59,9 +60,15 @@ namespace HistoryExplorer.DataHandler
 
         private void CloseDatabase()
         {
-            EndTransaction();
-            mConnection.Close();
-            mConnection.Dispose();
+            try
+            {
+                EndTransaction();
+            }
+            finally
+            {
+                mConnection.Close();
+                mConnection.Dispose();
+            }
         }
 
         public void ExecuteNonQuery(String query)
@@ -83,6 +90,10 @@ namespace HistoryExplorer.DataHandler
                 }
                 catch (Exception ex)
                 {
+                    // Only a busy or locked database is tried again; any other error is thrown as
+                    // it is.
+                    if (!IsLocked(ex))
+                        throw;
                     // With the default of 10 this allows 10 attempts in total; the last loop pass
                     // (resumeIndex == retries) is reached only if an earlier attempt succeeded and
                     // broke out. With retries of 0 or 1 the first failure throws.
@@ -94,8 +105,6 @@ namespace HistoryExplorer.DataHandler
                     else
                     {
                         hasBeenLockedOnce = true;
-                        // Any exception, not only a lock, ends up reported as "locked" once the
-                        // attempts run out.
                         Utils.Log("ExecuteQuery", "Failed " + retries.ToString() + " tries. Query: (" + query + ") Exceptio: (" + ex.Message + ")");
                         throw new Exception("Database is Locked, please try again later");
                     }
@@ -115,8 +124,8 @@ namespace HistoryExplorer.DataHandler
             {
                 try
                 {
-                    // Set before the attempt, so the flag stays true while retrying and after a
-                    // timeout throw.
+                    // Set before the attempt, so the flag stays true while retrying; a timeout
+                    // clears it.
                     mInTransaction = true;
                     mConnection.DefaultTimeout = 0; ;
                     mTransaction = mConnection.BeginTransaction();
@@ -134,6 +143,7 @@ namespace HistoryExplorer.DataHandler
                     else
                     {
                         hasBeenLockedOnce = true;
+                        mInTransaction = false;
                         Utils.Log("BeginTransaction", "Timeout: " + timeElapsed.ToString());
                         throw new Exception("Database is Locked, please try again later");
                     }
@@ -155,20 +165,25 @@ namespace HistoryExplorer.DataHandler
 
             try
             {
-                // Errors from Commit or Dispose are swallowed, so callers get no signal that the
-                // commit failed.
+                // A failed commit is thrown on to the caller; the transaction is rolled back.
                 mTransaction.Commit();
+            }
+            finally
+            {
                 mTransaction.Dispose();
                 mTransaction = null;
-            }
-            catch
-            {
             }
         }
 
         public bool InTransaction()
         {
             return mInTransaction;
+        }
+
+        private static bool IsLocked(Exception ex)
+        {
+            SQLiteException sqlEx = ex as SQLiteException;
+            return sqlEx != null && (sqlEx.ResultCode == SQLiteErrorCode.Busy || sqlEx.ResultCode == SQLiteErrorCode.Locked);
         }
 
         public List<List<string>> ExecuteQuery(string query)
@@ -205,6 +220,8 @@ namespace HistoryExplorer.DataHandler
                 }
                 catch (Exception ex)
                 {
+                    if (!IsLocked(ex))
+                        throw;
                     // Ten attempts in total with 100 ms pauses, about 0.9 s of waiting before
                     // giving up.
                     if (resumeIndex + 1 < 10)

@@ -57,6 +57,28 @@ namespace HistoryExplorer.Tests
                 Assert.False(track("x.xyz"));
                 Assert.False(track("y.txt"));
             }
+
+            // A new type's files are added in folders unchanged since the last update too
+            folder = TestEnv.NewFolder("old.abc");
+            using (Data data = new Data(false))
+            {
+                data.AddNewFolder(folder, false, true);
+                data.SetSetting("Last Update", DateTime.Now.AddMinutes(1).ToString());
+            }
+            using (Data data = new Data(false))
+            {
+                try
+                {
+                    data.AddFilter(".abc", "Other");
+                    data.AddFilteredFiles(".abc");
+                    Assert.Equal(new[] { folder + "old.abc" }, data.GetFileNames(folder));
+                }
+                finally
+                {
+                    data.RemoveFilter(".abc");
+                    data.SetSetting("Last Update", "");
+                }
+            }
         }
 
         [Fact]
@@ -116,10 +138,18 @@ namespace HistoryExplorer.Tests
                 Assert.Equal(new[] { "Created", "Renamed" }, events.Select(e => e.eventType));
                 Assert.Equal("a.txt", Stored(data, events[0]));
 
+                // a file whose last version lost its stored copy is moved with a fresh one
+                data.DeleteFilesBiggerThan(0);
+                File.Move(other + "b.txt", other + "c.txt");
+                data.MoveFile(other + "b.txt", other + "c.txt", false);
+                events = data.GetFileEvents(other + "c.txt");
+                Assert.Equal(new[] { "Created", "Renamed", "Renamed" }, events.Select(e => e.eventType));
+                Assert.Equal("a.txt", Stored(data, events.Last()));
+
                 string renamed = other.TrimEnd('/') + "-renamed/";
                 Directory.Move(other, renamed);
                 data.MoveFolder(other, renamed, false);
-                Assert.Equal(2, data.GetFileEvents(renamed + "b.txt").Count);
+                Assert.Equal(3, data.GetFileEvents(renamed + "c.txt").Count);
                 Assert.Contains(renamed, data.GetAllFolderNames(false));
             }
         }
@@ -159,6 +189,30 @@ namespace HistoryExplorer.Tests
                 data.CleanDatabase(true);
                 Assert.True(data.HasDataBaseBeenCleaned());
             }
+        }
+
+        [Fact]
+        public void AFailedCommitOrOpenReachesTheCaller()
+        {
+            using (Data data = new Data(false))
+            using (var reader = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(UserSettings.DBFolder, "HistoryExplorer.db")))
+            {
+                data.SetSetting("Commit", "before");
+                reader.Open();
+                using (var read = new System.Data.SQLite.SQLiteCommand("SELECT * FROM Settings", reader).ExecuteReader())
+                {
+                    read.Read(); // another reader's lock keeps the commit from writing
+                    data.BeginTransaction(1);
+                    data.SetSetting("Commit", "after");
+                    Assert.Throws<System.Data.SQLite.SQLiteException>(() => data.EndTransaction());
+                }
+                Assert.Equal("before", data.GetSetting("Commit"));
+            }
+
+            string dbFolder = UserSettings.DBFolder;
+            UserSettings.DBFolder = TestEnv.NewFolder("file") + "file/db/"; // a folder that can't be made
+            try { Assert.ThrowsAny<Exception>(() => new Data(false).Dispose()); }
+            finally { UserSettings.DBFolder = dbFolder; }
         }
 
         [Fact]
