@@ -1825,7 +1825,7 @@ namespace HistoryExplorer.DataHandler
 					}
 				}
 				File.Copy(srcPath, path1, true);
-				Utils.GiveEveryoneAccess(path1);
+				Utils.GiveUserAccess(path1);
 				return path1;
 			}
 			catch (Exception ex)
@@ -2494,7 +2494,7 @@ namespace HistoryExplorer.DataHandler
 				if (!Directory.Exists(folder))
 				{
 					Directory.CreateDirectory(folder);
-					Utils.GiveEveryoneAccess(folder);
+					Utils.GiveUserAccess(folder);
 				}
 
 				FolderInfo folderInfo = this.db.GetFolder(folder);

@@ -92,7 +92,7 @@ namespace HistoryExplorer.DataHandler
             if (System.IO.Directory.Exists(dataFolder) == false)
             {
                 System.IO.Directory.CreateDirectory(dataFolder);
-                GiveEveryoneAccess(dataFolder);
+                GiveUserAccess(dataFolder);
             }
             return dataFolder;
         }
@@ -102,7 +102,7 @@ namespace HistoryExplorer.DataHandler
             if (System.IO.Directory.Exists(dataFolder) == false)
             {
                 System.IO.Directory.CreateDirectory(dataFolder);
-                GiveEveryoneAccess(dataFolder);
+                GiveUserAccess(dataFolder);
             }
             return dataFolder;
         }
@@ -120,10 +120,10 @@ namespace HistoryExplorer.DataHandler
                 if (System.IO.File.Exists(fileName) == false)
                 {
                     System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(fileName));
-                    GiveEveryoneAccess(System.IO.Path.GetDirectoryName(fileName));
+                    GiveUserAccess(System.IO.Path.GetDirectoryName(fileName));
                     string emptyDB = System.IO.Path.GetDirectoryName(typeof(Utils).Assembly.Location) + "\\HistoryExplorer (Empty).db";
                     System.IO.File.Copy(emptyDB, fileName);
-                    GiveEveryoneAccess(fileName);
+                    GiveUserAccess(fileName);
                 }
                 return fileName;
             }
@@ -133,14 +133,17 @@ namespace HistoryExplorer.DataHandler
                 return "";
             }
         }
-        public static void GiveEveryoneAccess(string path)
+        public static void GiveUserAccess(string path)
         {
-            System.Security.Principal.SecurityIdentifier everyone = new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.WorldSid, null);
-            System.Security.Principal.NTAccount account = everyone.Translate(typeof(System.Security.Principal.NTAccount)) as System.Security.Principal.NTAccount;
-            string userAccountEveryone = account.ToString(); //Everyone for English systems
-            System.Security.AccessControl.FileSecurity fileSecurity = new System.Security.AccessControl.FileSecurity();
-            fileSecurity.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(userAccountEveryone, System.Security.AccessControl.FileSystemRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
-            try { System.IO.File.SetAccessControl(path, fileSecurity); }
+            // The account running this process gets full control, beside the rules the path
+            // already has.
+            try
+            {
+                System.Security.AccessControl.FileSecurity fileSecurity = System.IO.File.GetAccessControl(path);
+                System.Security.Principal.SecurityIdentifier user = System.Security.Principal.WindowsIdentity.GetCurrent().User;
+                fileSecurity.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(user, System.Security.AccessControl.FileSystemRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
+                System.IO.File.SetAccessControl(path, fileSecurity);
+            }
             catch (PlatformNotSupportedException) { } // no such ACLs on Unix
         }
 

@@ -40,6 +40,12 @@ namespace HistoryExplorer.Service
             watch.Created += new FileSystemEventHandler(watch_Created);
         }
 
+        // The watched folder itself or a path inside it; a sibling such as C:\Inetpub2 is not.
+        bool Watches(string path)
+        {
+            return Utils.IncludeTrailingSlash(path).StartsWith(Utils.IncludeTrailingSlash(originalfolder));
+        }
+
         public void Stop()
         {
             // Disposing closes the watch: on Linux each watcher holds one of the few inotify instances.
@@ -57,9 +63,8 @@ namespace HistoryExplorer.Service
                 if (Utils.IsLogFile(e.FullPath))
                     return;
 
-                // The prefix test is a plain string match, so a sibling such as C:\Inetpub2 also
-                // passes it.
-                if(e.FullPath.StartsWith(originalfolder) == false)
+                // A rename of the watched folder itself counts through its old name.
+                if(Watches(e.FullPath) == false && Watches(e.OldFullPath) == false)
                 {
                     Utils.Log("folder watch_Renamed (Don't watch):", e.FullPath + " watching:" + originalfolder, true);
                     return; //This foldername should not be watched ever
@@ -89,7 +94,7 @@ namespace HistoryExplorer.Service
                 if (Utils.IsLogFile(e.FullPath))
                     return;
 
-                if(e.FullPath.StartsWith(originalfolder) == false)
+                if(Watches(e.FullPath) == false)
                 {
                     Utils.Log("folder watch_Created (Don't watch):", e.FullPath + " watching:" + originalfolder, true);
                     return; //This foldername should not be watched ever
@@ -131,7 +136,7 @@ namespace HistoryExplorer.Service
 
                 try
                 {
-                    if(e.FullPath.StartsWith(originalfolder) == false)
+                    if(Watches(e.FullPath) == false)
                     {
                         Utils.Log("folder watch_Changed (Don't watch):", e.FullPath + " watching:" + originalfolder, true);
                         return; //This foldername should not be watched ever
@@ -182,7 +187,7 @@ namespace HistoryExplorer.Service
                     return;
 
 
-                if(e.FullPath.StartsWith(originalfolder) == false)
+                if(Watches(e.FullPath) == false)
                 {
                     Utils.Log("folder watch_Deleted (Don't watch):", e.FullPath + " watching:" + originalfolder, true);
                     return; //This foldername should not be watched ever

@@ -59,7 +59,8 @@ namespace HistoryExplorer.Service
 
 			double pollInterval_ = 1000 * 60;
 			try{
-				pollInterval_ = Convert.ToDouble(pollInterval);
+				if (pollInterval != null)
+					pollInterval_ = Convert.ToDouble(pollInterval);
 			}
 			catch(Exception){
 			}
@@ -175,24 +176,32 @@ namespace HistoryExplorer.Service
 			folderWatchers.Clear();
 		}
 
-		//Stop the timers
+		//Stop the timers; a tick running now restarts none (it checks AutoReset)
 		protected override void OnPause() {
 			if(this.timer_UpdateDB != null)
 				this.timer_UpdateDB.Stop();
-			if(this.timer_Poll != null)
+			if(this.timer_Poll != null) {
+				this.timer_Poll.AutoReset = false;
 				this.timer_Poll.Stop();
-			if (this.timer_DequeueFiles != null)
+			}
+			if (this.timer_DequeueFiles != null) {
+				this.timer_DequeueFiles.AutoReset = false;
 				this.timer_DequeueFiles.Stop();
+			}
 		}
 
 		//Start the timers
 		protected override void OnContinue() {
 			if(this.timer_UpdateDB != null)
 				this.timer_UpdateDB.Start();
-			if (this.timer_Poll != null)
+			if (this.timer_Poll != null) {
+				this.timer_Poll.AutoReset = true;
 				this.timer_Poll.Start();
-			if(this.timer_DequeueFiles != null)
+			}
+			if(this.timer_DequeueFiles != null) {
+				this.timer_DequeueFiles.AutoReset = true;
 				this.timer_DequeueFiles.Start();
+			}
 		}
 
 		//Update DB, not used
@@ -232,7 +241,7 @@ namespace HistoryExplorer.Service
 					else{
 						if(Logic.ShouldWeIncludeThisFile(Utils.GetParentFolder(quedFile.fileName),System.IO.Path.GetFileName(quedFile.fileName),
 								ref foldersToNotInclude,ref foldersToNotIncludeFiles,ref filesToNotInclude)) {
-							if(quedFile.changeType == System.IO.WatcherChangeTypes.Renamed && System.IO.Path.GetExtension(quedFile.fileName) != "doc" && System.IO.Path.GetExtension(quedFile.newFileName) == "doc")
+							if(quedFile.changeType == System.IO.WatcherChangeTypes.Renamed && System.IO.Path.GetExtension(quedFile.fileName) != ".doc" && System.IO.Path.GetExtension(quedFile.newFileName) == ".doc")
 								Logic.FileRenamed(quedFile);
 							else{
 								//Removing all other jobs in this folder that might have been queued

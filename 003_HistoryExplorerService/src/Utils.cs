@@ -52,6 +52,7 @@ namespace HistoryExplorer.Service {
 
             static System.Random rnd = new System.Random();
             static Dictionary<string, long> times;
+            static readonly object timesLock = new object();
 
             public static void Log(string functionName, string text){
               Log(functionName, text, false);
@@ -62,7 +63,8 @@ namespace HistoryExplorer.Service {
             public static void Log(string functionName, string text, bool forDebug){
                 try{
                     
-                    if(intenceLogging){
+                    // watcher and worker threads log at once
+                    if(intenceLogging) lock (timesLock) {
                         long debugStart = DateTime.Now.Ticks;
 
                         if (times == null) {
@@ -145,14 +147,15 @@ namespace HistoryExplorer.Service {
                     string s = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\History Explorer\\";
                     if (Directory.Exists(s) == false) {
                         Directory.CreateDirectory(s);
-                        GiveEveryoneAccess(s);
+                        GiveUserAccess(s);
                     }
 
                     return s;
                 }
                 catch (Exception ex) {
-                    Log("GetAppDataFolder", ex.Message);
-                    throw ex;
+                    // Not Log: it writes into this folder and would come back here
+                    WindowsEventLog("GetAppDataFolder: " + ex.Message, EventLogEntryType.Error);
+                    throw;
                 }
             }
 
@@ -160,7 +163,7 @@ namespace HistoryExplorer.Service {
                 string s = Path.Combine(DataHandler.UserSettings.DBFolder,"Files\\");
                 if (Directory.Exists(s) == false) {
                     Directory.CreateDirectory(s);
-                    GiveEveryoneAccess(s);
+                    GiveUserAccess(s);
                 }
                 return s;
             }
@@ -169,22 +172,24 @@ namespace HistoryExplorer.Service {
                 string s = Path.Combine(DataHandler.UserSettings.DBFolder,"HistoryExplorer.db");
                 if (File.Exists(s) == false) {
                     Directory.CreateDirectory(Path.GetDirectoryName(s));
-                    GiveEveryoneAccess(Path.GetDirectoryName(s));
+                    GiveUserAccess(Path.GetDirectoryName(s));
                     string from = Path.GetDirectoryName(Application.ExecutablePath) + "\\HistoryExplorer (Empty).db";
                     File.Copy(from, s);
-                    GiveEveryoneAccess(s);
+                    GiveUserAccess(s);
                 }
                 return s;
             }
 
-            public static void GiveEveryoneAccess(string path) {
-                SecurityIdentifier everyoneIdentity = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-                NTAccount everyoneIdentityAccount = everyoneIdentity.Translate(typeof(NTAccount)) as NTAccount;
-                string everyoneName = everyoneIdentityAccount.ToString();
-                FileSecurity fileSecurity = new FileSecurity();
-                fileSecurity.AddAccessRule(
-                    new FileSystemAccessRule(everyoneName, FileSystemRights.FullControl, AccessControlType.Allow));
-                try { File.SetAccessControl(path, fileSecurity); }
+            public static void GiveUserAccess(string path) {
+                // The account running the service gets full control, beside the rules the path
+                // already has.
+                try {
+                    FileSecurity fileSecurity = File.GetAccessControl(path);
+                    SecurityIdentifier userIdentity = WindowsIdentity.GetCurrent().User;
+                    fileSecurity.AddAccessRule(
+                        new FileSystemAccessRule(userIdentity, FileSystemRights.FullControl, AccessControlType.Allow));
+                    File.SetAccessControl(path, fileSecurity);
+                }
                 catch (PlatformNotSupportedException) { } // no such ACLs on Unix
             }
 

@@ -97,10 +97,10 @@ namespace HistoryExplorer.Tests
             try
             {
                 ToolStripCombo pathBox = Field<ToolStripCombo>(form, "pathBox");
-                pathBox.Text = Path.GetDirectoryName(a.TrimEnd('/'));
-                // Ctrl+Alt+Oemplus (AltGr on some keyboards) types the backslash the box puts back.
+                // Ctrl+Alt+Oemplus (AltGr on some keyboards) types the backslash the box puts back, at the caret.
+                pathBox.Text = Path.GetDirectoryName(a.TrimEnd('/')) + Path.GetFileName(a.TrimEnd('/'));
+                pathBox.SelectionStart = Path.GetDirectoryName(a.TrimEnd('/')).Length;
                 typeof(ToolStripCombo).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pathBox, new object[] { new Message(), Keys.Control | Keys.Alt | Keys.Oemplus });
-                pathBox.Text += Path.GetFileName(a.TrimEnd('/'));
                 Raise(pathBox.ComboBox, "OnKeyDown", new KeyEventArgs(Keys.Enter));
                 Assert.Equal(new[] { "b.lnk", "sub", "a.txt", "b.txt", "c.txt" }, Listed(form));
                 Assert.Equal(a, ShellOperations.GetFilePath(Field<FolderTreeView>(form, "folderTree").SelectedNode) + "/");
@@ -131,6 +131,16 @@ namespace HistoryExplorer.Tests
         {
             IList headers = Field<IList>(Field<TimeLineHeader>(Field<TimeLineControl>(form, "timeLine"), "header"), "mHeaders");
             return string.Join(",", headers.Cast<object>().Select(h => h.GetType().GetField("title").GetValue(h)));
+        }
+
+        [Fact]
+        public void AWeekRunsFromMondayToSunday()
+        {
+            DateTime sunday = new DateTime(2026, 12, 13, 15, 0, 0);
+            Assert.Equal(new DateTime(2026, 12, 7), HistoryExplorer.Client.Logic.Utils.RoundToWeek(sunday));
+            // 2023 begins on a Sunday, week 1; its first Monday begins week 2
+            Assert.Equal(1, HistoryExplorer.Client.Logic.Utils.WeekOfYear(new DateTime(2023, 1, 1)));
+            Assert.Equal(2, HistoryExplorer.Client.Logic.Utils.WeekOfYear(new DateTime(2023, 1, 2)));
         }
 
         [Fact]
@@ -174,6 +184,10 @@ namespace HistoryExplorer.Tests
             try
             {
                 Field<ToolStripComboBox>(form, "zoomBox").SelectedIndex = 4; // a week
+                ContextMenuStrip menu = Field<ContextMenuStrip>(Field<TimeLineControl>(form, "timeLine"), "timeLineMenu");
+                Raise(Panel(form), "OnMouseClick", new MouseEventArgs(MouseButtons.Right, 1, 1, Panel(form).Height - 2, 0)); // on no version
+                Assert.False(Find<ToolStripMenuItem>(menu.Items, "Edit Comment").Available);
+                menu.Close();
                 Blob blob = Field<List<Blob>>(Panel(form), "mBlobs").First(x => x.fileState.mFileWrapper.RealName() == "a.txt");
                 MouseEventArgs mouse = new MouseEventArgs(MouseButtons.Left, 1, blob.bounds.X + 2, blob.bounds.Y + 2, 0);
                 Raise(Panel(form), "OnMouseMove", mouse);
@@ -186,8 +200,8 @@ namespace HistoryExplorer.Tests
                 ListView versions = Field<ListView>(Field<DetailedFileListControl>(form, "detailedList"), "listView1");
                 Assert.Equal(new[] { "a.txt", "a.txt" }, versions.Items.Cast<ListViewItem>().Select(i => i.Text));
 
-                ContextMenuStrip menu = Field<ContextMenuStrip>(Field<TimeLineControl>(form, "timeLine"), "timeLineMenu");
                 Raise(Panel(form), "OnMouseClick", new MouseEventArgs(MouseButtons.Right, 1, mouse.X, mouse.Y, 0));
+                Assert.True(Find<ToolStripMenuItem>(menu.Items, "Edit Comment").Available);
                 ToolStripMenuItem alongLine = Find<ToolStripMenuItem>(menu.Items, "Select files along the line");
                 Raise(alongLine, "OnMouseEnter", EventArgs.Empty);
                 alongLine.PerformClick();

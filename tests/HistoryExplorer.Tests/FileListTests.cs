@@ -154,8 +154,10 @@ namespace HistoryExplorer.Tests
         [Fact]
         public void RenamingAndDraggingOntoAFolderKeepTheVersions()
         {
-            string x = TestEnv.NewFolder("a.txt", "b.txt");
+            string x = TestEnv.NewFolder("a.txt", "b.txt", "c.txt", "d.txt");
             Directory.CreateDirectory(x + "dest");
+            Directory.CreateDirectory(x + "sub");
+            File.WriteAllText(x + "dest/c.txt", "theirs");
             using (Data data = new Data(false))
             {
                 data.AddNewFolder(x, true, true);
@@ -182,6 +184,17 @@ namespace HistoryExplorer.Tests
                 Assert.Equal("b.txt", File.ReadAllText(x + "dest/b.txt"));
                 Assert.True(Versions(x + "dest/b.txt") >= 1);
                 Assert.Equal(0, Versions(x + "b.txt"));
+
+                // a name that is there already is told and left; the others, a folder too, move
+                Answer("Move", "OK");
+                drag = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { x + "c.txt", x + "d.txt", x + "sub" }), 0, p.X, p.Y, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.None);
+                ClientTests.Raise(ClientTests.List(form), "OnDragOver", drag);
+                ClientTests.Raise(ClientTests.List(form), "OnDragDrop", drag);
+                Assert.Equal("theirs", File.ReadAllText(x + "dest/c.txt"));
+                Assert.True(File.Exists(x + "c.txt"));
+                Assert.Equal("d.txt", File.ReadAllText(x + "dest/d.txt"));
+                Assert.True(Directory.Exists(x + "dest/sub"));
+                Assert.Equal(new[] { "dest", "c.txt", "r.txt" }, ClientTests.Listed(form));
             }
             finally
             {
@@ -214,6 +227,15 @@ namespace HistoryExplorer.Tests
                 Assert.Equal(1, Versions(x + "a.txt"));
                 Assert.Equal(1, Versions(x + "docs/d.txt"));
                 Assert.Equal(new[] { "docs", "a.txt" }, ClientTests.Listed(form));
+
+                // a file missing on disk is not renamed, and the window goes on with its work
+                UserSettings.ShowDeletedFiles = true;
+                File.Delete(x + "a.txt");
+                form.RefreshData();
+                LabelEditEventArgs edit = new LabelEditEventArgs(Item(form, "a.txt").Index);
+                ClientTests.Raise(ClientTests.List(form), "OnBeforeLabelEdit", edit);
+                Assert.True(edit.CancelEdit);
+                Assert.False(form.intenceWorkIsBeingDone);
             }
             finally
             {

@@ -101,8 +101,9 @@ namespace HistoryExplorer.Tests
         [Fact]
         public void OptionsAreSavedOnCloseAndAppliedToTheTree()
         {
-            string folder = ClientTests.IncludedFolder("a.txt");
+            string folder = ClientTests.IncludedFolder("a.txt", "b.txt");
             Directory.CreateDirectory(folder + ".hid");
+            File.Delete(folder + "b.txt"); // while nothing watched
             UserSettings.IncludeHiddenFolders = false;
             List<string> messages = new List<string>();
             Timer boxes = AnswerMessageBoxes(messages);
@@ -126,6 +127,8 @@ namespace HistoryExplorer.Tests
                 Assert.Equal("None", fallback);
                 Assert.Contains("The software couldn't be found. Please install it and try again.", messages);
                 Assert.Contains(".hid", TreeChildren(form));
+                // a changed folder option rebuilds the included files
+                Assert.Equal("Deleted", HistoryExplorer.Client.Logic.File.GetLastFileEvent(folder + "b.txt").eventType);
             }
             finally
             {

@@ -173,6 +173,15 @@ namespace HistoryExplorer.Tests
             File.Delete(Path.Combine(Path.GetTempPath(), "2 a.txt"));
             Menu(2, "Show file");
             Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), "2 a.txt")));
+
+            // the Delete key in the version list deletes the selected version
+            Menu(1, "Scroll to beginning of this version");
+            ListView list = ClientTests.Field<ListView>(ClientTests.Field<DetailedFileListControl>(form, "detailedList"), "listView1");
+            foreach (ListViewItem item in list.Items)
+                item.Selected = item.Index == 1;
+            ClientTests.Raise(list, "OnKeyDown", new KeyEventArgs(Keys.Delete));
+            using (Data data = new Data(false))
+                Assert.Equal(0, data.GetFileEvents(folder + "a.txt").Count(e => e.inDB && e.version == 1));
         }
 
         [Fact]

@@ -138,9 +138,9 @@ namespace HistoryExplorer.Client.Controls
 					{
 						foreach (ListViewItem item in listView1.Items)
 						{
-							// Matches on the Version column (SubItems[2]) and the displayed name,
+							// Matches on the Version column (SubItems[2]) and the listed file's name,
 							// so the column order set in the constructor must not change.
-							if (item.SubItems[2].Text == fileState.mVersion.ToString() && item.Text == fileState.mFileWrapper.DisplayName()) item.Selected = true;
+							if (item.SubItems[2].Text == fileState.mVersion.ToString() && fileStates[item.Index].mFileWrapper.DisplayName() == fileState.mFileWrapper.DisplayName()) item.Selected = true;
 						}
 					}
 				}
@@ -172,6 +172,7 @@ namespace HistoryExplorer.Client.Controls
 			catch (Exception ex)
 			{
 				Utils.Log("UpdateSelectedFiles", ex.Message);
+				this.dontUpdateSelected = false;
 			}
 		}
 		[EditorBrowsable]
@@ -264,6 +265,8 @@ namespace HistoryExplorer.Client.Controls
 		}
 		private void ListView1KeyDown(object sender, KeyEventArgs e)
 		{
+			// The list has the focus, so its keys go through this control's OnKeyDown
+			this.OnKeyDown(e);
 		}
 		private void ListView1MouseDoubleClick(object sender, MouseEventArgs e)
 		{
@@ -315,6 +318,7 @@ namespace HistoryExplorer.Client.Controls
 				contextMenu.Items[2].Enabled = false;
 				contextMenu.Items[3].Enabled = false;
 				contextMenu.Items[4].Enabled = false;
+				contextMenu.Items[5].Enabled = false;
 			}
 			else
 			{

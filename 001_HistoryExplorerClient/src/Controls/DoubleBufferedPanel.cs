@@ -574,9 +574,11 @@ namespace HistoryExplorer.Client.Controls
 				bounds.X = bounds.Right + mBlobOffset + 3;
 				bounds.Width = newImage.Width;
 				bounds.Height = newImage.Height;
-				ImageAttributes imgAttr = new ImageAttributes();
-				imgAttr.SetColorKey(Color.White, Color.White);
-				g.DrawImage(newImage, bounds, 0, 0, newImage.Width, newImage.Height, GraphicsUnit.Pixel, imgAttr);
+				using (ImageAttributes imgAttr = new ImageAttributes())
+				{
+					imgAttr.SetColorKey(Color.White, Color.White);
+					g.DrawImage(newImage, bounds, 0, 0, newImage.Width, newImage.Height, GraphicsUnit.Pixel, imgAttr);
+				}
 			}
 			foreach (Blob b in mSlimBlobs)
 			{
@@ -639,13 +641,17 @@ namespace HistoryExplorer.Client.Controls
 		}
 
 		/// <summary>
-		/// The back buffer is reallocated at the new client size. MaximumBuffer is set one pixel
-		/// larger so the context can allocate a buffer of that size.
+		/// The back buffer is reallocated at the new client size, and the old one is released.
+		/// MaximumBuffer is set one pixel larger so the context can allocate a buffer of that size.
 		/// </summary>
 		private void DoubleBufferedControlResize(object sender, EventArgs e)
         {
             GraphicManager.MaximumBuffer = new Size(Width + 1, Height + 1);
-            ManagedBackBuffer = GraphicManager.Allocate(CreateGraphics(), ClientRectangle);
+            if (ManagedBackBuffer != null)
+                ManagedBackBuffer.Dispose();
+            // OnPaint renders to its own Graphics, so this one is needed only to allocate
+            using (Graphics g = CreateGraphics())
+                ManagedBackBuffer = GraphicManager.Allocate(g, ClientRectangle);
         }
 
 		/// <summary>

@@ -180,8 +180,8 @@ namespace HistoryExplorer.Client.Controls
 
         }
         /// <summary>
-        /// Editing is refused for items missing on disk. The flag set at the end is cleared in
-        /// LabelEditAfter's finally block.
+        /// Editing is refused for items missing on disk. The flag set at the end for an edit that
+        /// starts is cleared in LabelEditAfter.
         /// </summary>
         private void LabelEditBefore(Object sender, LabelEditEventArgs e)
         {
@@ -205,7 +205,8 @@ namespace HistoryExplorer.Client.Controls
                 }
             }
 
-            Utils.mainForm.intenceWorkIsBeingDone = true;
+            if (!e.CancelEdit)
+                Utils.mainForm.intenceWorkIsBeingDone = true;
         }
         private void DragDrop(object sender, DragEventArgs e)
         {
@@ -224,9 +225,19 @@ namespace HistoryExplorer.Client.Controls
                     parentFolder += listView1.SelectedItems[0].Text + "\\";
 
                 string dest_file = parentFolder + Path.GetFileName(sfile);
-                // The move takes the history along. It throws when the destination exists, and the
-                // files after it are not moved.
-                File.MoveFile(sfile, dest_file);
+                // The move takes the history along. A move that fails, such as onto a name that
+                // exists, is shown and the other files are still moved.
+                try
+                {
+                    if (Directory.Exists(sfile))
+                        Folder.MoveFolder(sfile, dest_file);
+                    else
+                        File.MoveFile(sfile, dest_file);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show("Couldn't move " + Path.GetFileName(sfile) + ": " + ex.Message, "Move");
+                }
             }
 
             Utils.mainForm.RefreshData();
@@ -575,6 +586,7 @@ namespace HistoryExplorer.Client.Controls
                 int fileCount = 0;
                 int folderCount = 0;
                 int missingItemCount = 0;
+                int missingFileCount = 0;
 
                 foreach (ListViewItem item in listView1.SelectedItems)
                 {
@@ -597,6 +609,7 @@ namespace HistoryExplorer.Client.Controls
                         if (!System.IO.File.Exists(file.FileNameAndPath()))
                         {
                             missingItemCount++;
+                            missingFileCount++;
                         }
                     }
                 }
@@ -639,10 +652,9 @@ namespace HistoryExplorer.Client.Controls
                 }
                 if (fileCount > 0)
                 {
-                    // For a selection of files only, this means every file is gone from disk. Then
-                    // only Delete Permanently is offered, since open, delete, include and exclude
-                    // need the file.
-                    if (fileCount == missingItemCount)
+                    // Every selected file is gone from disk. Then only Delete Permanently is
+                    // offered, since open, delete, include and exclude need the file.
+                    if (fileCount == missingFileCount)
                     {
                         deletePermenantlyToolStripMenuItem.Visible = true;
                     }
@@ -1413,7 +1425,7 @@ namespace HistoryExplorer.Client.Controls
                 count++;
             }
             Directory.CreateDirectory(folder + additional);
-            Utils.GiveEveryoneAccess(folder + additional);
+            Utils.GiveUserAccess(folder + additional);
 
             listView1.SelectedItems.Clear();
 

@@ -47,14 +47,14 @@ namespace HistoryExplorer.Client.Controls
         {
             try
             {
-                // Virtual entries are recognised by display text alone, so any node whose text
-                // matches one is returned as that text.
-                if (FolderTreeView.virtualFolders.Contains(tn.Text))
+                // Virtual entries are recognised by display text. A real folder of the same name
+                // carries its own FolderItem, whose name is its text.
+                FolderItem fi = tn.Tag as FolderItem;
+                if (FolderTreeView.virtualFolders.Contains(tn.Text) && (fi == null || fi.Name != tn.Text))
                 {
                     return tn.Text;
                 }
 
-                FolderItem fi = (FolderItem)tn.Tag;
                 string path = fi.Path;
 
                 // Shell items with no file-system path have parsing names starting with "::". Only
@@ -545,7 +545,9 @@ namespace HistoryExplorer.Client.Controls
                     }
                     catch
                     {
-                        // If icon loading fails, the node falls back to stock images 3 and 4.
+                        // If icon loading fails, the node falls back to stock images 3 and 4, and
+                        // the count goes back to the images really added.
+                        imageCount = imageList.Images.Count - 1;
                         tn.ImageIndex = 3;
                         tn.SelectedImageIndex = 4;
                     }

@@ -388,6 +388,7 @@ namespace HistoryExplorer.Client.Controls
             timeLineMenu.Items[1].Visible = true; //Rewind file
             timeLineMenu.Items[2].Visible = true; //Folder Rewind
             timeLineMenu.Items[3].Visible = true; //Save as
+            timeLineMenu.Items[4].Visible = true; //Edit comment
             timeLineMenu.Items[5].Visible = true; //Copy
             timeLineMenu.Items[6].Visible = true; //Delete version
             timeLineMenu.Items[7].Visible = true; //Compare
@@ -1055,19 +1056,28 @@ namespace HistoryExplorer.Client.Controls
             
             for (int i = -visibleSections; i <= (visibleSections * 2); i++)
             {
-                DateTime date;
+                DateTime date, dateEnd;
                 // A 31-day or 365-day span stands for a calendar month or year, so those steps use
                 // AddMonths and AddYears and stay on calendar boundaries.
                 if (timeSpan == new TimeSpan(31,0,0,0))
+                {
                     date = lastVisibleDate.AddMonths(-i);
+                    dateEnd = date.AddMonths(1);
+                }
                 else if (timeSpan == new TimeSpan(365, 0, 0, 0))
+                {
                     date = lastVisibleDate.AddYears(-i);
+                    dateEnd = date.AddYears(1);
+                }
                 else
+                {
                      date = lastVisibleDate.AddTicks(timeSpan.Ticks * -(long)i);
+                     dateEnd = date.Add(timeSpan);
+                }
                 // getPositionForDate gives innerPanel2 coordinates. AddSection adds Left for the
                 // header, which sits outside the inner panel.
                 int left = getPositionForDate(date);
-                int right = getPositionForDate(date.Add(timeSpan));
+                int right = getPositionForDate(dateEnd);
                 AddSection(i, date.ToString(dateFormat), left, right, i == visibleSections * 2);
             }
         }

@@ -20,7 +20,8 @@ namespace HistoryExplorer.Client.Controls
         	    keyDataStr.Contains("Control") &&
         	    keyDataStr.Contains("Alt"))
             {
-          		Text = Text + "\\";
+          		// The backslash takes the place of the selection, at the caret
+          		Text = Text.Substring(0, selStart) + "\\" + Text.Substring(selStart + this.SelectionLength);
                 this.SelectionStart = selStart + 1;
         		// Returning true stops any further handling of the key.
         		return true;

@@ -17,6 +17,7 @@ namespace HistoryExplorer.Client.Forms
 		
 		private String folder;
 		private String fileExtension;
+		private String group;
 		private bool includeSubFolders;
 		private Modes mode;
 		private StringCollection folders = new StringCollection();
@@ -89,11 +90,12 @@ namespace HistoryExplorer.Client.Forms
 	    	FillFolders();
 		}
 		
-		public void SetModeAddingFilter(String fileExtension_ )
+		public void SetModeAddingFilter(String fileExtension_, String group_ )
 		{
 	    	mode = Modes.AddFilter;
 	    	progressBar1.Visible = false;
 	    	fileExtension = fileExtension_;
+	    	group = group_;
 	    	label1.Text = "Information is beeing added to History Explorer.\n\nPlease wait.";
 		}
 
@@ -238,14 +240,13 @@ namespace HistoryExplorer.Client.Forms
 		    	
 		    	else if (mode == Modes.AddFilter)
 		    	{
-		    		data.AddFilter(fileExtension, "Other");
+		    		data.AddFilter(fileExtension, group);
 		    		data.AddFilteredFiles(fileExtension);
 		    	}
 		    	else if (mode == Modes.RemoveFilter)
 		    	{
 		    		data.RemoveFilter(fileExtension);
 		    		data.DeleteUnFilteredFiles(fileExtension);
-		    		data.ServicePreventWork(false);
 		    	}
 		    	else if (mode == Modes.UpdateDB)
 		    	{	

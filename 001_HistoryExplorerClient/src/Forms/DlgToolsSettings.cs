@@ -304,17 +304,11 @@ namespace HistoryExplorer.Client.Forms
         
         private void BtnCloseClick(object sender, EventArgs e)
         {
-            // The included files are rebuilt in the modal wait dialog before the main form
-            // refreshes, so the refresh sees the new set.
-            if (needsUpdate == true)
-            {
-                DlgPleaseWait dlg = new DlgPleaseWait();
-                dlg.SetModeUpdateIncludedFiles();   // choose mode of operation
-                dlg.ShowDialog();
+            needsUpdate = UserSettings.IncludeEncryptedFolders != checkShowEncrypted.Checked
+                || UserSettings.IncludeHiddenFolders != checkShowHidden.Checked
+                || UserSettings.IncludeSystemFolders != checkShowSystem.Checked
+                || UserSettings.IncludeTemporaryFolders != checkShowTemporary.Checked;
 
-                HistoryExplorer.Client.Logic.Utils.mainForm.RefreshData();
-            }
-            
             // With no selection the stored CompareTool setting is left as it was.
             if (comboBoxDiff.SelectedIndex > -1 && comboBoxDiff.SelectedItem != null)
             {
@@ -328,6 +322,19 @@ namespace HistoryExplorer.Client.Forms
             UserSettings.IncludeHiddenFolders = checkShowHidden.Checked;
             UserSettings.IncludeSystemFolders = checkShowSystem.Checked;
             UserSettings.IncludeTemporaryFolders = checkShowTemporary.Checked;
+
+            // The included files are rebuilt with the new folder options in the modal wait
+            // dialog before the main form refreshes, so the refresh sees the new set.
+            if (needsUpdate == true)
+            {
+                using (DlgPleaseWait dlg = new DlgPleaseWait())
+                {
+                    dlg.SetModeUpdateIncludedFiles();   // choose mode of operation
+                    dlg.ShowDialog();
+                }
+
+                HistoryExplorer.Client.Logic.Utils.mainForm.RefreshData();
+            }
             
             Close();
         }

@@ -31,8 +31,8 @@ namespace HistoryExplorer.Client.Forms
 		public DlgTrayNotificationOneFile(List<string> fileNames):base(true)
 		{
 			this.fileNames = fileNames;
-			// fileNames must hold at least one entry; an empty list throws here. fileName1 stays
-			// fixed to this first file even after UpdateFileList swaps the list.
+			// fileNames must hold at least one entry; an empty list throws here. fileName1 follows
+			// the first file when UpdateFileList swaps the list.
 			fileName1 = fileNames[0];
 
 			InitializeComponent();
@@ -74,6 +74,8 @@ namespace HistoryExplorer.Client.Forms
 
 		private void UpdateTexts()
 		{
+			if (fileNames.Count > 0)
+				fileName1 = fileNames[0];
 			if (fileNames.Count == 1)
 			{
 				labelTitle.Text = "A file was saved by History Explorer:";
@@ -258,17 +260,25 @@ namespace HistoryExplorer.Client.Forms
 			{
 				FadeOut(false);
 
-				DlgEditComment dlg = new DlgEditComment();
-
-				dlg.comment = HistoryExplorer.Client.Logic.File.GetLastFileEvent(fileName1).comment;
-				if (dlg.ShowDialog() == DialogResult.OK) // only OK writes the comment
+				using (DlgEditComment dlg = new DlgEditComment())
 				{
+					dlg.comment = HistoryExplorer.Client.Logic.File.GetLastFileEvent(fileName1).comment;
+					// The list stays the one shown while the dialog is open
 					fileNamesLocked = true;
-					foreach (string fileName in fileNames)
+					try
 					{
-						HistoryExplorer.Client.Logic.File.CommentLastFileEvent(fileName, dlg.comment);
+						if (dlg.ShowDialog() == DialogResult.OK) // only OK writes the comment
+						{
+							foreach (string fileName in fileNames)
+							{
+								HistoryExplorer.Client.Logic.File.CommentLastFileEvent(fileName, dlg.comment);
+							}
+						}
 					}
-					fileNamesLocked = false;
+					finally
+					{
+						fileNamesLocked = false;
+					}
 				}
 				Utils.mainForm.RefreshData();
 
@@ -287,11 +297,23 @@ namespace HistoryExplorer.Client.Forms
 				FadeOut(false);
 
 				fileNamesLocked = true;
-				foreach (string fileName in fileNames)
+				try
 				{
-					HistoryExplorer.Client.Logic.File.DeleteLastFileEvent(fileName);
+					foreach (string fileName in fileNames)
+					{
+						HistoryExplorer.Client.Logic.File.DeleteLastFileEvent(fileName);
+					}
 				}
-				fileNamesLocked = false;
+				catch(Exception er)
+				{
+					// The versions deleted so far stay deleted, and the list shows them
+					Utils.Log("subSubMenuDelete_Click", er.Message);
+					MessageBox.Show("Not every version was deleted: " + er.Message);
+				}
+				finally
+				{
+					fileNamesLocked = false;
+				}
 
 				Utils.mainForm.RefreshData();
 
@@ -322,7 +344,8 @@ namespace HistoryExplorer.Client.Forms
 			// keeps the files the user acted on.
 			if (!fileNamesLocked)
 			{
-				fileNames = HistoryExplorer.Client.Logic.File.GetUnnotifiedRecentFiles();
+				// A copy: the service adds to the data layer's list while this one is shown
+				fileNames = new List<string>(HistoryExplorer.Client.Logic.File.GetUnnotifiedRecentFiles());
 			}
 
 			// Only a change in count refreshes the texts; a different list of the same length

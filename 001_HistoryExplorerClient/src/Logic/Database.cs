@@ -49,9 +49,9 @@ namespace HistoryExplorer.Client.Logic
             try
             {
                 // When upgrading the db or installing an update, we try to check if the service has already done it.
-                RegistryKey key = Registry.CurrentUser;
-                key = key.OpenSubKey("Software", true);
-                key = key.CreateSubKey("History Explorer");
+                using (RegistryKey software = Registry.CurrentUser.OpenSubKey("Software", true))
+                using (RegistryKey key = software.CreateSubKey("History Explorer"))
+                {
                 Object dbVersion = key.GetValue("LastUsedDBVersion");
                 int intVersion = dbVersion == null ? 0 : Convert.ToInt32(dbVersion);
 
@@ -68,6 +68,7 @@ namespace HistoryExplorer.Client.Logic
                     key.SetValue("LastUsedDBVersion", version);
 
                 return version;
+                }
             }
             catch
             {

@@ -160,9 +160,9 @@ namespace HistoryExplorer.Client.Logic
                         catch(Exception e)
                         {
                             String test = e.Message;
-                            // If the folder cannot be listed, the result is empty, even for
-                            // database entries.
-                            return new List<FileWrapper>();
+                            // If the folder cannot be listed, only its on-disk folders are left
+                            // out; included folders and database entries are still shown.
+                            dirs = new String[0];
                         }
                         for (int i = 0; i < dirs.Length; i++)
                         {
@@ -465,7 +465,7 @@ namespace HistoryExplorer.Client.Logic
                 if (System.IO.File.Exists(oldName))
                 {
                     System.IO.File.Move(oldName, newName);
-                    Utils.GiveEveryoneAccess(newName);
+                    Utils.GiveUserAccess(newName);
                 }
                 data.MoveFile(oldName, newName, false);
             }
@@ -484,7 +484,7 @@ namespace HistoryExplorer.Client.Logic
             if (!String.IsNullOrEmpty(oldFullFile) && oldFullFile != newFileName)
             {
                 System.IO.File.Copy(oldFullFile, newFileName, true);
-                Utils.GiveEveryoneAccess(newFileName);
+                Utils.GiveUserAccess(newFileName);
             }
             if (System.IO.File.Exists(newFileName))
             {

@@ -18,9 +18,11 @@ namespace HistoryExplorer.Client.Logic
             {
                 if (updateDB)
                 {
-                    DlgPleaseWait dlg = new DlgPleaseWait();
-                    dlg.SetModeAddingFilter(fileExtension);
-                    dlg.ShowDialog(Utils.mainForm);
+                    using (DlgPleaseWait dlg = new DlgPleaseWait())
+                    {
+                        dlg.SetModeAddingFilter(fileExtension, group);
+                        dlg.ShowDialog(Utils.mainForm);
+                    }
                 }
                 else
                 {
@@ -42,9 +44,11 @@ namespace HistoryExplorer.Client.Logic
             {
                 if (updateDB)
                 {
-                    DlgPleaseWait dlg = new DlgPleaseWait();
-                    dlg.SetModeRemovingFilter(fileExtension);
-                    dlg.ShowDialog(Utils.mainForm);
+                    using (DlgPleaseWait dlg = new DlgPleaseWait())
+                    {
+                        dlg.SetModeRemovingFilter(fileExtension);
+                        dlg.ShowDialog(Utils.mainForm);
+                    }
                 }
                 else
                 {

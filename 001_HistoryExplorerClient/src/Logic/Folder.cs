@@ -25,7 +25,7 @@ namespace HistoryExplorer.Client.Logic
             Directory.CreateDirectory(strHistoryPath);
             // The snapshot folder is opened to everyone so other processes can read the restored
             // files.
-            Utils.GiveEveryoneAccess(strHistoryPath);
+            Utils.GiveUserAccess(strHistoryPath);
 
             foreach (FileWrapper wrapper in files)
             {
@@ -68,8 +68,9 @@ namespace HistoryExplorer.Client.Logic
                 {
                     data.UpdateFolder(folder, true, false);
                 }
-                catch
+                catch (Exception e)
                 {
+                    MessageBox.Show(e.Message, "Information");
                 }
             }
         }
@@ -84,7 +85,7 @@ namespace HistoryExplorer.Client.Logic
             if (Directory.Exists(oldName) && !Directory.Exists(newName))
             {
                 Directory.Move(oldName, newName);
-                Utils.GiveEveryoneAccess(newName);
+                Utils.GiveUserAccess(newName);
             }
 
             using (Data data = new Data(false))

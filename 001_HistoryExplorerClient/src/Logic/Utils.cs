@@ -72,12 +72,11 @@ namespace HistoryExplorer.Client.Logic {
         }
 
         public static int WeekOfYear(DateTime date) {
-            // This is the weekday of 1 January, with Sunday as 0.
-            var dayOfWeek = (int)date.AddDays((-1 * date.DayOfYear) + 1).DayOfWeek;
+            // This is the weekday of 1 January, Monday 1 to Sunday 7.
+            var dayOfWeek = ((int)date.AddDays((-1 * date.DayOfYear) + 1).DayOfWeek + 6) % 7 + 1;
             // Weeks start on Monday, and the partial week holding 1 January is week 1. With 1
             // January on a Monday, 8 January gives (8 + 1 - 2) / 7 + 1 = 2. With 1 January on a
-            // Sunday, (1 + 0 - 2) / 7 truncates toward zero to 0, so that Sunday still lands in
-            // week 1.
+            // Sunday, Monday 2 January gives (2 + 7 - 2) / 7 + 1 = 2.
             int weekNo = ((date.DayOfYear + dayOfWeek - 2) / 7) + 1;
             return weekNo;
         }
@@ -97,11 +96,11 @@ namespace HistoryExplorer.Client.Logic {
         }
 
         /// <summary>
-        /// Monday is DayOfWeek 1 and maps to itself. A Wednesday (3) moves back 2 days before the
-        /// time is cleared.
+        /// Monday is DayOfWeek 1 and maps to itself. A Wednesday (3) moves back 2 days and a
+        /// Sunday (0) 6 days before the time is cleared.
         /// </summary>
         public static DateTime RoundToWeek(DateTime date) {
-            DateTime newDate = date.AddDays(-1 * ((int)date.DayOfWeek - 1));
+            DateTime newDate = date.AddDays(-1 * (((int)date.DayOfWeek + 6) % 7));
             return RoundToDay(newDate);
         }
 
@@ -324,14 +323,14 @@ namespace HistoryExplorer.Client.Logic {
 
         /// <summary>
         /// Lives under the roaming application data folder. The trailing backslash lets callers
-        /// append file names directly. When the folder is first created, it gets an Everyone
+        /// append file names directly. When the folder is first created, its user gets a
         /// full-control rule.
         /// </summary>
         public static string GetDataFolder() {
             String environmentProgramDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\History Explorer\";
             if (!Directory.Exists(environmentProgramDataFolder)) {
                 Directory.CreateDirectory(environmentProgramDataFolder);
-                Utils.GiveEveryoneAccess(environmentProgramDataFolder);
+                Utils.GiveUserAccess(environmentProgramDataFolder);
             }
             return environmentProgramDataFolder;
         }
@@ -380,17 +379,15 @@ namespace HistoryExplorer.Client.Logic {
         }
 
         /// <summary>
-        /// Uses the well-known world SID because the Everyone account name differs between Windows
-        /// languages. The translated name feeds the access rule.
+        /// The user running the program gets full control, beside the rules the path already has.
         /// </summary>
-        public static void GiveEveryoneAccess(string path) {
-            SecurityIdentifier everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-            NTAccount everyoneAccount = everyone.Translate(typeof(NTAccount)) as NTAccount;
-            string s = everyoneAccount.ToString();
-
-            FileSecurity fileSecurity = new FileSecurity();
-            fileSecurity.AddAccessRule(new FileSystemAccessRule(s, FileSystemRights.FullControl, AccessControlType.Allow));
-            try { System.IO.File.SetAccessControl(path, fileSecurity); }
+        public static void GiveUserAccess(string path) {
+            try {
+                FileSecurity fileSecurity = System.IO.File.GetAccessControl(path);
+                SecurityIdentifier user = WindowsIdentity.GetCurrent().User;
+                fileSecurity.AddAccessRule(new FileSystemAccessRule(user, FileSystemRights.FullControl, AccessControlType.Allow));
+                System.IO.File.SetAccessControl(path, fileSecurity);
+            }
             catch (PlatformNotSupportedException) { } // no such ACLs on Unix
         }
 
@@ -447,7 +444,7 @@ namespace HistoryExplorer.Client.Logic {
         public static string GetRegistryValue(string path, string key) {
             try {
                 RegistryKey rk = Registry.LocalMachine;
-                rk = rk.OpenSubKey(path, true);
+                rk = rk.OpenSubKey(path);
                 object o = rk.GetValue(key);
                 if (o != null) {
                     return o.ToString();
@@ -457,7 +454,7 @@ namespace HistoryExplorer.Client.Logic {
             }
             try {
                 RegistryKey rk = Registry.CurrentUser;
-                rk = rk.OpenSubKey(path, true);
+                rk = rk.OpenSubKey(path);
                 object o = rk.GetValue(key);
                 if (o != null) {
                     return o.ToString();
