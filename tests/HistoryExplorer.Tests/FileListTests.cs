@@ -300,6 +300,11 @@ namespace HistoryExplorer.Tests
 
                 Menu(form, "B.TXT", "includeFilesOfThisTypeToolStripMenuItem");
                 Assert.Equal(new[] { 1, 1 }, new[] { "a.txt", "B.TXT" }.Select(f => Versions(x + f)));
+
+                HistoryExplorer.Client.Logic.Filter.AddFilter(".qqq", "Office", true);
+                using (Data data = new Data(false))
+                    Assert.Contains(".qqq", data.GetFileEndingFilters("Office"));
+                HistoryExplorer.Client.Logic.Filter.RemoveFilter(".qqq", true);
             }
             finally
             {

@@ -149,7 +149,7 @@ namespace HistoryExplorer.Tests
         [Fact]
         public void SavingATrackedFileShowsItsNotificationWhoseButtonsCommentDeleteAndOpenTheFolder()
         {
-            string folder = ClientTests.IncludedFolder("a.txt");
+            string folder = ClientTests.IncludedFolder("a.txt", "b.txt");
             string file = folder + "a.txt";
             MainForm form = OpenWatched(folder);
             try
@@ -159,11 +159,16 @@ namespace HistoryExplorer.Tests
                 Assert.Equal("a.txt", ClientTests.Field<Label>(n, "labelFileName").Text);
                 OnDialog<DlgEditComment>(dlg =>
                 {
+                    File.WriteAllText(folder + "b.txt", "saved while the comment is typed");
+                    ClientTests.Pump(2500); // the service records it, the notification's list polls
                     ClientTests.Field<TextBox>(dlg, "textBoxComment").Text = "from the tray";
                     ClientTests.Field<Button>(dlg, "buttonOk").PerformClick();
                 });
                 ClientTests.Field<Button>(n, "buttonComment").PerformClick();
                 Assert.Equal("from the tray", HistoryExplorer.Client.Logic.File.GetLastFileEvent(file).comment);
+                Assert.Equal("", HistoryExplorer.Client.Logic.File.GetLastFileEvent(folder + "b.txt").comment);
+                Assert.Equal(1, HistoryExplorer.Client.Logic.File.GetLastFileEvent(folder + "b.txt").version); // recorded while the dialog was open
+                ClientTests.Pump(3500); // b.txt's own notification comes and goes
 
                 File.WriteAllText(file, "fourth");
                 n = WaitFor<DlgTrayNotificationOneFile>();

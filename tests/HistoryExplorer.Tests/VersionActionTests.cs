@@ -178,10 +178,10 @@ namespace HistoryExplorer.Tests
             Menu(1, "Scroll to beginning of this version");
             ListView list = ClientTests.Field<ListView>(ClientTests.Field<DetailedFileListControl>(form, "detailedList"), "listView1");
             foreach (ListViewItem item in list.Items)
-                item.Selected = item.Index == 1;
+                item.Selected = item.Index == 0;
             ClientTests.Raise(list, "OnKeyDown", new KeyEventArgs(Keys.Delete));
             using (Data data = new Data(false))
-                Assert.Equal(0, data.GetFileEvents(folder + "a.txt").Count(e => e.inDB && e.version == 1));
+                Assert.False(data.GetFileEvents(folder + "a.txt")[0].inDB);
         }
 
         [Fact]
