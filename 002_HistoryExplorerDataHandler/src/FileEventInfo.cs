@@ -80,7 +80,7 @@ namespace HistoryExplorer.DataHandler
         public static void PrintResults(string owner)
         {
             System.IO.File.AppendAllText(Utils.GetLogFileName() + "2",  "\n*****************  TimeAnalyzer for " + owner + " ********\n");
-            foreach (KeyValuePair<string, List<long>> kv in finnishedTimes)
+            foreach (KeyValuePair<string, List<long>> kv in finnishedTimes ?? new Dictionary<string, List<long>>())
             {
                 long sum = 0;
                 foreach (long time in kv.Value)
@@ -93,8 +93,7 @@ namespace HistoryExplorer.DataHandler
                 System.IO.File.AppendAllText(Utils.GetLogFileName() + "2", kv.Key + "\t\t  sum=" + sum.ToString() + "  count=" + kv.Value.Count.ToString() + "  Average=" + average.ToString() + "\n");
             }
             System.IO.File.AppendAllText(Utils.GetLogFileName() + "2",  "******************************************\n\n");
-            finnishedTimes.Clear();
-            activeTimes.Clear();
+            Clear();
         }
     }
 

@@ -49,7 +49,7 @@ namespace HistoryExplorer.DataHandler
                 List<string> lines = new List<string>(System.IO.File.ReadAllLines(fileName));
                 foreach (string line in lines)
                 {
-                    List<string> parts = new List<string>(line.Split(new char[] { '=' }));
+                    List<string> parts = new List<string>(line.Split(new char[] { '=' }, 2)); // a path may hold '='
                     if (parts.Count == 2)
                     {
                         if (parts[0] == "showDeletedFiles")
