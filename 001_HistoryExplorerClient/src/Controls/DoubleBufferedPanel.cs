@@ -20,7 +20,7 @@ namespace HistoryExplorer.Client.Controls
         //***********************************************************************
         private BufferedGraphics ManagedBackBuffer;
         
-        int x;
+        int linePos;
         List<Blob> mBlobs;
 		List<Blob> mDirtyBlobsList;
 		List<Blob> mSlimBlobs;
@@ -116,7 +116,7 @@ namespace HistoryExplorer.Client.Controls
 				DrawSections(ManagedBackBuffer.Graphics);
 			}
 
-			if ((mDirtySections || mDirtyBlobs))
+			if (mDirtySections || mDirtyBlobs)
 			{
 				DrawBlobs(ManagedBackBuffer.Graphics);
 			}
@@ -486,9 +486,9 @@ namespace HistoryExplorer.Client.Controls
 		#region Private Helper Methods
 		void DrawLine(Graphics g)
         {
-			if (x > 0)
+			if (linePos > 0)
 			{
-				g.DrawLine(Pens.DarkGray, x, 0, x, Height);
+				g.DrawLine(Pens.DarkGray, linePos, 0, linePos, Height);
 			}
 		}
 
@@ -655,22 +655,22 @@ namespace HistoryExplorer.Client.Controls
         }
 
 		/// <summary>
-		/// The line is drawn once at pos during this Refresh. x is then reset to -1, so later
+		/// The line is drawn once at pos during this Refresh. linePos is then reset to -1, so later
 		/// repaints leave the line out unless it is set again. lastLinePos keeps the position for
 		/// SelectAllongLine.
 		/// </summary>
 		public void SetLinePos(int pos)
 		{
-			x = pos;
-			lastLinePos = x;
+			linePos = pos;
+			lastLinePos = linePos;
 			mDirtyLine = true;
 			Refresh();
-			x = -1;
+			linePos = -1;
 		}
 
 		public void RemoveLine()
 		{
-			x = -1;
+			linePos = -1;
 			mDirtyLine = true;
 			Refresh();
 		}

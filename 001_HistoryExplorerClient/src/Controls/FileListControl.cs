@@ -40,7 +40,7 @@ namespace HistoryExplorer.Client.Controls
         /// </summary>
         private int mListTop = 32;   //How close our list can go to the top of the form before needing to scroll to see other items.
         private int visibleHeight;   //height of the area in which the list can be seen
-        bool lv1_mdown = false;      //Is the mouse down
+        bool mouseIsDown = false;      //Is the mouse down
 
         bool mCurrentFolderIsIncluded;
         int startDragY;
@@ -95,13 +95,13 @@ namespace HistoryExplorer.Client.Controls
             listView1.Resize += new System.EventHandler(this.ListView1Resize);
 
             listView1.AllowDrop = true;
-            // listView1.MouseDown has two handlers: ListView1MouseDown and this one, which records
+            // listView1.MouseDown has two handlers: ListView1MouseDown and RecordDragStart, which records
             // the drag start.
-            listView1.MouseDown += new System.Windows.Forms.MouseEventHandler(this.MouseDown);
-            listView1.DragDrop += new System.Windows.Forms.DragEventHandler(this.DragDrop);
-            listView1.DragEnter += new System.Windows.Forms.DragEventHandler(this.DragEnter);
-            listView1.MouseMove += new System.Windows.Forms.MouseEventHandler(this.MouseMove);
-            listView1.DragOver += new System.Windows.Forms.DragEventHandler(this.DragOver);
+            listView1.MouseDown += new System.Windows.Forms.MouseEventHandler(this.RecordDragStart);
+            listView1.DragDrop += new System.Windows.Forms.DragEventHandler(this.ListView1DragDrop);
+            listView1.DragEnter += new System.Windows.Forms.DragEventHandler(this.ListView1DragEnter);
+            listView1.MouseMove += new System.Windows.Forms.MouseEventHandler(this.ListView1MouseMove);
+            listView1.DragOver += new System.Windows.Forms.DragEventHandler(this.ListView1DragOver);
 
             Utils.LogDebug("flc_5", "");
             Utils.LogDebug("flc_6", "");
@@ -133,7 +133,7 @@ namespace HistoryExplorer.Client.Controls
                 if (item.Index == -1)
                     return;
 
-                FileWrapper fw = (FileWrapper)mFiles[item.Index];
+                FileWrapper fw = mFiles[item.Index];
 
                 string old_name = fw.FileNameAndPath();
                 string new_name = Utils.IncludeTrailingSlash(Utils.mainForm.GetCurrentPath()) + e.Label;
@@ -186,7 +186,7 @@ namespace HistoryExplorer.Client.Controls
         private void LabelEditBefore(Object sender, LabelEditEventArgs e)
         {
             ListViewItem item = listView1.Items[e.Item];
-            FileWrapper fw = (FileWrapper)mFiles[item.Index];
+            FileWrapper fw = mFiles[item.Index];
 
             string fullPath = fw.FileNameAndPath();
 
@@ -208,9 +208,9 @@ namespace HistoryExplorer.Client.Controls
             if (!e.CancelEdit)
                 Utils.mainForm.intenceWorkIsBeingDone = true;
         }
-        private void DragDrop(object sender, DragEventArgs e)
+        private void ListView1DragDrop(object sender, DragEventArgs e)
         {
-            lv1_mdown = false;
+            mouseIsDown = false;
             List<string> fileList = new List<string>((string[])e.Data.GetData(DataFormats.FileDrop));
 
             foreach (string sfile in fileList)
@@ -219,7 +219,7 @@ namespace HistoryExplorer.Client.Controls
                 // only once per file.
                 string parentFolder = Utils.IncludeTrailingSlash(Utils.mainForm.GetCurrentPath());
 
-                // This relies on DragOver having left the item under the cursor selected. A folder
+                // This relies on ListView1DragOver having left the item under the cursor selected. A folder
                 // there becomes the destination; otherwise files go into the current folder.
                 if ((listView1.SelectedItems.Count > 0) && (Directory.Exists(parentFolder + listView1.SelectedItems[0].Text)))
                     parentFolder += listView1.SelectedItems[0].Text + "\\";
@@ -242,14 +242,14 @@ namespace HistoryExplorer.Client.Controls
 
             Utils.mainForm.RefreshData();
         }
-        private void DragEnter(object sender, DragEventArgs e)
+        private void ListView1DragEnter(object sender, DragEventArgs e)
         {
         }
-        private void MouseMove(object sender, MouseEventArgs e)
+        private void ListView1MouseMove(object sender, MouseEventArgs e)
         {
-            // lv1_mdown is set in MouseDown and cleared in DragDrop. Right-button moves never
+            // mouseIsDown is set in RecordDragStart and cleared in ListView1DragDrop. Right-button moves never
             // start a drag.
-            if (!lv1_mdown || e.Button == MouseButtons.Right || e.Button == MouseButtons.None)
+            if (!mouseIsDown || e.Button == MouseButtons.Right || e.Button == MouseButtons.None)
                 return;
 			
             // do we have any thing selected
@@ -260,7 +260,7 @@ namespace HistoryExplorer.Client.Controls
                 foreach (ListViewItem item in listView1.SelectedItems)
                 {
                     var path = Utils.IncludeTrailingSlash(Utils.mainForm.GetCurrentPath());
-                    string filename = path + @item.Tag;
+                    string filename = path + item.Tag;
                     fileList.Add(filename);
                 }
                 DataObject dragData = new DataObject(DataFormats.FileDrop, fileList.ToArray());
@@ -270,12 +270,12 @@ namespace HistoryExplorer.Client.Controls
                 listView1.DoDragDrop(dragData, DragDropEffects.Copy | DragDropEffects.Move);    
             }
         }
-        private void MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
+        private void RecordDragStart(object sender, System.Windows.Forms.MouseEventArgs e)
         {
             startDragY = e.Location.Y;
-            lv1_mdown = true;
+            mouseIsDown = true;
         }
-        private void DragOver(object sender, System.Windows.Forms.DragEventArgs e)
+        private void ListView1DragOver(object sender, System.Windows.Forms.DragEventArgs e)
         {
             if (!e.Data.GetDataPresent(DataFormats.FileDrop))
                 e.Effect = DragDropEffects.None;
@@ -292,7 +292,7 @@ namespace HistoryExplorer.Client.Controls
                 // DragEventArgs X and Y are screen coordinates.
                 p = listView1.PointToClient(p);
                 // The selection is cleared and only the item under the cursor is reselected, so
-                // DragDrop can read SelectedItems[0] as the drop target. Changing the selection
+                // ListView1DragDrop can read SelectedItems[0] as the drop target. Changing the selection
                 // also runs ItemSelectionChanged, which scrolls the item into view.
                 listView1.SelectedItems.Clear();
                 ListViewItem item = listView1.GetItemAt(p.X, p.Y);
@@ -996,7 +996,7 @@ namespace HistoryExplorer.Client.Controls
 
         private void SelectionChanged()
         {
-            if ((inSelectedListItemChanged) || ((inUpdateSelectedFiles == true))) 
+            if (inSelectedListItemChanged || inUpdateSelectedFiles)
                 return;
 
             inSelectedListItemChanged = true;
@@ -1092,7 +1092,7 @@ namespace HistoryExplorer.Client.Controls
                     Utils.mainForm.Refresh();
                     foreach (ListViewItem item in listView1.SelectedItems)
                     {
-                        string path = mFiles[item.Index].FileNameAndPath(); ;
+                        string path = mFiles[item.Index].FileNameAndPath();
                         File.DeleteFilePermenently(path);
                         File.ExcludeSpecificFile(mFiles[item.Index].Path(), mFiles[item.Index].RealName());
                     }

@@ -87,11 +87,11 @@ namespace HistoryExplorer.Client.Controls
                 Shell32.Shell shellObject = new ShellClass();
 
                 //Get the my computer folder
-                Shell32.Folder desktopFolder = shellObject.NameSpace(ShellFolder.MyComputer);
+                Shell32.Folder myComputerFolder = shellObject.NameSpace(ShellFolder.MyComputer);
 
                 // Must be set before AddRootNode, which compares node text against this title to
                 // find and keep the My Computer item.
-                Utils.MyComputerString = desktopFolder.Title;
+                Utils.MyComputerString = myComputerFolder.Title;
 
                 //Count of image list - add icons (to avoid unnecessary duplicated icons)
                 int listCount = imageList.Images.Count - 1;
@@ -162,15 +162,15 @@ namespace HistoryExplorer.Client.Controls
 
                 Utils.LogDebug("l_e5", "");
 
-                Shell32.Folder desktopFolderDIR = shellObject.NameSpace(ShellFolder.DesktopDirectory);
+                Shell32.Folder desktopDirectoryFolder = shellObject.NameSpace(ShellFolder.DesktopDirectory);
 
                 Utils.LogDebug("l_e6", "");
 
                 // The desktop's own item is found by title in the parent of the desktop directory.
                 // If nothing matches, the root keeps the text "Desktop" and a null Tag.
-                foreach (FolderItem fi in desktopFolderDIR.ParentFolder.Items())
+                foreach (FolderItem fi in desktopDirectoryFolder.ParentFolder.Items())
                 {
-                    if (fi.Name == desktopFolderDIR.Title)
+                    if (fi.Name == desktopDirectoryFolder.Title)
                     {
                         root.Tag = fi;
 
@@ -256,30 +256,30 @@ namespace HistoryExplorer.Client.Controls
                 // names in virtualFolders.
                 if (! showEntireFolderTree)
                 {
-                    TreeNode tn2 = new TreeNode("Filters");
+                    TreeNode filtersNode = new TreeNode("Filters");
                     FolderTreeView.virtualFolders.Add("Filters");
-                    tn2.ImageIndex = 2;
-                    tn2.SelectedImageIndex = 2;
-                    root.Nodes.Add(tn2);
+                    filtersNode.ImageIndex = 2;
+                    filtersNode.SelectedImageIndex = 2;
+                    root.Nodes.Add(filtersNode);
 
-                    TreeNode tn3 = new TreeNode("Most recently modified");
+                    TreeNode mostRecentNode = new TreeNode("Most recently modified");
                     FolderTreeView.virtualFolders.Add("Most recently modified");
-                    tn3.ImageIndex = 2;
-                    tn3.SelectedImageIndex = 2;
-                    tn2.Nodes.Add(tn3);
+                    mostRecentNode.ImageIndex = 2;
+                    mostRecentNode.SelectedImageIndex = 2;
+                    filtersNode.Nodes.Add(mostRecentNode);
 
                     FolderTreeView.virtualFolders.Add("Biggest files");
-                    TreeNode tn4 = new TreeNode("Biggest files");
-                    tn4.ImageIndex = 2;
-                    tn4.SelectedImageIndex = 2;
-                    tn2.Nodes.Add(tn4);
+                    TreeNode biggestFilesNode = new TreeNode("Biggest files");
+                    biggestFilesNode.ImageIndex = 2;
+                    biggestFilesNode.SelectedImageIndex = 2;
+                    filtersNode.Nodes.Add(biggestFilesNode);
 
 
-                    TreeNode tn5 = new TreeNode("Files with most versions");
+                    TreeNode mostVersionsNode = new TreeNode("Files with most versions");
                     FolderTreeView.virtualFolders.Add("Files with most versions");
-                    tn5.ImageIndex = 2;
-                    tn5.SelectedImageIndex = 2;
-                    tn2.Nodes.Add(tn5);
+                    mostVersionsNode.ImageIndex = 2;
+                    mostVersionsNode.SelectedImageIndex = 2;
+                    filtersNode.Nodes.Add(mostVersionsNode);
                 }
             }
             catch (Exception ex)
@@ -302,19 +302,19 @@ namespace HistoryExplorer.Client.Controls
 
                 Shell32.Folder shellFolder = (Shell32.Folder)fi.GetFolder;
 
-                TreeNode tn2;
+                TreeNode childNode;
 
-                foreach (FolderItem fi2 in shellFolder.Items())
+                foreach (FolderItem childItem in shellFolder.Items())
                 {
                     try
                     {
                         // This test matches the ones in CheckForSubDirs and ExpandBranchHelper, so
                         // a placeholder appears only when expansion can find such folders.
-                        if (fi2.IsFileSystem && fi2.IsFolder && !fi2.IsBrowsable)
+                        if (childItem.IsFileSystem && childItem.IsFolder && !childItem.IsBrowsable)
                         {
-                            tn2 = AddTreeNode(fi2, ref imageCount, imageList, getIcons);
-                            tn.Nodes.Add(tn2);
-                            CheckForSubDirs(tn2, imageList);
+                            childNode = AddTreeNode(childItem, ref imageCount, imageList, getIcons);
+                            tn.Nodes.Add(childNode);
+                            CheckForSubDirs(childNode, imageList);
                         }
                     }
                     catch (Exception ex)
@@ -353,9 +353,9 @@ namespace HistoryExplorer.Client.Controls
 
                         // Stops at the first qualifying folder. Only whether one exists is needed,
                         // not how many.
-                        foreach (FolderItem fi1 in shellFolder.Items())
+                        foreach (FolderItem childItem in shellFolder.Items())
                         {
-                            if (fi1.IsFileSystem && fi1.IsFolder && !fi1.IsBrowsable)
+                            if (childItem.IsFileSystem && childItem.IsFolder && !childItem.IsBrowsable)
                             {
                                 hasSubFolders = true;
                                 break;
@@ -366,9 +366,9 @@ namespace HistoryExplorer.Client.Controls
                         // enumeration fails, no placeholder is added and the node looks empty.
                         if (hasSubFolders)
                         {
-                            TreeNode tn1 = new TreeNode();
-                            tn1.Tag = "DUMMYNODE";
-                            tn.Nodes.Add(tn1);
+                            TreeNode placeholderNode = new TreeNode();
+                            placeholderNode.Tag = "DUMMYNODE";
+                            tn.Nodes.Add(placeholderNode);
                         }
                     }
                     catch { }
@@ -431,28 +431,28 @@ namespace HistoryExplorer.Client.Controls
             // depth 2 or less pass the tracked-only check below.
             int parentFolderDepthLevel = ShellOperations.CountOccurences(parentFolderItem.Path, '\\');
 
-            foreach (FolderItem fi1 in shellFolder.Items())
+            foreach (FolderItem childItem in shellFolder.Items())
             {
                 try
                 {
-                    if (fi1.IsFileSystem && fi1.IsFolder && !fi1.IsBrowsable)
+                    if (childItem.IsFileSystem && childItem.IsFolder && !childItem.IsBrowsable)
                     {
                         // Drive roots such as "C:\" (length 3) always pass the depth check.
-                        if (showEntireFolderTree || ShellOperations.CountOccurences(fi1.Path, '\\') <= parentFolderDepthLevel + 1 || fi1.Path.Length <= 3)
+                        if (showEntireFolderTree || ShellOperations.CountOccurences(childItem.Path, '\\') <= parentFolderDepthLevel + 1 || childItem.Path.Length <= 3)
                         {
-                            bool codeResult = false;
+                            bool addNode = false;
 
                             // Entries in includedRootFolders are compared with a trailing slash,
                             // so this path gets one too.
-                            string fi1Path = Utils.IncludeTrailingSlash(fi1.Path);
+                            string childPath = Utils.IncludeTrailingSlash(childItem.Path);
 
                             if (showEntireFolderTree)
                             {
-                                codeResult = true;
+                                addNode = true;
                             }
-                            else if (includedRootFolders.Contains(fi1Path))
+                            else if (includedRootFolders.Contains(childPath))
                             {
-                                codeResult = true;
+                                addNode = true;
                             }
                             else
                             {
@@ -461,22 +461,22 @@ namespace HistoryExplorer.Client.Controls
                                     // If an included folder's path contains this folder's path but
                                     // is not equal to it, this folder is an ancestor of a tracked
                                     // folder.
-                                    if (includedRootFolder.Contains(fi1Path) && includedRootFolder != fi1Path)
+                                    if (includedRootFolder.Contains(childPath) && includedRootFolder != childPath)
                                     {
                                         // Recurses with the same tn, so matches found deeper are
                                         // added directly under tn and the intermediate folder gets
                                         // no node. The break means this happens once per folder.
-                                        imageCount = ExpandBranchHelper(tn, imageList, fi1, imageCount, showEntireFolderTree);
+                                        imageCount = ExpandBranchHelper(tn, imageList, childItem, imageCount, showEntireFolderTree);
                                         break;
                                     }
                                 }
                             }
 
-                            if (codeResult)
+                            if (addNode)
                             {
-                                TreeNode tn2 = AddTreeNode(fi1, ref imageCount, imageList, true);
-                                tn.Nodes.Add(tn2);
-                                CheckForSubDirs(tn2, imageList);
+                                TreeNode childNode = AddTreeNode(childItem, ref imageCount, imageList, true);
+                                tn.Nodes.Add(childNode);
+                                CheckForSubDirs(childNode, imageList);
                             }
                         }
                     }

@@ -78,7 +78,7 @@ namespace HistoryExplorer.Client.Controls
             innerPanel2.MouseMove += new System.Windows.Forms.MouseEventHandler(this.TimeLineMouseMove);
             Utils.LogDebug("tlc3", "12");
             this.outerPanel.Controls.Add(innerPanel2);
-            this.AddZoomItemsToMenu();
+            this.AddMenuItems();
             outerPanel.ResumeLayout(false);
             outerPanel.PerformLayout();
             this.ResumeLayout(false);
@@ -104,7 +104,7 @@ namespace HistoryExplorer.Client.Controls
         /// Zoom, 9 and 10 the scroll items, 11 Select along line, 12 Open folder copy. Inserting or
         /// reordering an item shifts every index.
         /// </summary>
-        private void AddZoomItemsToMenu()
+        private void AddMenuItems()
         {
             timeLineMenu.Items.Add(new ToolStripMenuItem("Show file", imageList16.Images[0], new EventHandler(OnShowFileMenuClick)));
             timeLineMenu.Items[timeLineMenu.Items.Count - 1].ToolTipText = "Show a copy of the file, as it looked at this precis point in time.";
@@ -425,41 +425,41 @@ namespace HistoryExplorer.Client.Controls
                 timeLineMenu.Items[9].Enabled = false;
                 timeLineMenu.Items[10].Enabled = false;
 
-                bool isFolder = false;
-                bool isFolderCheck;
-                // isFolder sticks at true once any folder is seen. Items 1, 2 and 3 are recomputed
+                bool selectionHasFolder = false;
+                bool stateIsFolder;
+                // selectionHasFolder sticks at true once any folder is seen. Items 1, 2 and 3 are recomputed
                 // each pass, so a later state of the other kind can turn them back off.
                 foreach (FileState fileState in Utils.mainForm.selectedFileEvents)
                 {
-                    isFolderCheck = fileState.mFileWrapper.IsFolder();
-                    isFolder = isFolder ? true : isFolderCheck;
+                    stateIsFolder = fileState.mFileWrapper.IsFolder();
+                    selectionHasFolder = selectionHasFolder || stateIsFolder;
                     // A folder not in the DB, or a file without stored event info, can only be
                     // scrolled to. It enables items 9 and 10 and nothing else.
-                    if ((isFolderCheck && !fileState.mFileWrapper.IsInDB()) || (!isFolderCheck && ((fileState.mFileEventInfo == null) || (!fileState.mFileEventInfo.inDB))))
+                    if ((stateIsFolder && !fileState.mFileWrapper.IsInDB()) || (!stateIsFolder && ((fileState.mFileEventInfo == null) || (!fileState.mFileEventInfo.inDB))))
                     {
                         timeLineMenu.Items[9].Enabled = true;
                         timeLineMenu.Items[10].Enabled = true;
                     }
                     else
                     {
-                        timeLineMenu.Items[0].Enabled = !isFolderCheck ? true : timeLineMenu.Items[0].Enabled; //Show file
-                        timeLineMenu.Items[1].Enabled = !isFolderCheck && (timeLineMenu.Items[1].Enabled || fileState.mHasEndDate);
-                        timeLineMenu.Items[2].Enabled = isFolderCheck && (timeLineMenu.Items[2].Enabled || fileState.mHasEndDate);
-                        timeLineMenu.Items[3].Enabled = !isFolderCheck && (Utils.mainForm.selectedFileEvents.Count == 1); //Save as
-                        timeLineMenu.Items[4].Enabled = !isFolderCheck ? true : timeLineMenu.Items[4].Enabled;
-                        timeLineMenu.Items[5].Enabled = !isFolderCheck ? true : timeLineMenu.Items[5].Enabled;
-                        timeLineMenu.Items[6].Enabled = (!isFolderCheck && fileState.mHasEndDate) ? true : timeLineMenu.Items[6].Enabled;
+                        timeLineMenu.Items[0].Enabled = !stateIsFolder || timeLineMenu.Items[0].Enabled; //Show file
+                        timeLineMenu.Items[1].Enabled = !stateIsFolder && (timeLineMenu.Items[1].Enabled || fileState.mHasEndDate);
+                        timeLineMenu.Items[2].Enabled = stateIsFolder && (timeLineMenu.Items[2].Enabled || fileState.mHasEndDate);
+                        timeLineMenu.Items[3].Enabled = !stateIsFolder && (Utils.mainForm.selectedFileEvents.Count == 1); //Save as
+                        timeLineMenu.Items[4].Enabled = !stateIsFolder || timeLineMenu.Items[4].Enabled;
+                        timeLineMenu.Items[5].Enabled = !stateIsFolder || timeLineMenu.Items[5].Enabled;
+                        timeLineMenu.Items[6].Enabled = (!stateIsFolder && fileState.mHasEndDate) || timeLineMenu.Items[6].Enabled;
                         timeLineMenu.Items[9].Enabled = true;
                         timeLineMenu.Items[10].Enabled = true;
                     }
 
                 }
                 // Compare needs exactly two selected versions and no folder among them.
-                if ((Utils.mainForm.selectedFileEvents.Count == 2) && !isFolder)
+                if ((Utils.mainForm.selectedFileEvents.Count == 2) && !selectionHasFolder)
                     timeLineMenu.Items[7].Enabled = true;
                 // Folder rewind is hidden, not just disabled, when the selection contains no
                 // folder.
-                if (!isFolder)
+                if (!selectionHasFolder)
                     timeLineMenu.Items[2].Visible = false;
             }
             timeLineMenu.Show(control, x, y);
@@ -582,9 +582,7 @@ namespace HistoryExplorer.Client.Controls
 
             long totalTicks = mMaxShowDate.Ticks - mMinShowDate.Ticks;
             long ticksToAdd = (long)((position + .5) * totalTicks / outerPanel.Width);
-            DateTime realTime = new DateTime(ticksToAdd + mMinShowDate.Ticks);
-
-            return realTime;
+            return new DateTime(ticksToAdd + mMinShowDate.Ticks);
         }
 
         /// <summary>
@@ -1005,7 +1003,7 @@ namespace HistoryExplorer.Client.Controls
             AddSections(Utils.RoundToDay(mMaxShowDate), new TimeSpan(1, 0, 0, 0), 9, "dddd");
             // This centres a window of the zoom's timeSpan inside the visible span, skipping the
             // fraction margins, and rounds it to whole days.
-            DateTime roundedMinShowDate = Utils.RoundToDay(mMinShowDate.AddTicks((mMaxShowDate.Subtract(mMinShowDate).Ticks - (long)mZoomInfo.timeSpan.Ticks) / 2));
+            DateTime roundedMinShowDate = Utils.RoundToDay(mMinShowDate.AddTicks((mMaxShowDate.Subtract(mMinShowDate).Ticks - mZoomInfo.timeSpan.Ticks) / 2));
             DateTime roundedMaxShowDate = Utils.RoundToDay(roundedMinShowDate.Add(mZoomInfo.timeSpan));
             // The week moves one day later when the space left of its start is smaller than the
             // space right of its end, which balances the label.
@@ -1071,7 +1069,7 @@ namespace HistoryExplorer.Client.Controls
                 }
                 else
                 {
-                     date = lastVisibleDate.AddTicks(timeSpan.Ticks * -(long)i);
+                     date = lastVisibleDate.AddTicks(timeSpan.Ticks * -i);
                      dateEnd = date.Add(timeSpan);
                 }
                 // getPositionForDate gives innerPanel2 coordinates. AddSection adds Left for the
@@ -1089,7 +1087,7 @@ namespace HistoryExplorer.Client.Controls
             // or before the window start. Because it is a do-while, at least one group header is
             // always added.
             int i = -1;
-            DateTime date; ;
+            DateTime date;
             do
             {
                 DateTime dateEnd;
@@ -1105,7 +1103,7 @@ namespace HistoryExplorer.Client.Controls
                 }
                 else
                 {
-                    date = lastVisibleDate.AddTicks(timeSpan.Ticks * -(long)i);
+                    date = lastVisibleDate.AddTicks(timeSpan.Ticks * -i);
                     dateEnd = date.Add(timeSpan);
                 }
                 int left = getPositionForDate(date) + innerPanel2.Left;
@@ -1127,21 +1125,21 @@ namespace HistoryExplorer.Client.Controls
         /// </summary>
         public void moveViewDate(bool forward)
         {
-            int i = 1;
+            int direction = 1;
             if (!forward)
-                i = -1;
+                direction = -1;
 
             // The first move switches to the view-date formula in UpdateVisibleSpan. Taking
             // timeSpanHalf off first means a view date equal to the current time gives the same
             // window as the now-anchored one, so the step is exactly one timeSpan.
             if (!mViewDateHasBeenChanged)
                 mViewDate = this.mViewDate.Add(this.mZoomInfo.timeSpanHalf.Negate());
-            mViewDate = mViewDate.AddTicks(i * this.mZoomInfo.timeSpan.Ticks);
+            mViewDate = mViewDate.AddTicks(direction * this.mZoomInfo.timeSpan.Ticks);
             innerPanel2.mRepaintAllBlobs = true;
             // This is the pixel width of one timeSpan, taken before the window moves. It doesn't
             // depend on where the window starts, since both positions share the same offset.
             int pixelOffset = getPositionForDate(mMinShowDate.Add(mZoomInfo.timeSpan)) - getPositionForDate(mMinShowDate);
-            innerPanel2.Scroll(pixelOffset, i);
+            innerPanel2.Scroll(pixelOffset, direction);
             mViewDateHasBeenChanged = true;
             Utils.mainForm.UpdateViewDate(mViewDate);
             UpdateVisibleSpan();

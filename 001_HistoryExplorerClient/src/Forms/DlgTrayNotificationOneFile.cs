@@ -24,16 +24,16 @@ namespace HistoryExplorer.Client.Forms
 		private System.Windows.Forms.Timer timerUpdateFileList;
 
 		FileEventInfo fileEventInfo;
-		string fileName1 = "";
+		string firstFileName = "";
 		List<string> fileNames = new List<string>();
 		bool fileNamesLocked;
 
 		public DlgTrayNotificationOneFile(List<string> fileNames):base(true)
 		{
 			this.fileNames = fileNames;
-			// fileNames must hold at least one entry; an empty list throws here. fileName1 follows
+			// fileNames must hold at least one entry; an empty list throws here. firstFileName follows
 			// the first file when UpdateFileList swaps the list.
-			fileName1 = fileNames[0];
+			firstFileName = fileNames[0];
 
 			InitializeComponent();
 		}
@@ -75,16 +75,16 @@ namespace HistoryExplorer.Client.Forms
 		private void UpdateTexts()
 		{
 			if (fileNames.Count > 0)
-				fileName1 = fileNames[0];
+				firstFileName = fileNames[0];
 			if (fileNames.Count == 1)
 			{
 				labelTitle.Text = "A file was saved by History Explorer:";
 
 				// Only the single-file branch reads the last event, so fileEventInfo is not
 				// refreshed when several files are shown.
-				fileEventInfo = HistoryExplorer.Client.Logic.File.GetLastFileEvent(fileName1);
+				fileEventInfo = HistoryExplorer.Client.Logic.File.GetLastFileEvent(firstFileName);
 
-				labelFileName.Text = Path.GetFileName(fileName1);
+				labelFileName.Text = Path.GetFileName(firstFileName);
 				// Labels name the upcoming version: a last event at version 253 shows "version
 				// 254".
 				string nextVersion = (fileEventInfo.version +1).ToString();
@@ -245,7 +245,7 @@ namespace HistoryExplorer.Client.Forms
 				FadeOut(true);
 
 				Utils.mainForm.ShowMe();
-				Utils.mainForm.SetCurrentPath(Path.GetDirectoryName(fileName1), true);
+				Utils.mainForm.SetCurrentPath(Path.GetDirectoryName(firstFileName), true);
 				Utils.mainForm.RefreshData();
 			}
 			catch(Exception er)
@@ -262,7 +262,7 @@ namespace HistoryExplorer.Client.Forms
 
 				using (DlgEditComment dlg = new DlgEditComment())
 				{
-					dlg.comment = HistoryExplorer.Client.Logic.File.GetLastFileEvent(fileName1).comment;
+					dlg.comment = HistoryExplorer.Client.Logic.File.GetLastFileEvent(firstFileName).comment;
 					// The list stays the one shown while the dialog is open
 					fileNamesLocked = true;
 					try

@@ -157,9 +157,8 @@ namespace HistoryExplorer.Client.Logic
                         {
                             dirs = Directory.GetDirectories(folder);
                         }
-                        catch(Exception e)
+                        catch(Exception)
                         {
-                            String test = e.Message;
                             // If the folder cannot be listed, only its on-disk folders are left
                             // out; included folders and database entries are still shown.
                             dirs = new String[0];
@@ -504,14 +503,10 @@ namespace HistoryExplorer.Client.Logic
             {
                 foreach (FileState file in Utils.mainForm.selectedFileEvents)
                 {
-                    string tmpFile;
-                    tmpFile = null;
-
                     // Folder states have no stored content, so they are left off the clipboard.
                     if (!file.mFileWrapper.IsFolder())
                     {
-                        tmpFile = data.CopyFileVersionToTmpPath(file.mFileEventInfo, file.mVersion.ToString() + " " + file.mFileWrapper.RealName());
-                        fileAry.Add(tmpFile);
+                        fileAry.Add(data.CopyFileVersionToTmpPath(file.mFileEventInfo, file.mVersion.ToString() + " " + file.mFileWrapper.RealName()));
                     }
 
                 }
@@ -685,7 +680,8 @@ namespace HistoryExplorer.Client.Logic
                 return data.GetFilesBiggerThan(maxSize);
             }
         }
-        internal static List<FileEventInfo> GetFilesOutVesioned(int maxVersions)
+        internal static List<FileEventInfo> GetFilesOutVersioned(int maxVersions)
+
         {
             using (Data data = new Data(false))
             {

@@ -73,12 +73,11 @@ namespace HistoryExplorer.Client.Logic {
 
         public static int WeekOfYear(DateTime date) {
             // This is the weekday of 1 January, Monday 1 to Sunday 7.
-            var dayOfWeek = ((int)date.AddDays((-1 * date.DayOfYear) + 1).DayOfWeek + 6) % 7 + 1;
+            var firstDayOfYearWeekday = ((int)date.AddDays((-1 * date.DayOfYear) + 1).DayOfWeek + 6) % 7 + 1;
             // Weeks start on Monday, and the partial week holding 1 January is week 1. With 1
             // January on a Monday, 8 January gives (8 + 1 - 2) / 7 + 1 = 2. With 1 January on a
             // Sunday, Monday 2 January gives (2 + 7 - 2) / 7 + 1 = 2.
-            int weekNo = ((date.DayOfYear + dayOfWeek - 2) / 7) + 1;
-            return weekNo;
+            return ((date.DayOfYear + firstDayOfYearWeekday - 2) / 7) + 1;
         }
 
         /// <summary>
@@ -118,8 +117,7 @@ namespace HistoryExplorer.Client.Logic {
         /// Every coarser RoundTo method ends here, so each result has zero seconds.
         /// </summary>
         public static DateTime RoundToMinute(DateTime date) {
-            DateTime newDate = date.AddSeconds(-1 * date.Second);
-            return newDate;
+            return date.AddSeconds(-1 * date.Second);
         }
 
         /// <summary>
@@ -177,7 +175,7 @@ namespace HistoryExplorer.Client.Logic {
                 return path;
             }
             path = ExcludeTrailingSlash(path);
-            return Path.GetFileName(path.Substring(0, path.Length));
+            return Path.GetFileName(path);
         }
 
         /// <summary>
@@ -194,7 +192,7 @@ namespace HistoryExplorer.Client.Logic {
             }
 
             path = ExcludeTrailingSlash(path);
-            return Path.GetFileName(path.Substring(0, path.Length));
+            return Path.GetFileName(path);
         }
 
         public static string IncludeTrailingSlash(string folder) {
@@ -258,8 +256,8 @@ namespace HistoryExplorer.Client.Logic {
         }
 
         public static string GetFileSizeString(string filePath) {
-            Int64 fileSizeInt = new FileInfo(filePath).Length;
-            return ConvertFileSizeToString(fileSizeInt);
+            return ConvertFileSizeToString(new FileInfo(filePath).Length);
+
         }
 
         /// <summary>

@@ -17,9 +17,8 @@ namespace HistoryExplorer.Client.Model
                 return 1;
 
             // Throws if x's real name is null.
-            int result = x.RealName().CompareTo(y.RealName());
+            return x.RealName().CompareTo(y.RealName());
 
-            return result;
         }
     }
 }
