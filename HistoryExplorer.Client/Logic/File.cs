@@ -681,7 +681,6 @@ namespace HistoryExplorer.Client.Logic
             }
         }
         internal static List<FileEventInfo> GetFilesOutVersioned(int maxVersions)
-
         {
             using (Data data = new Data(false))
             {

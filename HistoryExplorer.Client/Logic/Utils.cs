@@ -257,7 +257,6 @@ namespace HistoryExplorer.Client.Logic {
 
         public static string GetFileSizeString(string filePath) {
             return ConvertFileSizeToString(new FileInfo(filePath).Length);
-
         }
 
         /// <summary>

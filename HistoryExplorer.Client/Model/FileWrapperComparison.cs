@@ -18,7 +18,6 @@ namespace HistoryExplorer.Client.Model
 
             // Throws if x's real name is null.
             return x.RealName().CompareTo(y.RealName());
-
         }
     }
 }
