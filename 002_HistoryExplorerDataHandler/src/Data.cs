@@ -99,16 +99,14 @@ namespace HistoryExplorer.DataHandler
 				this.callerIsService = callerIsService;
 				Utils.callerIsService = callerIsService;
 				this.db = new DataSQL();
-				string lu;
-
-                lu = this.GetSetting("Last Update");
+				string lastUpdate = this.GetSetting("Last Update");
 				// A missing or empty setting sets the baseline 100 years back, so the first scan
 				// treats every folder as changed. Any exception here is only logged, which leaves
 				// mLastUpdate at its default.
-				if (lu == null || lu == "")
+				if (lastUpdate == null || lastUpdate == "")
                     this.mLastUpdate = DateTime.Now.AddYears(-100);
                 else
-                    this.mLastUpdate = Convert.ToDateTime(lu);
+                    this.mLastUpdate = Convert.ToDateTime(lastUpdate);
 			}
 			catch (Exception ex)
 			{
@@ -152,15 +150,15 @@ namespace HistoryExplorer.DataHandler
 		{
 			try
 			{
-				List<FolderInfo> strList = new List<FolderInfo>();
+				List<FolderInfo> result = new List<FolderInfo>();
 				List<FolderInfo> folders = this.GetFolders();
 				foreach (FolderInfo folderInfo in folders)
 				{
 					if (!onlyTopLevel || (folderInfo.parentID == "0"))
-						strList.Add(folderInfo);
+						result.Add(folderInfo);
 				}
 
-				return strList;
+				return result;
 			}
 			catch (Exception ex)
 			{
@@ -173,14 +171,14 @@ namespace HistoryExplorer.DataHandler
 		{
 			try
 			{
-				List<FolderInfo> strList = new List<FolderInfo>();
+				List<FolderInfo> result = new List<FolderInfo>();
 				List<FolderInfo> folders = this.db.GetFolders();
 				foreach (FolderInfo folderInfo in folders)
 				{
 					if (folderInfo.includeThisFolder)
-						strList.Add(folderInfo);
+						result.Add(folderInfo);
 				}
-				return strList;
+				return result;
 			}
 			catch (Exception ex)
 			{
@@ -193,14 +191,14 @@ namespace HistoryExplorer.DataHandler
 		{
 			try
 			{
-				List<FolderInfo> strList = new List<FolderInfo>();
+				List<FolderInfo> result = new List<FolderInfo>();
 				List<FolderInfo> folders = this.db.GetSubFolders(parentFolder);
 				foreach (FolderInfo folderInfo in folders)
 				{
 					if (folderInfo.includeThisFolder)
-						strList.Add(folderInfo);
+						result.Add(folderInfo);
 				}
-				return strList;
+				return result;
 			}
 			catch (Exception ex)
 			{
@@ -544,7 +542,7 @@ namespace HistoryExplorer.DataHandler
 						
 						//Double saved a file but it was not written to the DB
 						if (File.Exists(Path.Combine(Utils.GetDBFilesFolder(), fileEvent.fileInDB)) && new FileInfo(Path.Combine(Utils.GetDBFilesFolder(), fileEvent.fileInDB)).Length == 0)
-							this.AddRecentFile(fileInfo.FileNameAndPath(), (toBig ? false : updatedByService));
+							this.AddRecentFile(fileInfo.FileNameAndPath(), !toBig && updatedByService);
 
 						this.CheckIfTooManyVersions(fileInfo);
 					}
@@ -567,7 +565,7 @@ namespace HistoryExplorer.DataHandler
 						else
 							this.db.AddFileEvent(fileInfo, modDate, "Updated", comment, (copyFilesToDB && !toBig));
                         
-						this.AddRecentFile(fileInfo.FileNameAndPath(), (toBig ? false : updatedByService));
+						this.AddRecentFile(fileInfo.FileNameAndPath(), !toBig && updatedByService);
 
 						this.CheckIfTooManyVersions(fileInfo);
 					}
@@ -727,7 +725,7 @@ namespace HistoryExplorer.DataHandler
 				List<string> includedFiles = null;
 				List<string> includedEnds = null;
 				List<string> excludedFiles = null;
-				if (this.ShouldWeIncludeThisFile(Utils.GetParentFolder(fileName), Path.GetFileName(fileName), ref includedEnds, ref includedFiles,ref excludedFiles))
+				if (this.ShouldWeIncludeThisFile(Utils.GetParentFolder(fileName), Path.GetFileName(fileName), ref includedEnds, ref excludedFiles, ref includedFiles))
 				{
 					FileInfoInternal fi = this.db.GetFile(fileName);
 					if (fi != null)
@@ -800,7 +798,7 @@ namespace HistoryExplorer.DataHandler
 					try
 					{
 						fileName = Path.GetFileName(file);
-						if (!foundFiles.Contains(fileName) && this.ShouldWeIncludeThisFile(folder, fileName, ref includedEnds, ref includedFiles, ref excludedFiles))
+						if (!foundFiles.Contains(fileName) && this.ShouldWeIncludeThisFile(folder, fileName, ref includedEnds, ref excludedFiles, ref includedFiles))
 						{
 							AddNewFile(folder, fileName, copyFilesToDB, updatedByService);				 
 						}
@@ -824,11 +822,9 @@ namespace HistoryExplorer.DataHandler
             try
             {
                 isWorking++;
-                List<string> fileInfoIncludes = new List<string>();
+                List<string> includedFiles = this.db.GetFileIncludes();
 
-                fileInfoIncludes = this.db.GetFileIncludes();
-
-                foreach (string file in fileInfoIncludes)
+                foreach (string file in includedFiles)
                 {
                     try
                     {
@@ -1174,7 +1170,7 @@ namespace HistoryExplorer.DataHandler
 					this.db.AddFileEvent(fi, creationDate, "Created", comment, (copyFileToDB && !toBig));
 				}
 
-				this.AddRecentFile(fi.FileNameAndPath(), (toBig? false : updatedByService));
+				this.AddRecentFile(fi.FileNameAndPath(), !toBig && updatedByService);
 			}
 			catch (Exception ex)
 			{
@@ -1471,12 +1467,11 @@ namespace HistoryExplorer.DataHandler
             try
             {
                 List<string> result = new List<string>();
-                result.Clear();
                 result.Add(folder);
 
                 if (includeSubFolders)
                 {
-                    result.AddRange(Utils.GetDirectories(folder, true).ToArray());
+                    result.AddRange(Utils.GetDirectories(folder, true));
                 }
                 return result;
             }
@@ -1587,8 +1582,7 @@ namespace HistoryExplorer.DataHandler
         {
             try
             {
-                List<FileInfoInternal> fileInfos = new List<FileInfoInternal>();
-                fileInfos = this.db.GetFileInfoIncludes();
+                List<FileInfoInternal> fileInfos = this.db.GetFileInfoIncludes();
 
                 
                 foreach (FileInfoInternal fi in fileInfos)
@@ -1663,7 +1657,7 @@ namespace HistoryExplorer.DataHandler
                         {
                             //file-extensions
                             fileName = fi.FileNameAndPath();
-                            if (!this.ShouldWeIncludeThisFile(Utils.GetParentFolder(fileName), Path.GetFileName(fileName), ref includedEnds, ref includedFiles, ref excludedFiles))
+                            if (!this.ShouldWeIncludeThisFile(Utils.GetParentFolder(fileName), Path.GetFileName(fileName), ref includedEnds, ref excludedFiles, ref includedFiles))
                                 this.DeleteFilePermenently(fileName);
                         }
                     }
@@ -1741,12 +1735,12 @@ namespace HistoryExplorer.DataHandler
                     {
 						if (folderInfo.includeThisFolder)
 						{
-							foundDeletion = this.CheckIfFolderDeleted(folderInfo) ? true : foundDeletion;
+							foundDeletion = this.CheckIfFolderDeleted(folderInfo) || foundDeletion;
 						}
                     }
-                    catch (Exception ex2)
+                    catch (Exception ex)
                     {
-                        Utils.Log("CheckForDeletedFoldersInFolder1", ex2.Message);
+                        Utils.Log("CheckForDeletedFoldersInFolder1", ex.Message);
                     }
 				}
 				return foundDeletion;
@@ -1809,24 +1803,24 @@ namespace HistoryExplorer.DataHandler
 					return "";
 
 				string srcPath = Utils.GetDBFilesFolder() + fileEvent.fileInDB; 
-				string path1 = Utils.IncludeTrailingSlash(path) + fileName;
+				string destFile = Utils.IncludeTrailingSlash(path) + fileName;
 
 				// If an old copy at the target cannot be deleted, that path is returned and the
 				// old content is kept.
-				if (File.Exists(path1))
+				if (File.Exists(destFile))
 				{
 					try
 					{
-						File.Delete(path1);
+						File.Delete(destFile);
 					}
 					catch
 					{
-						return path1;
+						return destFile;
 					}
 				}
-				File.Copy(srcPath, path1, true);
-				Utils.GiveUserAccess(path1);
-				return path1;
+				File.Copy(srcPath, destFile, true);
+				Utils.GiveUserAccess(destFile);
+				return destFile;
 			}
 			catch (Exception ex)
 			{
@@ -1903,8 +1897,8 @@ namespace HistoryExplorer.DataHandler
 		/// </summary>
 		public void UpdateDatabase()
 		{
-            // With sec at zero, the sleeps between steps only yield the thread.
-            int sec = 0;
+            // With pauseMilliseconds at zero, the sleeps between steps only yield the thread.
+            int pauseMilliseconds = 0;
 
             if (this.callerIsService && (this.IsClientRunning() || this.db.HasDBBeenLockedRecently()))
                 return;
@@ -1924,7 +1918,7 @@ namespace HistoryExplorer.DataHandler
                     Utils.Log("UpdateDatabase", ex.Message);
                 }
 				
-                Thread.Sleep(sec);
+                Thread.Sleep(pauseMilliseconds);
                 if (this.callerIsService && (this.IsClientRunning() || this.db.HasDBBeenLockedRecently()))
                     return;
                 try
@@ -1936,7 +1930,7 @@ namespace HistoryExplorer.DataHandler
                     Utils.Log("UpdateDatabase", ex.Message);
                 }
 
-                Thread.Sleep(sec);
+                Thread.Sleep(pauseMilliseconds);
                 if (this.callerIsService && (this.IsClientRunning() || this.db.HasDBBeenLockedRecently()))
                     return;
                 try
@@ -1948,7 +1942,7 @@ namespace HistoryExplorer.DataHandler
                     Utils.Log("UpdateDatabase", ex.Message);
                 }
 
-                Thread.Sleep(sec);
+                Thread.Sleep(pauseMilliseconds);
                 if (this.callerIsService && (this.IsClientRunning() || this.db.HasDBBeenLockedRecently()))
                     return;
                 try
@@ -1960,7 +1954,7 @@ namespace HistoryExplorer.DataHandler
                     Utils.Log("UpdateDatabase", ex.Message);
                 }
 
-                Thread.Sleep(sec);
+                Thread.Sleep(pauseMilliseconds);
                 if (this.callerIsService && (this.IsClientRunning() || this.db.HasDBBeenLockedRecently()))
                     return;
                 try
@@ -1972,7 +1966,7 @@ namespace HistoryExplorer.DataHandler
                     Utils.Log("UpdateDatabase", ex.Message);
                 }
 
-                Thread.Sleep(sec);
+                Thread.Sleep(pauseMilliseconds);
                 if (this.callerIsService && (this.IsClientRunning() || this.db.HasDBBeenLockedRecently()))
                     return;
                 try
@@ -1984,7 +1978,7 @@ namespace HistoryExplorer.DataHandler
                     Utils.Log("UpdateDatabase", ex.Message);
                 }
 
-                Thread.Sleep(sec);
+                Thread.Sleep(pauseMilliseconds);
                 if (this.callerIsService && (this.IsClientRunning() || this.db.HasDBBeenLockedRecently()))
                     return;
                 try
@@ -1996,7 +1990,7 @@ namespace HistoryExplorer.DataHandler
                     Utils.Log("UpdateDatabase", ex.Message);
                 }
 
-                Thread.Sleep(sec);
+                Thread.Sleep(pauseMilliseconds);
                 if (this.callerIsService && (this.IsClientRunning() || this.db.HasDBBeenLockedRecently()))
                     return;
                 try
@@ -2008,7 +2002,7 @@ namespace HistoryExplorer.DataHandler
                     Utils.Log("UpdateDatabase", ex.Message);
                 }
 
-                Thread.Sleep(sec);
+                Thread.Sleep(pauseMilliseconds);
                 if (this.callerIsService && (this.IsClientRunning() || this.db.HasDBBeenLockedRecently()))
                     return;
 
@@ -2073,7 +2067,7 @@ namespace HistoryExplorer.DataHandler
                 isWorking++;
 				long maxSize = 0;
 				DateTime minTime = DateTime.Now;
-				long minSpac = DateTime.Now.Ticks;
+				long minSpacing = DateTime.Now.Ticks;
                 string path = Utils.GetDBFilesFolder();
 
                 List<FileEventInfoInternal> fileEventsWithFiles = this.GetFileEventsWithFiles();
@@ -2097,10 +2091,10 @@ namespace HistoryExplorer.DataHandler
                         // age in days. Older versions spaced the same way therefore score lower
                         // and are thinned first. For example, a 10-day gap on a copy 9 days old
                         // scores as a 1-day gap.
-                        long spec = ts.Ticks / (1 + DateTime.Now.Subtract(fei.eventTime).Days);
+                        long spacing = ts.Ticks / (1 + DateTime.Now.Subtract(fei.eventTime).Days);
 
-                        if (spec < minSpac)
-                            minSpac = spec;
+                        if (spacing < minSpacing)
+                            minSpacing = spacing;
                     }
 
                 }
@@ -2131,8 +2125,8 @@ namespace HistoryExplorer.DataHandler
 					if (iFe < fileEventsWithFiles.Count - 1 && fileEventsWithFiles[iFe].fileID == fileEventsWithFiles[iFe + 1].fileID)
                     {
 						TimeSpan ts = fileEventsWithFiles[iFe + 1].eventTime.Subtract(fei.eventTime);
-                        long spec = ts.Ticks / (1 + DateTime.Now.Subtract(fei.eventTime).Days);
-                        if (spec < minSpac * 1.2)
+                        long spacing = ts.Ticks / (1 + DateTime.Now.Subtract(fei.eventTime).Days);
+                        if (spacing < minSpacing * 1.2)
 							delete = true;
                     }
                     if (delete)
@@ -2257,7 +2251,7 @@ namespace HistoryExplorer.DataHandler
 							changesMade = this.AddNewFoldersToFolder(folder, null, true, false);
                     }
                 }
-				changesMade = (this.CheckForDeletedFoldersInFolder(folder)) ? true : changesMade;
+				changesMade = this.CheckForDeletedFoldersInFolder(folder) || changesMade;
 
 				if (updatedByService)
 				{
@@ -2525,13 +2519,13 @@ namespace HistoryExplorer.DataHandler
 					folderInfo.name = Utils.IncludeTrailingSlash(newFolder);
                     this.db.UpdateFolderInfo(folderInfo);
 
-					string s;
+					string eventComment;
 					if (Utils.GetParentFolder(oldFolder) == Utils.GetParentFolder(newFolder))
-						s = "Folders name changed from \"" + Utils.GetLastFolderNameFromPath(oldFolder) + "\" to \"" + Utils.GetLastFolderNameFromPath(newFolder) + "\"";
+						eventComment = "Folders name changed from \"" + Utils.GetLastFolderNameFromPath(oldFolder) + "\" to \"" + Utils.GetLastFolderNameFromPath(newFolder) + "\"";
 					else
-						s = "Folder moved from \"" + oldFolder + "\" to \"" + newFolder + "\"";
+						eventComment = "Folder moved from \"" + oldFolder + "\" to \"" + newFolder + "\"";
 
-					this.db.AddFolderEvent(folderInfo, DateTime.Now, "Renamed", s);
+					this.db.AddFolderEvent(folderInfo, DateTime.Now, "Renamed", eventComment);
 					if (updatedByService)
 					{
 						db.UpdatedByService(Utils.GetParentFolder(oldFolder));
@@ -2590,13 +2584,13 @@ namespace HistoryExplorer.DataHandler
 					// copy (an empty fileInDB resolves to the folder itself) gets the "Renamed" event.
 					if (!file.Exists || file.Length > 0)
 					{
-						string s;
+						string eventComment;
 						if (Utils.GetParentFolder(oldFile) == Utils.GetParentFolder(newFile))
-							s = "File name changed from \"" + Utils.GetLastFolderNameFromPath(oldFile) + "\" to \"" + Utils.GetLastFolderNameFromPath(newFile) + "\"";
+							eventComment = "File name changed from \"" + Utils.GetLastFolderNameFromPath(oldFile) + "\" to \"" + Utils.GetLastFolderNameFromPath(newFile) + "\"";
 						else
-							s = "File moved from \"" + oldFile + "\" to \"" + newFile + "\"";
+							eventComment = "File moved from \"" + oldFile + "\" to \"" + newFile + "\"";
 						
-                        this.db.AddFileEvent(fileInfo, DateTime.Now, "Renamed", s, true);
+                        this.db.AddFileEvent(fileInfo, DateTime.Now, "Renamed", eventComment, true);
 					}
 					else
 					{
@@ -2680,7 +2674,7 @@ namespace HistoryExplorer.DataHandler
 		{
             FileInfoInternal fi = this.db.GetFile(fileName);
 
-            return (FileEventInfo)this.db.GetLastFileEvent(fi);
+            return this.db.GetLastFileEvent(fi);
 		}
 		
 		public long CountFileVersions()

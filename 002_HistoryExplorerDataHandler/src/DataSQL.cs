@@ -139,11 +139,11 @@ namespace HistoryExplorer.DataHandler {
             if (ret.Length == 0)
                 return false;
 
-            const int startupTimeout = 20;
+            const int preventLapseMinutes = 20;
             // The ServicePrevent marker lapses 20 minutes after it was written. A lapsed marker is
             // removed here and work is allowed again. The stored value is DateTime.Now as text, so
             // it is parsed back with the current culture.
-            if (Convert.ToDateTime(ret).AddMinutes(startupTimeout) < DateTime.Now) {
+            if (Convert.ToDateTime(ret).AddMinutes(preventLapseMinutes) < DateTime.Now) {
                 ServicePreventWork(false);
                 return false;
             }
@@ -162,8 +162,7 @@ namespace HistoryExplorer.DataHandler {
             // The INSERT and the SELECT go out as one batch, so the returned row is the file just
             // added. If the folder has no row, the subquery yields NULL for folderID and the join
             // finds nothing, so the result is null.
-            FileInfoInternal fileInfo = GetFile(cmd + "; ", folder, fileName);
-            return fileInfo;
+            return GetFile(cmd + "; ", folder, fileName);
         }
 
         public FolderInfo GetFolder(string folder) {
@@ -303,10 +302,10 @@ namespace HistoryExplorer.DataHandler {
                 bool deleted = false;
                 // Deleted is stored as text, and bool.ToString gives "True", so the test ignores
                 // case.
-                if (row[3].ToString().ToUpper() == "TRUE")
+                if (row[3].ToUpper() == "TRUE")
                     deleted = true;
 
-                var fi = new FileInfoInternal(Convert.ToInt64(row[0]), Convert.ToInt64(row[1]), row[4].ToString(), row[2].ToString(), deleted);
+                var fi = new FileInfoInternal(Convert.ToInt64(row[0]), Convert.ToInt64(row[1]), row[4], row[2], deleted);
                 ret.Add(fi);
             }
             return ret;
@@ -315,17 +314,17 @@ namespace HistoryExplorer.DataHandler {
         private List<string> StringListFromDataTable(List<List<string>> table) {
             List<string> ret = new List<string>();
             foreach (List<string> row in table) {
-                ret.Add(row[0].ToString());
+                ret.Add(row[0]);
             }
             return ret;
         }
 
-        private List<string> StringListFromDataTable2(List<List<string>> table) {
+        private List<string> FolderAndFileNameListFromDataTable(List<List<string>> table) {
             List<string> ret = new List<string>();
             foreach (List<string> row in table) {
                 // The folder and file name are joined with nothing between them. The folder values
                 // are expected to end in a slash, so the keys match the lookups below.
-                ret.Add(row[0].ToString() + row[1].ToString());
+                ret.Add(row[0] + row[1]);
             }
             return ret;
         }
@@ -333,7 +332,7 @@ namespace HistoryExplorer.DataHandler {
         private string StringFromDataTable(List<List<string>> table) {
             // With no rows, or a NULL result, this returns "". Callers treat "" as "not set".
             if (table.Count > 0 && table[0].Count > 0) {
-                return table[0][0].ToString();
+                return table[0][0];
             }
             return "";
         }
@@ -681,7 +680,7 @@ namespace HistoryExplorer.DataHandler {
 
         public List<string> GetFileExcludes() {
             string cmd = "SELECT folder, fileName FROM ExcludedFiles";
-            return StringListFromDataTable2(sql.ExecuteQuery(cmd));
+            return FolderAndFileNameListFromDataTable(sql.ExecuteQuery(cmd));
         }
 
         public bool InExcludedFiles(string folder, string fileName, ref List<string> excludedFiles) {
@@ -742,7 +741,7 @@ namespace HistoryExplorer.DataHandler {
 
         public List<string> GetFileIncludes() {
             string cmd = "SELECT folder, fileName FROM IncludedFiles";
-            return StringListFromDataTable2(sql.ExecuteQuery(cmd));
+            return FolderAndFileNameListFromDataTable(sql.ExecuteQuery(cmd));
         }
 
         public bool InIncludedFiles(string folder, string fileName) {
@@ -814,8 +813,8 @@ namespace HistoryExplorer.DataHandler {
             // Only events with a stored copy are counted, so delete events and events without a
             // copy never push a file over the limit.
             string firstCommand = "SELECT FileID, Count(*) FROM FileEvents " + " Where FileInDB <> '' " + " Group By FileID having count(ID) >= " + maxVersions;
-            List<List<string>> fileNames = sql.ExecuteQuery(firstCommand);
-            foreach (List<string> row in fileNames) {
+            List<List<string>> versionCounts = sql.ExecuteQuery(firstCommand);
+            foreach (List<string> row in versionCounts) {
                 if (row.Count >= 2) {
                     // HAVING lets through files with exactly maxVersions saved copies, so this
                     // Limit can be 0 and return nothing. Example: 12 saved copies with maxVersions

@@ -78,7 +78,7 @@ namespace HistoryExplorer.DataHandler
 
         public void ExecuteNonQuery(String query, int retries)
         {
-            for (int resumeIndex = 0; resumeIndex <= retries; resumeIndex++)
+            for (int attempt = 0; attempt <= retries; attempt++)
             {
                 try
                 {
@@ -95,9 +95,9 @@ namespace HistoryExplorer.DataHandler
                     if (!IsLocked(ex))
                         throw;
                     // With the default of 10 this allows 10 attempts in total; the last loop pass
-                    // (resumeIndex == retries) is reached only if an earlier attempt succeeded and
+                    // (attempt == retries) is reached only if an earlier attempt succeeded and
                     // broke out. With retries of 0 or 1 the first failure throws.
-                    if (resumeIndex + 1 < retries)
+                    if (attempt + 1 < retries)
                     {
                         Thread.Sleep(100);
                         continue;
@@ -127,7 +127,7 @@ namespace HistoryExplorer.DataHandler
                     // Set before the attempt, so the flag stays true while retrying; a timeout
                     // clears it.
                     mInTransaction = true;
-                    mConnection.DefaultTimeout = 0; ;
+                    mConnection.DefaultTimeout = 0;
                     mTransaction = mConnection.BeginTransaction();
                 }
                 catch
@@ -190,7 +190,7 @@ namespace HistoryExplorer.DataHandler
         {
             var results = new List<List<string>>();
 
-            for (int resumeIndex = 0; resumeIndex < 10; resumeIndex++)
+            for (int attempt = 0; attempt < 10; attempt++)
             {
                 try
                 {
@@ -224,7 +224,7 @@ namespace HistoryExplorer.DataHandler
                         throw;
                     // Ten attempts in total with 100 ms pauses, about 0.9 s of waiting before
                     // giving up.
-                    if (resumeIndex + 1 < 10)
+                    if (attempt + 1 < 10)
                     {
                         Thread.Sleep(100);
                         continue;

@@ -106,7 +106,7 @@ namespace HistoryExplorer.DataHandler
                         }
                         if (parts[0] == "dbPath")
                         {
-                            dbPath = Convert.ToString(parts[1]);
+                            dbPath = parts[1];
                         }
                         if (parts[0] == "showTreeView")
                         {

@@ -45,7 +45,7 @@ namespace HistoryExplorer.DataHandler
                 return path;
             }
             path = ExcludeTrailingSlash(path);
-            return System.IO.Path.GetFileName(path.Substring(0, path.Length));
+            return System.IO.Path.GetFileName(path);
         }
         public static string SQLCleanString(string input)
         {
