@@ -46,7 +46,7 @@ namespace HistoryExplorer.Service
                     return;
                 }
                 Utils.Log("watch_Created", e.FullPath,true);
-                Utils.AddFailedInfo(e.FullPath, "", System.IO.WatcherChangeTypes.Created, false, 0);
+                Utils.AddQuedFile(e.FullPath, "", System.IO.WatcherChangeTypes.Created, false, 0);
             }
             catch (Exception ex) {
                 Utils.Log("watch_Created(File)", ex.Message);
@@ -66,7 +66,7 @@ namespace HistoryExplorer.Service
                     return;
                 }
                 Utils.Log("watch_Changed", e.FullPath + " watching:" + watch.Path, true);
-                Utils.AddFailedInfo(e.FullPath, "", System.IO.WatcherChangeTypes.Changed, false, 0);
+                Utils.AddQuedFile(e.FullPath, "", System.IO.WatcherChangeTypes.Changed, false, 0);
             }
             catch (Exception ex) {
                 Utils.Log("watch_Changed(File)", ex.Message);
@@ -82,7 +82,7 @@ namespace HistoryExplorer.Service
                     return;
                 }
                 Utils.Log("watch_Deleted", e.FullPath + " watching:" + watch.Path, true);
-                Utils.AddFailedInfo(e.FullPath, "", System.IO.WatcherChangeTypes.Deleted, false, 0);
+                Utils.AddQuedFile(e.FullPath, "", System.IO.WatcherChangeTypes.Deleted, false, 0);
             }
             catch (Exception ex) {
                 Utils.Log("watch_Deleted(File)", ex.Message);
@@ -103,7 +103,7 @@ namespace HistoryExplorer.Service
                     return;
                 }
                 Utils.Log("watch_Renamed", e.FullPath + " watching:" + watch.Path, true);
-                Utils.AddFailedInfo(e.OldFullPath, e.FullPath, System.IO.WatcherChangeTypes.Renamed, false, 0);
+                Utils.AddQuedFile(e.OldFullPath, e.FullPath, System.IO.WatcherChangeTypes.Renamed, false, 0);
             }
             catch (Exception ex) {
                 Utils.Log("watch_Renamed(File)", ex.Message);

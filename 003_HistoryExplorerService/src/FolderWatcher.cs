@@ -78,7 +78,7 @@ namespace HistoryExplorer.Service
 
                 // Events aren't handled on the watcher thread; they go into the retry queue with
                 // tryCount 0 and are processed later.
-                Utils.AddFailedInfo(e.OldFullPath, e.FullPath, System.IO.WatcherChangeTypes.Renamed, true, 0);   //Move the memory History to ..
+                Utils.AddQuedFile(e.OldFullPath, e.FullPath, System.IO.WatcherChangeTypes.Renamed, true, 0);   //Move the memory History to ..
 
             }
             catch (Exception exc)
@@ -108,7 +108,7 @@ namespace HistoryExplorer.Service
 
                 //Only force a folder addition. We are then 100% sure that all prev old names are included. In the renaming case we move it only
                 //which means that prev files are not included
-                Utils.AddFailedInfo(e.FullPath, "", System.IO.WatcherChangeTypes.Created, true, 0);
+                Utils.AddQuedFile(e.FullPath, "", System.IO.WatcherChangeTypes.Created, true, 0);
 
             }
             catch (Exception exc)
@@ -165,7 +165,7 @@ namespace HistoryExplorer.Service
 
                 try
                 {
-                    Utils.AddFailedInfo(e.FullPath, "", System.IO.WatcherChangeTypes.Changed, true, 0);
+                    Utils.AddQuedFile(e.FullPath, "", System.IO.WatcherChangeTypes.Changed, true, 0);
                 }
                 catch (Exception exc)
                 {
@@ -204,7 +204,7 @@ namespace HistoryExplorer.Service
                     return; //The folder was "deleted" by the renmaing ( because the events here are fired in the end of the renaming)
                 }
                 Utils.Log("folder watch_Deleted", e.FullPath + " watching:" + watch.Path, true);
-                Utils.AddFailedInfo(e.FullPath, "", System.IO.WatcherChangeTypes.Deleted, true, 0);
+                Utils.AddQuedFile(e.FullPath, "", System.IO.WatcherChangeTypes.Deleted, true, 0);
             }
             catch (Exception exc)
             {

@@ -117,12 +117,12 @@ namespace HistoryExplorer.Service
 
 		//Create watchers the get callbacks when files are changes
 		public void CreateWatchers(){
-			List<DataHandler.FolderInfo> fi = null;
+			List<DataHandler.FolderInfo> folders = null;
 			List<string> folderNames = null;
 			using(DataHandler.Data data = new DataHandler.Data(true)){
-				while(fi == null){
+				while(folders == null){
 					try{
-						fi = data.GetAllFolders(true);
+						folders = data.GetAllFolders(true);
 						folderNames = data.GetAllFolderNames(false);
 					}
 					catch{
@@ -131,7 +131,7 @@ namespace HistoryExplorer.Service
 				}
 			}
 
-			foreach (DataHandler.FolderInfo folder in fi) {
+			foreach (DataHandler.FolderInfo folder in folders) {
 				try {
 					watchers.Add(new FileWatcher(folder.name, "*.*", folder.includeSubfolders));
 					folderWatchers.Add(new FolderWatcher(folder.name, folderNames,folder.includeSubfolders));

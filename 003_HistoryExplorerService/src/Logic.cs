@@ -46,7 +46,7 @@ namespace HistoryExplorer.Service
             {
                 // Any failure, including a busy store, re-queues the item with tryCount raised by
                 // one so the retry logic can give up eventually.
-                Utils.AddFailedInfo(file.fileName, "", System.IO.WatcherChangeTypes.Deleted, false, file.tryCount + 1);
+                Utils.AddQuedFile(file.fileName, "", System.IO.WatcherChangeTypes.Deleted, false, file.tryCount + 1);
             }
         }
 
@@ -90,7 +90,7 @@ namespace HistoryExplorer.Service
             }
             catch (Exception exc)
             {
-                Utils.AddFailedInfo(file.fileName, file.newFileName, System.IO.WatcherChangeTypes.Renamed, false, file.tryCount + 1);
+                Utils.AddQuedFile(file.fileName, file.newFileName, System.IO.WatcherChangeTypes.Renamed, false, file.tryCount + 1);
             }
         }
 
@@ -114,7 +114,7 @@ namespace HistoryExplorer.Service
             }
             catch (Exception exc)
             {
-                Utils.AddFailedInfo(file.fileName, file.newFileName, WatcherChangeTypes.Renamed, true, file.tryCount + 1);
+                Utils.AddQuedFile(file.fileName, file.newFileName, WatcherChangeTypes.Renamed, true, file.tryCount + 1);
             }
         }
 
@@ -149,7 +149,7 @@ namespace HistoryExplorer.Service
             }
             catch (Exception exc)
             {
-                Utils.AddFailedInfo(file.fileName, "", WatcherChangeTypes.Changed, true, file.tryCount + 1);
+                Utils.AddQuedFile(file.fileName, "", WatcherChangeTypes.Changed, true, file.tryCount + 1);
             }
         }
 

@@ -31,8 +31,8 @@ namespace HistoryExplorer.Service {
             if (File.Exists(fileName) == false)
                 return;
             List<string> lines = new List<string>(File.ReadAllLines(fileName));
-            foreach (string s in lines) {
-                string[] parts = s.Split('=');
+            foreach (string line in lines) {
+                string[] parts = line.Split('=');
                 if (parts.Length == 2) {
                     if (parts[0] == "showDeletedFiles")
                         showDeletedFiles = Convert.ToBoolean(parts[1]);
@@ -61,7 +61,7 @@ namespace HistoryExplorer.Service {
                     if(parts[0] == "includeTemporaryFolders")
                         includeTemporaryFolders = Convert.ToBoolean(parts[1]);
                     if(parts[0] == "dbPath")
-                        dbPath = Convert.ToString(parts[1]);
+                        dbPath = parts[1];
                 }
             }
         }
@@ -70,22 +70,22 @@ namespace HistoryExplorer.Service {
             if (initiated == false)
                 return;
             string fileName = Path.Combine(Utils.GetDataFolder(), "userSettings.info");
-            string s = "";
-            s+= "showDeletedFiles=" + showDeletedFiles.ToString() + "\n";
-            s += "showOnlyBackupFiles=" + showOnlyBackupFiles.ToString() + "\n";
-            s += "showDetailedView=" + showDetailedView.ToString() + "\n";
-            s += "detailedViewHeight=" + detailedViewHeight.ToString() + "\n";
-            s += "windowHeight=" + windowHeight.ToString() + "\n";
-            s += "windowWidth=" + windowWidth.ToString() + "\n";
-            s += "fullScreen=" + fullScreen.ToString() + "\n";
-            s += "zoomLevel=" + zoomLevel.ToString() + "\n";
-            s += "folder=" + folder + "\n";
-            s += "includeEncryptedFolders=" + includeEncryptedFolders.ToString() + "\n";
-            s += "includeSystemFoldes=" + includeSystemFolders.ToString() + "\n";
-            s += "includeHiddenFolders=" + includeHiddenFolders.ToString() + "\n";
-            s += "includeTemporaryFolders=" + includeTemporaryFolders.ToString() + "\n";
-            s += "dbPath=" + dbPath.ToString() + "\n";
-            File.WriteAllText(fileName, s);
+            string content = "";
+            content+= "showDeletedFiles=" + showDeletedFiles.ToString() + "\n";
+            content += "showOnlyBackupFiles=" + showOnlyBackupFiles.ToString() + "\n";
+            content += "showDetailedView=" + showDetailedView.ToString() + "\n";
+            content += "detailedViewHeight=" + detailedViewHeight.ToString() + "\n";
+            content += "windowHeight=" + windowHeight.ToString() + "\n";
+            content += "windowWidth=" + windowWidth.ToString() + "\n";
+            content += "fullScreen=" + fullScreen.ToString() + "\n";
+            content += "zoomLevel=" + zoomLevel.ToString() + "\n";
+            content += "folder=" + folder + "\n";
+            content += "includeEncryptedFolders=" + includeEncryptedFolders.ToString() + "\n";
+            content += "includeSystemFoldes=" + includeSystemFolders.ToString() + "\n";
+            content += "includeHiddenFolders=" + includeHiddenFolders.ToString() + "\n";
+            content += "includeTemporaryFolders=" + includeTemporaryFolders.ToString() + "\n";
+            content += "dbPath=" + dbPath.ToString() + "\n";
+            File.WriteAllText(fileName, content);
         }
 
         public static bool ShowDeletedFiles {
@@ -99,20 +99,20 @@ namespace HistoryExplorer.Service {
         }
 
         public static bool ShowOnlyBackupFiles {
-            get { return UserSettingsNotUsed.showOnlyBackupFiles; }
+            get { return showOnlyBackupFiles; }
             set {
-                if (UserSettingsNotUsed.showOnlyBackupFiles == value)
+                if (showOnlyBackupFiles == value)
                     return;
-                UserSettingsNotUsed.showOnlyBackupFiles = value;
+                showOnlyBackupFiles = value;
                 WriteInfo();
             }
         }
         public static bool ShowDetailedView {
-            get { return UserSettingsNotUsed.showDetailedView; }
+            get { return showDetailedView; }
             set {
-                if (UserSettingsNotUsed.showDetailedView == value)
+                if (showDetailedView == value)
                     return;
-                UserSettingsNotUsed.showDetailedView = value;
+                showDetailedView = value;
                 WriteInfo();
             }
         }
@@ -148,21 +148,21 @@ namespace HistoryExplorer.Service {
         }
 
         public static bool FullScreen {
-            get { return UserSettingsNotUsed.fullScreen; }
+            get { return fullScreen; }
             set {
-                if (UserSettingsNotUsed.fullScreen == value)
+                if (fullScreen == value)
                     return;
-                UserSettingsNotUsed.fullScreen = value;
+                fullScreen = value;
                 WriteInfo();
             }
         }
 
         public static int ZoomLevel {
-            get { return UserSettingsNotUsed.zoomLevel; }
+            get { return zoomLevel; }
             set {
-                if (UserSettingsNotUsed.zoomLevel == value)
+                if (zoomLevel == value)
                     return;
-                UserSettingsNotUsed.zoomLevel = value;
+                zoomLevel = value;
                 WriteInfo();
             }
         }
@@ -219,11 +219,11 @@ namespace HistoryExplorer.Service {
 
         //We have to check if there is a db from version 1 in library
         static string dbFromVersion1() {
-            string s = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\History Explorer\\";
-            if (Directory.Exists(s) == false) {
+            string oldVersionFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\History Explorer\\";
+            if (Directory.Exists(oldVersionFolder) == false) {
                 return "";
             }
-            return s;
+            return oldVersionFolder;
         }
 
         public static string DBFolder{

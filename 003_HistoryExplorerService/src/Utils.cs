@@ -76,7 +76,7 @@ namespace HistoryExplorer.Service {
                         }
 
                         long debugTime = debugStart - times[functionName];
-                        debugTime /= 10000;
+                        debugTime /= TimeSpan.TicksPerMillisecond;
                         times[functionName] = debugStart;
                     }
                     
@@ -91,7 +91,7 @@ namespace HistoryExplorer.Service {
             }
 
             public static List<KeyValuePair<string,QuedFile>> quedFiles = new List<KeyValuePair<string, QuedFile>>();
-            public static void AddFailedInfo(string fileName, string newFileName, WatcherChangeTypes changeType, bool isFolder,int tryCount) {
+            public static void AddQuedFile(string fileName, string newFileName, WatcherChangeTypes changeType, bool isFolder,int tryCount) {
                 try{
                     lock (((System.Collections.ICollection)quedFiles).SyncRoot) {
                         foreach (KeyValuePair<string, QuedFile> kvp in quedFiles) {
@@ -144,13 +144,13 @@ namespace HistoryExplorer.Service {
 
             public static string GetDataFolder() {
                 try {
-                    string s = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\History Explorer\\";
-                    if (Directory.Exists(s) == false) {
-                        Directory.CreateDirectory(s);
-                        GiveUserAccess(s);
+                    string dataFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\History Explorer\\";
+                    if (Directory.Exists(dataFolder) == false) {
+                        Directory.CreateDirectory(dataFolder);
+                        GiveUserAccess(dataFolder);
                     }
 
-                    return s;
+                    return dataFolder;
                 }
                 catch (Exception ex) {
                     // Not Log: it writes into this folder and would come back here
@@ -160,24 +160,24 @@ namespace HistoryExplorer.Service {
             }
 
             public static string GetDBFilesFolder() {
-                string s = Path.Combine(DataHandler.UserSettings.DBFolder,"Files\\");
-                if (Directory.Exists(s) == false) {
-                    Directory.CreateDirectory(s);
-                    GiveUserAccess(s);
+                string filesFolder = Path.Combine(DataHandler.UserSettings.DBFolder,"Files\\");
+                if (Directory.Exists(filesFolder) == false) {
+                    Directory.CreateDirectory(filesFolder);
+                    GiveUserAccess(filesFolder);
                 }
-                return s;
+                return filesFolder;
             }
 
             public static string GetDBFileName() {
-                string s = Path.Combine(DataHandler.UserSettings.DBFolder,"HistoryExplorer.db");
-                if (File.Exists(s) == false) {
-                    Directory.CreateDirectory(Path.GetDirectoryName(s));
-                    GiveUserAccess(Path.GetDirectoryName(s));
+                string fileName = Path.Combine(DataHandler.UserSettings.DBFolder,"HistoryExplorer.db");
+                if (File.Exists(fileName) == false) {
+                    Directory.CreateDirectory(Path.GetDirectoryName(fileName));
+                    GiveUserAccess(Path.GetDirectoryName(fileName));
                     string from = Path.GetDirectoryName(Application.ExecutablePath) + "\\HistoryExplorer (Empty).db";
-                    File.Copy(from, s);
-                    GiveUserAccess(s);
+                    File.Copy(from, fileName);
+                    GiveUserAccess(fileName);
                 }
-                return s;
+                return fileName;
             }
 
             public static void GiveUserAccess(string path) {
@@ -203,16 +203,16 @@ namespace HistoryExplorer.Service {
 
             public static void WindowsEventLog(string message, EventLogEntryType type) {
                 try{
-                    string cs1 = "History Explorer Service";
-                    if (!EventLog.SourceExists(cs1, Environment.MachineName)) {
+                    string sourceName = "History Explorer Service";
+                    if (!EventLog.SourceExists(sourceName, Environment.MachineName)) {
                         try{
-                            EventSourceCreationData sourceData = new EventSourceCreationData(cs1, "Program");
+                            EventSourceCreationData sourceData = new EventSourceCreationData(sourceName, "Program");
                             EventLog.CreateEventSource(sourceData);
                         }
                         catch{
                         }
                     }
-                    EventLog.WriteEntry(cs1, message, type);
+                    EventLog.WriteEntry(sourceName, message, type);
                 }
                 catch{
                 }
